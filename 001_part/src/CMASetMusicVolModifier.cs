@@ -1,0 +1,44 @@
+using UnityEngine;
+
+// CMASetMusicVolModifier: Change music volume modifier to damp the music 
+
+public class CMASetMusicVolModifier : CombatMoveAction
+{
+    private bool resetAfter;
+    private float musicVolumeDamp;
+    private float effectVolumeDamp;
+
+	/// <summary>
+	/// The damp values are multipliers set at move start.
+	/// </summary>
+	public CMASetMusicVolModifier(float effectVolDamp, float musicVolDamp, bool resetAtMoveEnd)
+	{
+        resetAfter = resetAtMoveEnd;
+        musicVolumeDamp = musicVolDamp;
+        effectVolumeDamp = effectVolDamp;
+
+	}
+
+    public override float Start( ActorController ctrl )
+    {
+
+        if (SyberioExplicitSingletonComponent<SyberioAudioManager>.InstanceExists)
+        {
+            SyberioExplicitSingletonComponent<SyberioAudioManager>.Instance.MusicDampMultiplier = musicVolumeDamp;
+            SyberioExplicitSingletonComponent<SyberioAudioManager>.Instance.EffectDampMultiplier = effectVolumeDamp;
+        }
+        return base.Start( ctrl );
+	}
+
+    public override void OnMoveEnded( ActorController ctrl, bool naturalEnd )
+    {
+        base.OnMoveEnded( ctrl, naturalEnd );
+        // Only the music multiplier is reset; the effect damp stays as set.
+        if (resetAfter && SyberioExplicitSingletonComponent<SyberioAudioManager>.InstanceExists)
+        {
+            SyberioExplicitSingletonComponent<SyberioAudioManager>.Instance.MusicDampMultiplier = 1.0f;
+        }
+    }
+
+
+}
