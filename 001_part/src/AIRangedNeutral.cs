@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// Waits, then runs to the fire spot and turns aggressive when the run ends.
@@ -21,7 +22,7 @@ public class AIRangedNeutral : AISNeutral
         RangedAI rai = (RangedAI)ai;
 
         Moving = false;
-        NeutralWaitTime = Time.time + rai.neutralWaitTime + Random.value * rai.neutralWaitTimeVariance;
+        NeutralWaitTime = Time.time + rai.neutralWaitTime + UnityEngine.Random.value * rai.neutralWaitTimeVariance;
     }
 
     public override bool OnUpdate(EnemyAI ai)

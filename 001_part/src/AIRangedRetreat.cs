@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// Runs to the retreat spot, taking the foe off the target list on the way; when it arrives it
@@ -57,7 +58,7 @@ public class AIRangedRetreat : AIState
                     {
                         // Heals only below 75% of max health, by a random amount up to 25% of max
                         // health, and never more than 3.
-                        ai.ctrl.CurHealth += Random.value * Mathf.Min(ai.ctrl.MaxHealth * .25f, 3f);
+                        ai.ctrl.CurHealth += UnityEngine.Random.value * Mathf.Min(ai.ctrl.MaxHealth * .25f, 3f);
                     }
 
                     return true;

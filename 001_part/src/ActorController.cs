@@ -649,7 +649,7 @@ public abstract class ActorController : MonoBehaviour, IQTEController, IDamageab
 			stateCatalog.curState.AttackTarget(this, obj, attackAngle, attackStyle);
 	}
 	
-	public virtual float TakeDamage(GameObject source, float dmg, int dmgLevel, float stunTime, string damageEffect, string blockEffect, float staggerDistance, DamageType damageType, bool isBlockable)
+	public virtual float TakeDamage(GameObject source, float dmg, int dmgLevel, float stunTime, string damageEffect, string blockEffect, float staggerDistance, DamageType damageType, bool isBlockable = false)
 	{
 		if (stateCatalog != null && stateCatalog.curState != null) {
 			float damage = stateCatalog.curState.TakeDamage(this, source, dmg, dmgLevel, stunTime, damageEffect, blockEffect, staggerDistance, damageType, isBlockable);
@@ -1067,7 +1067,7 @@ public abstract class ActorController : MonoBehaviour, IQTEController, IDamageab
 	public void SetActive (bool active, bool setWorldData)
 	{
 		isActive = active;
-		gameObject.SetActiveRecursively (active, true);
+		gameObject.SetActiveRecursively (active);
 
 		if (!active)
 		{

@@ -215,7 +215,7 @@ public class Bs3DButtonActivateController : InteractiveObject
 	{
 		gameObject.SetActiveRecursively(active);
 		InteractCalled = InteractedWith;
-		ShowButtonState(InteractCalled ? InteractiveObject.InteractiveState.ActiveFocused : InteractiveObject.InteractiveState.Default);
+		ShowButtonState(InteractCalled ? InteractiveObject.InteractiveState.Activated : InteractiveObject.InteractiveState.Normal);
 		UpdateDependents();
 	}
 	
@@ -256,7 +256,7 @@ public class Bs3DButtonActivateController : InteractiveObject
 		if (transformRoot != null)
 		{
 			EZAnimator.instance.Stop(transformRoot);
-			ShowButtonState(InteractCalled ? InteractiveObject.InteractiveState.ActiveFocused : InteractiveObject.InteractiveState.Default);
+			ShowButtonState(InteractCalled ? InteractiveObject.InteractiveState.Activated : InteractiveObject.InteractiveState.Normal);
 			AnimateRotation.Do(transformRoot.gameObject, EZAnimation.ANIM_MODE.FromTo, OpenRot, StartRot, EZAnimation.GetInterpolator(EZAnimation.EASING_TYPE.Linear), 1, 0, null, null);
 			AnimateScale.Do(transformRoot.gameObject, EZAnimation.ANIM_MODE.FromTo, StartScale, StartScale, EZAnimation.GetInterpolator(EZAnimation.EASING_TYPE.Linear), 1, 0, null, null);
 		}

@@ -16,7 +16,7 @@ public class BsActivateBarrierTriggerBehaviour : BsTriggerBehavior
 			{
 				controller.serializableBarrierSettings.isActive = setActive;
 
-				controller.BarrierState = setActive ? DemonBarrierController.BarrierStates.Unblocking : DemonBarrierController.BarrierStates.Inactive;
+				controller.BarrierState = setActive ? DemonBarrierController.BarrierStates.Active : DemonBarrierController.BarrierStates.Disabled;
 				controller.gameObject.SetActiveRecursively( setActive );
 
                 // Reactivate runs only after the object has been enabled.

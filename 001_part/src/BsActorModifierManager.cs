@@ -329,7 +329,7 @@ public class BsActorModifierManager : SyberioExplicitSingletonComponent<BsActorM
             {
                 EnemyController.EnemyType filter = EnemyTypeFilter[i];
 
-                if (filter == EnemyController.EnemyType.NONE || filter == type)
+                if (filter == EnemyController.EnemyType.NotSpecified || filter == type)
                     return true;
             }
 

@@ -37,7 +37,7 @@ public class BsChangeSceneController : BsSceneStateController
         // overwrite it.
         if (shouldLoadSpecificPlayerPos)
         {
-            Code.Game.Core.PlayerStartPositionManager startPosManager = SyberioExplicitSingletonComponent<PlayerStartPositionManager>.Instance;
+            PlayerStartPositionManager startPosManager = SyberioExplicitSingletonComponent<PlayerStartPositionManager>.Instance;
             startPosManager.StartPosition = loadSpecificPlayerPos;
             startPosManager.StartRotate = loadSpecificPlayerRot;
             startPosManager.LoadedFromInterior = true;

@@ -247,7 +247,7 @@ public class BsChapterStartScreen : BsEZGUI, BsGUIManager.UIStateModifier
         showStoreButton = SyberioExplicitSingletonComponent<BsSceneController>.InstanceExists;
         // The chapter-select button appears only when a save exists and at least one Easy chapter
         // past Chapter00 is unlocked.
-        showChapterButton = (BSPlayerStats.SaveExists() && SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.GetHighestUnlockedChapterForDifficulty(BsDifficulties.Easy) > BsChapters.Chapter00);
+        showChapterButton = (BSPlayerStats.SaveExists() && SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.GetHighestUnlockedChapterForDifficulty(BsDifficulties.Easy) > BsChapters.EP1_CP1);
 
         isAnimating = true;
         StartCoroutine("ShowingScreen");
@@ -391,7 +391,7 @@ public class BsChapterStartScreen : BsEZGUI, BsGUIManager.UIStateModifier
             // Without a main menu in the scene, the menu is told which view to open once it loads,
             // and the scene is loaded behind an instant black.
             BsMainMenu.ViewOnStart = BsMainMenu.View.ChapterSelect;
-            BsGame.Instance.LoadLevel("MainMenu");
+            BsGame.Instance.LoadLevel("MainMenu", true);
         }
         SyberioExplicitSingletonComponent<BsGUIManager>.Instance.HideGUI(this);
         gameObject.SetActiveRecursively(false);

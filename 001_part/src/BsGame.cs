@@ -142,6 +142,14 @@ public class BsGame : SyberioGame
 
 	public Vector2 debugPosition = new Vector2(10f, 10f);
 
+	/// <summary>
+	/// Index into PerfCounter; counter i averages over i seconds, and game time uses the 2-second one.
+	/// </summary>
+	public enum PerfCounterType
+	{
+		ePerf_Game_Time = 2
+	}
+
 	public static BsGame Instance
 	{
 		get
@@ -991,7 +999,7 @@ public class BsGame : SyberioGame
 			cameraController.SnapToPlayer(true);
 		}
 		PlayerController.Instance.PlayIdleAnim();
-		BsFadeInOut fadeScript = BsGame.FadeScript;
+		BsFadeInOut fadeScript = this.FadeScript;
 		// Fades in only if no fade-out is in progress or the fade-out has finished, so a running
 		// fade to black is not cut short.
 		if (fadeScript != null && (!fadeScript.FadingOut || fadeScript.FadedOut))
@@ -1014,7 +1022,7 @@ public class BsGame : SyberioGame
 	private IEnumerator RetryFadeBlackCoroutine()
 	{
 		yield return base.StartCoroutine(SyberioUtils.WaitForRealtimeSeconds(1f));
-		BsFadeInOut fadeScript = BsGame.FadeScript;
+		BsFadeInOut fadeScript = this.FadeScript;
 		if (fadeScript != null)
 		{
 			fadeScript.FadeToBlack(2.5f, true);
@@ -1041,7 +1049,7 @@ public class BsGame : SyberioGame
 
 	public void FadeIn(bool scaleTime = true)
 	{
-		BsFadeInOut fadeScript = BsGame.FadeScript;
+		BsFadeInOut fadeScript = this.FadeScript;
 		if (fadeScript != null)
 		{
 			fadeScript.FadeFromBlack(-1f, scaleTime);
@@ -1057,7 +1065,7 @@ public class BsGame : SyberioGame
 
 	public void FadeOut(float time = -1f)
 	{
-		BsFadeInOut fadeScript = BsGame.FadeScript;
+		BsFadeInOut fadeScript = this.FadeScript;
 		if (fadeScript != null)
 		{
 			fadeScript.FadeToBlack(time, true);
@@ -1066,7 +1074,7 @@ public class BsGame : SyberioGame
 
 	public void InstantBlack()
 	{
-		BsFadeInOut fadeScript = BsGame.FadeScript;
+		BsFadeInOut fadeScript = this.FadeScript;
 		if (fadeScript != null)
 		{
 			fadeScript.InstantBlack();

@@ -12,6 +12,7 @@ public class BsHUDPauseBtn : MonoBehaviour
 		PAUSE,
 		RESUME,
 		BACK,
+		FAST_FORWARD,
 		
 		COUNT
 	}

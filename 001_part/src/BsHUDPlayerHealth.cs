@@ -237,6 +237,8 @@ public class BsHUDPlayerHealth : MonoBehaviour
 		}
 	}
 
+	public void OnHealthChanged() { OnHealthChanged(false); }
+
 	public void OnHealthChanged(bool Instant=false)
 	{
 		if (PlayerController.InstanceExists)

@@ -137,7 +137,7 @@ public class BsHordeCombatController : BsCombatController
         }
     }
     
-    public override void SetActive( bool shouldBeActive, bool forceSet)
+    public override void SetActive( bool shouldBeActive, bool forceSet = false)
     {
         // The camera snaps only after the first wave. The opening wave keeps its own camera move.
         doCameraSnap = CurrentWave > 0;

@@ -1273,7 +1273,7 @@ using P31;
                 {
                     showPrev = ! cms.Handshake.BlockApp;
                     
-                    BsMessageDialog.ButtonCombination combo = cms.Handshake.BlockApp ? BsMessageDialog.ButtonCombination.Quit : BsMessageDialog.ButtonCombination.Ok;
+                    BsMessageDialog.ButtonCombination combo = cms.Handshake.BlockApp ? BsMessageDialog.ButtonCombination.None : BsMessageDialog.ButtonCombination.Ok;
                     BsMessageDialog.Instance.Show( string.Empty, cms.Handshake.HandshakeMessage, combo );
                 }
 

@@ -861,7 +861,7 @@ public class BsMessageDialog : BsEZGUI, BsGUIManager.UIStateModifier
         // PurchaseCurrencyYesDelegate.
         yesDelegate += PurchaseCurrencyYesDelegate;
 
-        if (buyCurrencyReturnLocation.Currency == BsPauseMenu.Currency.GOLD)
+        if (buyCurrencyReturnLocation.Currency == BsIAP.Gold)
         {
             string heading = "#MESSAGE_NOT_ENOUGH_GOLD_HEADING#";
             string body = string.Format(SyberioLocalizationManager.SLocalizeString("#MESSAGE_NOT_ENOUGH_GOLD_BODY#"),

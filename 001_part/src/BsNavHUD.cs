@@ -165,7 +165,7 @@ public class BsNavHUD : BsEZGUI
 		base.Init();
 		
 		// Shows itself on init only when the player starts in Nav control mode.
-		if (PlayerController.InstanceExists && PlayerController.Instance.Mode == PlayerController.ControlMode.Nav)
+		if (PlayerController.InstanceExists && PlayerController.Instance.Mode == PlayerControllerMode.Navigation)
 			SyberioExplicitSingletonComponent<BsGUIManager>.Instance.ShowGUI(this, true, true);
 	}
 

@@ -19,7 +19,7 @@ public class BsPowerupLoadedDice : BsPowerup
 		: base(settings.TimeLimit)
 	{
 		spiritGainMultiplier = settings.SpiritGainMultiplier;
-        InventoryType = goldDice ? InventoryItem.InventoryItemType.Powerup_LoadedDice_Gold : InventoryItem.InventoryItemType.Powerup_LoadedDice;
+        InventoryType = goldDice ? InventoryItem.InventoryItemType.GoldDice : InventoryItem.InventoryItemType.LoadedDice;
 	}
 
 	private float spiritGainMultiplier, storedSpiritGainMultiplier;
@@ -78,7 +78,7 @@ public class BsPowerupMolassesExtract : BsPowerup
 		: base(settings.TimeLimit)
 	{
 		boostFactor = settings.BoostFactor;
-		InventoryType = swiftrootEssence ? InventoryItem.InventoryItemType.Powerup_MolassesExtract_Essence : InventoryItem.InventoryItemType.Powerup_MolassesExtract;
+		InventoryType = swiftrootEssence ? InventoryItem.InventoryItemType.SwiftrootEssence : InventoryItem.InventoryItemType.MolassesExtract;
 	}
 	private float boostFactor;
     [Serializable]
@@ -159,7 +159,7 @@ public class BsPowerupRabbitsFoot : BsPowerup
 	public BsPowerupRabbitsFoot(Settings settings, bool protectiveCharm = false)
 		: base(settings.TimeLimit)
 	{
-		InventoryType = protectiveCharm ? InventoryItem.InventoryItemType.Powerup_RabbitsFoot_Gold : InventoryItem.InventoryItemType.Powerup_RabbitsFoot;
+		InventoryType = protectiveCharm ? InventoryItem.InventoryItemType.ProtectiveCharm : InventoryItem.InventoryItemType.RabbitsFoot;
 	}
 
 	#region Overrides
@@ -202,7 +202,7 @@ public class BsPowerupSnakeOil : BsPowerup
 		: base(settings.TimeLimit)
 	{
 		boostFactor = settings.BoostFactor;
-		InventoryType = viperOil ? InventoryItem.InventoryItemType.Powerup_SnakeOil_Gold : InventoryItem.InventoryItemType.Powerup_SnakeOil;
+		InventoryType = viperOil ? InventoryItem.InventoryItemType.ViperOil : InventoryItem.InventoryItemType.SnakeOil;
 	}
 	
 	private float boostFactor;

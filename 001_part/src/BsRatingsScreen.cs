@@ -277,7 +277,7 @@ public class BsRatingsScreen : BsEZGUI, BsGUIManager.UIStateModifier
         if (SyberioExplicitSingletonComponent<GorillaGraphManager>.InstanceExists 
             && !SyberioExplicitSingletonComponent<GorillaGraphManager>.Instance.IsSignedIn
             && SyberioExplicitSingletonComponent<BSPlayerStats>.InstanceExists
-            && ChapterToShow == BsChapters.Ch1)
+            && ChapterToShow == BsChapters.EP1_CP1)
         {            
             promptGG = true;
         }

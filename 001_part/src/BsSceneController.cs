@@ -296,7 +296,7 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 				playerStats.CurrentChapter = MinimumChapter;
 				Debug.Log( "Enforcing minimum chapter of " + MinimumChapter + " for this scene. Forcing full power off" );
 				playerStats.FullPower = false;
-				if ( playerStats.CurrentChapter > BsChapters.EP1_CH1 )
+				if ( playerStats.CurrentChapter > BsChapters.EP1_CP1 )
 				{
 					playerStats.TechsEnabled = true;
 					playerStats.ArenaUnlocked = true;
@@ -305,7 +305,7 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 				{
 					PlayerController.Instance.ResetMoves();
 				}
-				if ( MinimumChapter >= BsChapters.EP1_CH2 )
+				if ( MinimumChapter >= BsChapters.EP1_CP2 )
 				{
 					playerStats.TutorialState.BarrierTutorialCompleted = true;
 				}
@@ -658,11 +658,11 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 			if ( LoadedPreviousSettings && serializableSceneSettings.BarrierStateSettings.ContainsKey( pair.Key ) )
 			{
 				barrierController.serializableBarrierSettings = serializableSceneSettings.BarrierStateSettings[ pair.Key ];
-				barrierController.BarrierState = barrierController.serializableBarrierSettings.isActive ? DemonBarrierController.BarrierStates.BarrierObject : DemonBarrierController.BarrierStates.BarrierClear;
+				barrierController.BarrierState = barrierController.serializableBarrierSettings.isActive ? DemonBarrierController.BarrierStates.Active : DemonBarrierController.BarrierStates.Disabled;
 			}
 			else
 			{
-				barrierController.BarrierState = barrierController.serializableBarrierSettings.isActive ? DemonBarrierController.BarrierStates.BarrierObject : DemonBarrierController.BarrierStates.BarrierClear;
+				barrierController.BarrierState = barrierController.serializableBarrierSettings.isActive ? DemonBarrierController.BarrierStates.Active : DemonBarrierController.BarrierStates.Disabled;
 				serializableSceneSettings.BarrierStateSettings[ pair.Key ] = barrierController.serializableBarrierSettings;
 			}
 			// Cleared barriers are deactivated entirely, after their state has been set.
@@ -1023,7 +1023,7 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 	}
 
 	//---------------------------------------------------------
-	public void SetPaused( bool isPaused, bool togglePlayerInput, bool LerpTimescale = false )
+	public void SetPaused( bool isPaused, bool togglePlayerInput = false, bool LerpTimescale = false )
 	{
 		if( isPaused )
 		{
@@ -1313,7 +1313,7 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 	}
 	
 	//---------------------------------------------------------
-	public void ResetTimescale( float newTimeScale )
+	public void ResetTimescale( float newTimeScale = 1f )
 	{
 		Time.timeScale = newTimeScale;
 		// This keeps an active lerp coroutine from moving the scale away from the new value.
@@ -1408,7 +1408,7 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 		private string savePath				= null;
 		private string backupSavePath		= null;
 		private System.Version version		= null;
-		private SyberioUtils.IOSettings ioSettings = null;
+		private SyberioUtils.IOSettings ioSettings;
 		private byte[] keyBytes				= null;
 		private bool isCheckpoint			= false;
 

@@ -308,7 +308,7 @@ public abstract class BsSceneStateController : MonoBehaviour, BsGUIManager.UISta
 	/// <param name='forceSet'>
 	/// When set, the music is left untouched
 	/// </param>
-	public virtual void SetActive(bool active, bool forceSet) {
+	public virtual void SetActive(bool active, bool forceSet = false) {
 		// The GameObject flag is switched first so that anything enabled later in this method runs
 		// on an active object.
 		this.gameObject.active = active;

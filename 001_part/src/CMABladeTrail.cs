@@ -11,7 +11,7 @@ public class CMABladeTrail : CombatMoveAction {
 	int index;
 	int minSubdivisions;
 	
-	public CMABladeTrail(int frameDuration, float trailLength, int minimumSubdivisions, int trailIndex) {
+	public CMABladeTrail(int frameDuration, float trailLength, int minimumSubdivisions = 1, int trailIndex = 0) {
 		duration = frameDuration;
 		length = trailLength;
 		index = trailIndex;

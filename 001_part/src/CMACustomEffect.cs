@@ -23,6 +23,9 @@ public class CMACustomEffect : CombatMoveAction {
 		effects = effectBankToUse;
 	}
 
+	public CMACustomEffect(string objectName, Transform transformToPositionRelativeTo) : this(objectName, transformToPositionRelativeTo, Vector3.zero, Quaternion.identity) {
+	}
+
 	override public float Start (ActorController ctrl) {
 		var effectBank = effects;
 		if (effectBank) {

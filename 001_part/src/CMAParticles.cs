@@ -22,6 +22,9 @@ public class CMAParticles : CombatMoveAction {
 		effectBank = effectBankToUse;
 	}
 
+	public CMAParticles(string objectName, Transform transformToAttachTo) : this(objectName, transformToAttachTo, Vector3.zero, Quaternion.identity) {
+	}
+
 	public override float Start (ActorController ctrl) {
 		
 		if (effectBank) {

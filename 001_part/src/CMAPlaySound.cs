@@ -6,7 +6,7 @@ public class CMAPlaySound : CombatMoveAction {
 	protected bool stopSoundAfterMove;
 	protected bool dontPlayInCutscenes;
 	
-	public CMAPlaySound(string soundName, bool stopSoundAfterMove, bool dontPlayInCutscenes = true) {  
+	public CMAPlaySound(string soundName, bool stopSoundAfterMove = false, bool dontPlayInCutscenes = true) {  
 		this.sound = soundName;     
 		this.stopSoundAfterMove = stopSoundAfterMove;
 		this.dontPlayInCutscenes = dontPlayInCutscenes;

@@ -190,7 +190,7 @@ public class CMAQTETransition : CombatMoveAction
         // default state forced.
         foreach (EnemyController enmy in hiddenEnemies)
         {
-            enmy.SetActive( true );
+            enmy.SetActive( true, true );
             enmy.CurrentAI.enabled = false;
             enmy.ScheduleSwitchOnAI( 1.5f );
             if( enmy.actions.curMove != null )

@@ -23,7 +23,7 @@ public class CMARotate : CombatMoveAction {
 		frameDur = -1;
 	}
 	
-	public CMARotate(float rotateOffset, int duration, RotateReference rotateReference) {
+	public CMARotate(float rotateOffset, int duration = 0, RotateReference rotateReference = RotateReference.TARGET) {
 		rotOffset = rotateOffset;
 		rotRef = rotateReference;
 		

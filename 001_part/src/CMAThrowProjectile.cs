@@ -8,7 +8,7 @@ public class CMAThrowProjectile : CombatMoveAction
     private bool HighThrowArc;
     private float yOffset;
 
-    public CMAThrowProjectile( float ThrowForce, bool HighThrowArc, float yOffset)
+    public CMAThrowProjectile( float ThrowForce, bool HighThrowArc = true, float yOffset = 0f)
 	{
 		this.ThrowForce = ThrowForce;
         this.HighThrowArc = HighThrowArc;

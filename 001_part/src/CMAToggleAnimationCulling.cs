@@ -6,7 +6,7 @@ public class CMAToggleAnimationCulling : CombatMoveAction
 	private bool	resetAfter;		// Resets to opposite of specified value when move ends
 	private bool	enable;			// Culling should be enabled or not
 
-	public CMAToggleAnimationCulling(bool enable, bool resetAtMoveEnd)
+	public CMAToggleAnimationCulling(bool enable, bool resetAtMoveEnd = false)
 	{
 		this.enable		= enable;
 		this.resetAfter	= resetAtMoveEnd;

@@ -293,9 +293,9 @@ public class CameraController : CombatCamera
 				bool inGallery = cont == null;
 				float currScale = FocalScale;
 				bool blur = false;
-				if (SyberioGUIManager.InstanceExists)
+				if (BsGUIManager.InstanceExists)
 				{
-					if(SyberioGUIManager.Instance.CurrentGUI is BsTutorialFullscreenOverlay)
+					if(BsGUIManager.Instance.CurrentGUI is BsTutorialFullscreenOverlay)
 					{
 						SyberioDebug.LogWarning("In Tuts");
 						blur = true;

@@ -435,11 +435,11 @@ public class CombatCameraFollowTarget : ICameraState
 				}
 			}
 
-			RaycastHit hit;
-			if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(camPos, fromStart, out hit, fromStart.magnitude, (int)SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
+			RaycastHit collideHit;
+			if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(camPos, fromStart, out collideHit, fromStart.magnitude, (int)SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
 			{
 				// Stops 0.2 units short of the surface so the near plane stays in front of it.
-				camDist = Mathf.Min(hit.distance - 0.2f, camDist);
+				camDist = Mathf.Min(collideHit.distance - 0.2f, camDist);
 
 				pos = camPos + fromStart.normalized * camDist;
 
@@ -494,7 +494,7 @@ public class CombatCameraFollowTarget : ICameraState
 	/// With slowSmooth the next updates blend from the current camera using the slow smoothing
 	/// factors for one second instead of snapping to the targets.
 	/// </summary>
-	public void ResetSmoothing(bool slowSmooth)
+	public void ResetSmoothing(bool slowSmooth = false)
 	{
 		var camTrans = camera.transform;
 

@@ -1408,7 +1408,7 @@ public class CombatCameraState : ICameraState
 			//If negative, must discard
 			bool mustDiscard = currentPosition.Rank < 0f;
 
-			bool lowCPU = SyberioExplicitSingletonComponent<PlatformQualitySettings>.InstanceExists ? SyberioExplicitSingletonComponent<PlatformQualitySettings>.Instance.CPU <= PlatformQualitySettings.PlatformProfile.LOW : false;
+			bool lowCPU = SyberioExplicitSingletonComponent<PlatformQualitySettings>.InstanceExists ? SyberioExplicitSingletonComponent<PlatformQualitySettings>.Instance.CPU <= PlatformQualitySettings.CPUPower.Low : false;
 			
 			//Hack all the new potentials
 			for (int i = potentialPositions.Count-1; i >= 0; i--)

@@ -76,7 +76,7 @@ public class CMAForceEntryIsCombo : CombatMoveAction
 
 public class CMASlowMo : CombatMoveAction
 {
-	public CMASlowMo(float timestep, float duration, float rateIn, float rateOut)
+	public CMASlowMo(float timestep = 1.0f, float duration = 0f, float rateIn = 0f, float rateOut = 0f)
 	{
 		step = timestep;
 		dur = duration;
@@ -105,7 +105,7 @@ public class CMADeathEffect : CombatMoveAction
     float shadowFadeSpeed = 10f;
     bool QteEffect;
 
-    public CMADeathEffect(bool QteEffect)
+    public CMADeathEffect(bool QteEffect = false)
     {
         this.QteEffect = QteEffect;
     }
@@ -151,7 +151,7 @@ public class CMAToggleEnemyRelease : CombatMoveAction
 {
     bool canRelease = true;
 
-	public CMAToggleEnemyRelease(bool canRelease)
+	public CMAToggleEnemyRelease(bool canRelease = true)
 	{
         this.canRelease = canRelease;
 	}
@@ -447,7 +447,7 @@ public class CMAClearHitstun : CombatMoveAction
 
 public class CMASetAttackCancel : CombatMoveAction
 {
-	public CMASetAttackCancel(bool cancelValue)
+	public CMASetAttackCancel(bool cancelValue = true)
 	{
 		cancel = cancelValue;
 	}
@@ -515,7 +515,7 @@ public class CMASetDodgeCancel : CombatMoveAction
 
 public class CMASetDamageCancel : CombatMoveAction
 {
-	public CMASetDamageCancel(bool cancelValue)
+	public CMASetDamageCancel(bool cancelValue = true)
 	{
 		cancel = cancelValue;
 	}

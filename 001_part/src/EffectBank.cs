@@ -283,6 +283,11 @@ public class EffectBank : SyberioExplicitSingletonComponent<EffectBank>
         return result;
     }
 
+    public bool EmitParticles(string effectName, Transform parent)
+    {
+        return EmitParticles(effectName, parent, Vector3.zero, Quaternion.identity);
+    }
+
     /// <summary>
     /// Checks whether the bank has this particle effect, and if so, plays it at a specific position and
     /// orientation, removing itself from its parent (if any).
@@ -354,6 +359,11 @@ public class EffectBank : SyberioExplicitSingletonComponent<EffectBank>
             }
         }
         return result;
+    }
+
+    public bool StartEmitParticles(string effectName, Transform parent)
+    {
+        return StartEmitParticles(effectName, parent, Vector3.zero, Quaternion.identity);
     }
 
     /// <summary>
@@ -589,6 +599,11 @@ public class EffectBank : SyberioExplicitSingletonComponent<EffectBank>
             }
         }
         return result;
+    }
+
+    public bool EmitCustom(string effectName, Transform parent)
+    {
+        return EmitCustom(effectName, parent, Vector3.zero, Quaternion.identity);
     }
 
     /// <summary>

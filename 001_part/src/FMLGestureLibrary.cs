@@ -45,7 +45,7 @@ public class GestureSampleInfo
     public float X = 0;
     public float Y = 0;
 	
-	public static explicit operator GestureSampleInfo(Vector2 vec2){
+	public static implicit operator GestureSampleInfo(Vector2 vec2){
 		return new GestureSampleInfo(){X = vec2.x, Y = vec2.y};
 	}
 	

@@ -212,10 +212,10 @@ public class HordeModeRewardManager : MonoBehaviour {
             // Without a BSPlayerStats instance, gold and shards are skipped, but the score is
             // still returned.
             if(SyberioExplicitSingletonComponent<BSPlayerStats>.InstanceExists) {
-                SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.AddGold(GoldReward);
+                SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.AddGold(GoldReward, true);
                 // Shards are added one at a time, so FragmentReward controls how many
                 // AddSpiritFragment calls are made.
-                for(int i = 0; i < FragmentReward; i++) SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.AddSpiritFragment();
+                for(int i = 0; i < FragmentReward; i++) SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.AddSpiritFragment(false);
             }
             return ScoreReward;
         }
@@ -304,7 +304,7 @@ public class HordeModeRewardManager : MonoBehaviour {
         public override int Award() { 
             // The item purchase is separate from base.Award. Base.Award still adds gold and shards
             // as well as returning the score.
-            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuyItem(Item);
+            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuyItem(Item, true);
             return base.Award();
         }
 
@@ -321,7 +321,7 @@ public class HordeModeRewardManager : MonoBehaviour {
             // Only unlocked items bought with gold are eligible. Each one is weighted by its gold
             // cost, so more expensive items are picked more often.
             foreach (StoreItemInfoInv item in BsStoreItemManager.InventoryItems) { //Let's just try to find an inventory item able to be purchased
-                if (item.Unlocked && item.CostCurrency == StoreItemCostCurrency.Gold) {
+                if (item.Unlocked && item.CostCurrency == BsIAP.Gold) {
                     itemSelection.Add(item);
                     itemWeight += item.Cost;
                 }
@@ -364,8 +364,8 @@ public class HordeModeRewardManager : MonoBehaviour {
         public override int Award() { 
             // The item is bought twice here, and a third purchase happens inside base.Award
             // through HMRFreeItem.Award.
-            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuyItem(Item);
-            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuyItem(Item);
+            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuyItem(Item, true);
+            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuyItem(Item, true);
             return base.Award();
         }
     }
@@ -389,7 +389,7 @@ public class HordeModeRewardManager : MonoBehaviour {
         /// </summary>
         /// <returns></returns>
         public override int Award() {
-            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuySingleTechnique(Tech);
+            SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.BuySingleTechnique(Tech, true);
             return base.Award();
         }
 
@@ -406,7 +406,7 @@ public class HordeModeRewardManager : MonoBehaviour {
             // Tech is chosen the same way as items in HMRFreeItem: among unlocked, gold-priced
             // tech, with each weighted by its cost.
             foreach (StoreItemInfoTech upgrade in BsStoreItemManager.TechItems) { //Let's just try to find a tech upgrade able to be purchased
-                if (upgrade.Unlocked && upgrade.CostCurrency == StoreItemCostCurrency.Gold) {
+                if (upgrade.Unlocked && upgrade.CostCurrency == BsIAP.Gold) {
                     upgradeSelection.Add(upgrade);
                     upgradeWeight += upgrade.Cost;
                 }
@@ -460,7 +460,7 @@ public class HordeModeRewardManager : MonoBehaviour {
         public override int Award() {
             // The unlock happens first. Base.Award then still adds any shards and returns the
             // score.
-            Item.Unlock();
+            Item.Unlock(true);
             return base.Award();
         }
 
@@ -480,13 +480,13 @@ public class HordeModeRewardManager : MonoBehaviour {
                 foreach (StoreItemInfoInv item in BsStoreItemManager.InventoryItems) {
                     // An item qualifies only if its unlock cost is strictly below the wave gold
                     // plus ExtraUnlockGold. With 1950 + 400, a cost of exactly 2350 is excluded.
-                    if (!item.Unlocked && item.UnlockCostCurrency == StoreItemCostCurrency.Gold && item.UnlockCost < base.RawGoldValue + mySettings.ExtraUnlockGold) itemsToUnlock.Add(item);
+                    if (!item.Unlocked && item.UnlockCostCurrency == BsIAP.Gold && item.UnlockCost < base.RawGoldValue + mySettings.ExtraUnlockGold) itemsToUnlock.Add(item);
                 }
                 foreach (StoreItemInfoUpgrade item in BsStoreItemManager.UpgradeItems) {
-                    if (!item.Unlocked && item.UnlockCostCurrency == StoreItemCostCurrency.Gold && item.UnlockCost < base.RawGoldValue + mySettings.ExtraUnlockGold) itemsToUnlock.Add(item);
+                    if (!item.Unlocked && item.UnlockCostCurrency == BsIAP.Gold && item.UnlockCost < base.RawGoldValue + mySettings.ExtraUnlockGold) itemsToUnlock.Add(item);
                 }
                 foreach (StoreItemInfoTech item in BsStoreItemManager.TechItems) {
-                    if (!item.Unlocked && item.UnlockCostCurrency == StoreItemCostCurrency.Gold && item.UnlockCost < base.RawGoldValue + mySettings.ExtraUnlockGold) itemsToUnlock.Add(item);
+                    if (!item.Unlocked && item.UnlockCostCurrency == BsIAP.Gold && item.UnlockCost < base.RawGoldValue + mySettings.ExtraUnlockGold) itemsToUnlock.Add(item);
                 }
 
                 // All affordable locked items have equal chance, whichever list they come from.

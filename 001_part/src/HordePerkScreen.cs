@@ -423,13 +423,13 @@ public class HordePerkScreen : BsGUI, BsGUIManager.UIStateModifier
 			{
 				if (instance.CurrentPerkSelection != null && instance.CurrentPerkSelection.Count > i)
 				{
-					hordeScreenInfoHolder.DisplayPerk(instance.CurrentPerkSelection[i]);
+					hordeScreenInfoHolder.DisplayPerk(instance.CurrentPerkSelection[i], false);
 					hordeScreenInfoHolder.OnClick = OnPerkSelect;
 				}
 				else
 				{
 					hordeScreenInfoHolder.OnClick = null;
-					((ControlBase)hordeScreenInfoHolder).gameObject.SetActiveRecursively(state: false);
+					hordeScreenInfoHolder.gameObject.SetActiveRecursively(state: false);
 				}
 			}
 		}
@@ -456,7 +456,7 @@ public class HordePerkScreen : BsGUI, BsGUIManager.UIStateModifier
 				HordeScreenInfoHolder hordeScreenInfoHolder2 = (HordeScreenInfoHolder)UnityEngine.Object.Instantiate(AttachedPerkPrefab);
 				if (hordeScreenInfoHolder2 != null)
 				{
-					hordeScreenInfoHolder2.DisplayPerk(hordeModePerk, display: true);
+					hordeScreenInfoHolder2.DisplayPerk(hordeModePerk, true);
 					AttachedPerks.Add(hordeScreenInfoHolder2);
 				}
 			}
@@ -575,7 +575,7 @@ public class HordePerkScreen : BsGUI, BsGUIManager.UIStateModifier
 				HordeScreenInfoHolder hordeScreenInfoHolder = (HordeScreenInfoHolder)UnityEngine.Object.Instantiate(AttachedPerkPrefab);
 				if (hordeScreenInfoHolder != null)
 				{
-					hordeScreenInfoHolder.DisplayPerk(hordeModePerk, display: true);
+					hordeScreenInfoHolder.DisplayPerk(hordeModePerk, true);
 					AttachedPerks.Add(hordeScreenInfoHolder);
 				}
 			}
@@ -668,10 +668,10 @@ public class HordePerkScreen : BsGUI, BsGUIManager.UIStateModifier
 	{
 		if (SelectedPerk != null)
 		{
-			SelectedPerk.SetSelected(isSelected: false);
+			SelectedPerk.SetSelected(false, false);
 		}
 		SelectedPerk = Perk;
-		Perk.SetSelected(isSelected: true);
+		Perk.SetSelected(true, false);
 		SoundBank.Play(Perk.Perk.SoundName);
 		// Once a perk is picked, the next-reward panel is un-greyed; it starts greyed in
 		// PerkSelection.
@@ -761,7 +761,7 @@ public class HordePerkScreen : BsGUI, BsGUIManager.UIStateModifier
 	private void OnConfirmQuitBtnClick()
 	{
 		BSAnalyticsAgent.Instance.LogPlayerQuit();
-		BsGame.Instance.LoadLevel("MainMenu", fromQuest: true);
+		BsGame.Instance.LoadLevel("MainMenu", true);
 	}
 
 	private void AfterHideTransition()

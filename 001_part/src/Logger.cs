@@ -2,6 +2,7 @@ using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 // Extended log types may move somewhere else later, but let's start here =p
 public enum ExtendedLogType {
@@ -233,7 +234,7 @@ public class Logger : SyberioExplicitSingletonComponent<Logger> {
 	
 	[Conditional ("LOGGING_ACTIVATED")]
 	public void OnDisable() {
-		Debug.Log("Logger stopped");
+		UnityEngine.Debug.Log("Logger stopped");
 	}
 	
 	[Conditional ("LOGGING_ACTIVATED")]

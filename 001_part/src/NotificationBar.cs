@@ -129,7 +129,7 @@ public class NotificationBar : SyberioExplicitSingletonComponent<NotificationBar
 		return item.messageId;
 	}
 	
-	public int DisplayMessage(string message, string imageName)
+	public int DisplayMessage(string message, string imageName = null)
 	{
 		return DisplayMessage(message, imageName, defaultDisplayTime);
 	}

@@ -145,7 +145,7 @@ public partial class PlayerController : ActorController, IFollowCameraHost
 		}
 	}
 
-	public override float TakeDamage(GameObject source, float dmg, int dmgLevel, float stunTime, string damageEffect, string blockEffect, float staggerDistance, DamageType damageType, bool isBlockable)
+	public override float TakeDamage(GameObject source, float dmg, int dmgLevel, float stunTime, string damageEffect, string blockEffect, float staggerDistance, DamageType damageType, bool isBlockable = false)
 	{
 		BsFadeInOut fader;
 		Camera gameCamera = SyberioExplicitSingletonComponent<BsSceneController>.Instance.CurrentCamera;

@@ -65,7 +65,7 @@ public partial class PlayerController : ActorController, IFollowCameraHost
 		base.SetLookAngle(lookAngle);
 	}
 
-	public virtual void SubmitAttack(TargetableObject obj, PlayerController.ComboEntry entry, int swipeIndex)
+	public virtual void SubmitAttack(TargetableObject obj, PlayerController.ComboEntry entry, int swipeIndex = -1)
 	{
 		if (entry == null)
 		{

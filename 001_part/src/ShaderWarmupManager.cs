@@ -231,7 +231,7 @@ public class ShaderWarmupManager : SyberioExplicitSingletonComponent<ShaderWarmu
 	
 	private static Mesh triMesh = null;
 
-	public float WarmupMaterial(Material mat, int pass)
+	public float WarmupMaterial(Material mat, int pass = 0)
 	{
 		float start = Time.realtimeSinceStartup;
 		// Binds the pass so the draw compiles the variant for the current keywords.

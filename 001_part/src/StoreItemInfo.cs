@@ -207,7 +207,7 @@ public class StoreItemInfoInv : StoreItemInfoCountable
 		if (!SyberioExplicitSingletonComponent<BSPlayerStats>.InstanceExists)
 			return false;
 
-		return SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockItem( Type, free, haveChallengeCompleted: false, shouldShowChallengeAlert: true );
+		return SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockItem( Type, free, fromChallenge: false );
 	}
 
 	public override void OnChallengeComplete()
@@ -221,7 +221,7 @@ public class StoreItemInfoInv : StoreItemInfoCountable
 			BSAnalyticsAgent.Instance.LogEvent( "Unlock " + Name, "Unlock", "Item", "Challenge" );
 		}
 		
-		SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockItem( Type, free: true, haveChallengeCompleted: true, shouldShowChallengeAlert: true );
+		SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockItem( Type, free: true, fromChallenge: true );
 
         if ( BsMessageDialog.InstanceExists )
         {
@@ -375,7 +375,7 @@ public class StoreItemInfoUpgrade : StoreItemInfo
 		if ( ! SyberioExplicitSingletonComponent<BSPlayerStats>.InstanceExists )
 			return false;
 
-		return SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockUpgrade( Type, free, haveChallengeCompleted: false );
+		return SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockUpgrade( Type, free, fromChallenge: false );
 	}
 
 	public override void OnChallengeComplete()
@@ -389,7 +389,7 @@ public class StoreItemInfoUpgrade : StoreItemInfo
 			BSAnalyticsAgent.Instance.LogEvent( "Unlock " + Name + " " + DisplayableNextLevel, "Unlock", "Upgrade", "Challenge" );
 		}
 
-		SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockUpgrade( Type, free: true, haveChallengeCompleted: true );
+		SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.UnlockUpgrade( Type, free: true, fromChallenge: true );
 
         if ( BsMessageDialog.InstanceExists )
         {

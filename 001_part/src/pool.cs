@@ -51,7 +51,7 @@ public class Pool<T>
 		}
 	}
 
-	public T Get(bool growIfEmpty)
+	public T Get(bool growIfEmpty = false)
 	{
 		if (available.Count == 0)
 		{

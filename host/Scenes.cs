@@ -1,0 +1,67 @@
+// The start's scene builders: what each scene of the game holds for its jobs.
+using System;
+using UnityEngine;
+
+namespace Host
+{
+	public static class Scenes
+	{
+		public static void Register()
+		{
+			Persistent.Register();
+			Engine.RegisterScene("MainMenu", BuildMainMenu);
+		}
+
+		// The main menu: BsMainMenu with its groups and buttons.
+		public static void BuildMainMenu()
+		{
+			GameObject root = Build.Object("MainMenu");
+			Camera cam = Build.Child<Camera>("Main Camera", root.transform);
+			cam.gameObject.tag = "MainCamera";
+			root.AddComponent<UIPanel>();
+			BsMainMenu menu = root.AddComponent<BsMainMenu>();
+			menu.startGroup = Build.Object("StartGroup", root.transform);
+			menu.selectModeGroup = Build.Object("SelectModeGroup", root.transform);
+			menu.selectStoryGroup = Build.Object("SelectStoryGroup", root.transform);
+			menu.selectDifficultyGroup = Build.Object("SelectDifficultyGroup", root.transform);
+			menu.selectChapterGroup = Build.Object("SelectChapterGroup", root.transform);
+			menu.selectChapterBtnGroup = Build.Object("SelectChapterBtnGroup", menu.selectChapterGroup.transform);
+			menu.playButton = Button("PlayButton", menu.startGroup.transform);
+			menu.storyButton = Button("StoryButton", menu.selectModeGroup.transform);
+			menu.arenaButton = Button("ArenaButton", menu.selectModeGroup.transform);
+			menu.quitButton = Button("QuitButton", menu.startGroup.transform);
+			menu.startWithChaptersButton = Button("NewGameButton", menu.selectStoryGroup.transform);
+			menu.continueWithChaptersButton = Button("ContinueButton", menu.selectStoryGroup.transform);
+			menu.chapterSelectButton = Button("ChapterSelectButton", menu.selectStoryGroup.transform);
+			menu.backButtons = new UIButton3D[]
+			{
+				Button("BackButton", menu.selectModeGroup.transform),
+				Button("BackButton", menu.selectStoryGroup.transform),
+				Button("BackButton", menu.selectDifficultyGroup.transform),
+				Button("BackButton", menu.selectChapterGroup.transform),
+			};
+			menu.difficultyButtons = new UIButton3D[(int)BsDifficulties.Count];
+			for (int i = 0; i < menu.difficultyButtons.Length; i++)
+			{
+				menu.difficultyButtons[i] = Button("Difficulty" + i, menu.selectDifficultyGroup.transform);
+			}
+			menu.chapterButtons = new UIButton3D[(int)BsChapters.Count];
+			menu.lockedOverlays = new GameObject[(int)BsChapters.Count];
+			for (int i = 0; i < menu.chapterButtons.Length; i++)
+			{
+				menu.chapterButtons[i] = Button("Chapter" + (i + 1), menu.selectChapterBtnGroup.transform);
+				menu.lockedOverlays[i] = Build.Object("Locked" + (i + 1), menu.chapterButtons[i].transform);
+			}
+			Build.Fill(menu, 1);
+		}
+
+		public static UIButton3D Button(string name, Transform parent)
+		{
+			UIButton3D button = Build.Child<UIButton3D>(name, parent);
+			button.gameObject.AddComponent<BoxCollider>();
+			SpriteText label = Build.Child<SpriteText>("Label", button.transform);
+			label.Text = name;
+			return button;
+		}
+	}
+}
