@@ -46,9 +46,11 @@ namespace Host
 			Scenes.Register();
 		}
 
-		// The boot scene: the persistent prefabs and the loader that opens the main menu.
+		// The boot scene: the scene loader, the persistent prefabs and the loader that opens the
+		// main menu.
 		private static void BuildBootScene()
 		{
+			Build.Object("SceneLoader").AddComponent<SyberioSceneLoader>();
 			GameObject factory = Build.Object("PersistentPrefabFactory");
 			factory.AddComponent<SyberioPersistentPrefabFactory>().PrefabPathsToInstantiate = new string[] { PersistentPrefab };
 			Build.Object("MainMenuLoader").AddComponent<BsMainMenuLoader>();

@@ -10,17 +10,24 @@ namespace Host
 {
 	public static class Controls
 	{
-		// The first active control (an EZGUI object) on an object of that name.
+		// A control the player can touch now (shown, in a panel that is in), by its object's name
+		// or the text on it; "Parent/Name" takes one under an object of that name.
 		public static IUIObject Find(string name)
 		{
-			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
+			int slash = name.LastIndexOf('/');
+			if (slash < 0)
 			{
-				if (go.name == name && go.activeInHierarchy)
+				return UIManager.HostFindControl(name);
+			}
+			string parent = name.Substring(0, slash);
+			string leaf = name.Substring(slash + 1);
+			foreach (IUIObject control in UIManager.HostListControls())
+			{
+				if (control.gameObject.name == leaf)
 				{
-					foreach (Component c in go.GetComponents<Component>())
+					for (Transform t = control.gameObject.transform.parent; t != null; t = t.parent)
 					{
-						IUIObject control = c as IUIObject;
-						if (control != null)
+						if (t.name == parent)
 						{
 							return control;
 						}
@@ -83,13 +90,14 @@ namespace Host
 			{
 				return "";
 			}
+			// Unity serializes an array or list only of elements it can serialize; others stay null.
 			if (ft.IsArray)
 			{
-				return Array.CreateInstance(ft.GetElementType(), 0);
+				return SerializableElement(ft.GetElementType()) ? Array.CreateInstance(ft.GetElementType(), 0) : null;
 			}
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
 			{
-				return Activator.CreateInstance(ft);
+				return SerializableElement(ft.GetGenericArguments()[0]) ? Activator.CreateInstance(ft) : null;
 			}
 			if (ft == typeof(GameObject))
 			{
@@ -120,6 +128,12 @@ namespace Host
 				return Activator.CreateInstance(ft);
 			}
 			return null;
+		}
+
+		private static bool SerializableElement(Type t)
+		{
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t)
+				|| t.Assembly == typeof(UnityEngine.Object).Assembly || t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		private static bool IsSingleton(Type t)

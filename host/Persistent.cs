@@ -9,45 +9,58 @@ namespace Host
 {
 	public static class Persistent
 	{
-		// GUI prefabs: resource name and the GUI component on its root.
-		public static readonly KeyValuePair<string, Type>[] GUIs = new KeyValuePair<string, Type>[]
+		// GUI prefabs the GUI manager instantiates, in order: resource path and builder. Each
+		// area of the start adds its own with AddGUI.
+		public static readonly List<string> GUIPaths = new List<string>();
+
+		public static void AddGUI(string path, Func<GameObject> build)
 		{
-			new KeyValuePair<string, Type>("GUI/BsMessageDialog", typeof(BsMessageDialog)),
-			new KeyValuePair<string, Type>("GUI/BsHowToPlay", typeof(BsHowToPlay)),
-			new KeyValuePair<string, Type>("GUI/BsChapterStartScreen", typeof(BsChapterStartScreen)),
-		};
+			// A later registration of the same path replaces its builder and keeps its place.
+			if (!GUIPaths.Contains(path))
+			{
+				GUIPaths.Add(path);
+			}
+			Engine.RegisterPrefab(path, build);
+		}
+
+		// A GUI whose root holds a panel and the GUI component, its unset fields filled.
+		public static void AddGUI(Type type)
+		{
+			AddGUI("GUI/" + type.Name, () => BuildGUI(type));
+		}
 
 		public static void Register()
 		{
-			foreach (KeyValuePair<string, Type> gui in GUIs)
-			{
-				Type type = gui.Value;
-				Engine.RegisterPrefab(gui.Key, () => BuildGUI(type));
-			}
+			Menus.Register();
 		}
 
 		public static GameObject BuildPrefab()
 		{
 			GameObject root = Host.Build.Object("PersistentGame");
-			// Order matters as it does in the prefab: the scene loader and the content client
-			// exist before the game's Awake looks for them.
+			// Order matters as it does in the prefab: the content client exists before the game's
+			// Awake looks for it (the scene loader is in the boot scene).
 			Add<PlatformQualitySettings>(root);
-			Add<SyberioSceneLoader>(root);
 			SyberioCMSClient cms = Add<SyberioCMSClient>(root);
-			cms.ServerAddress = Boot.CmsServerAddress;
+			Cms.Configure(cms);
 			Add<SyberioLocalizationManager>(root);
 			Add<SyberioAudioManager>(root);
-			Add<BSPlayerStats>(root);
-			Add<BsGame>(root);
+			Presentation.SetPrefabDefaults(Add<BSPlayerStats>(root));
+			Settings.ConfigureGame(Add<BsGame>(root));
+			Combat.ConfigureGame(root.GetComponentInChildren<BsGame>());
 			BsGUIManager gui = Add<BsGUIManager>(root);
 			gui.CreateMenus = true;
 			gui.UICameraPrefabPath = Boot.UICameraPrefab;
-			gui.GUIResourcesToInstantiate = Array.ConvertAll(GUIs, g => g.Key);
-			Add<SoundBank>(root);
-			Add<MusicBank>(root);
+			gui.GUIResourcesToInstantiate = GUIPaths.ToArray();
+			Audio.FillSoundBank(Add<SoundBank>(root));
+			Audio.FillMusicBank(Add<MusicBank>(root));
 			Add<NotificationBar>(root);
 			Add<BsLoadingScreen>(root);
 			Add<BsSystemMessage>(root);
+			Add<PlayerStartPositionManager>(root);
+			Add<BSGestureHandler>(root).DistanceFromCamera = 1f;
+			Add<SyberioEventPump>(root);
+			GuiStore.AddManagers(root);
+			Settings.AddToPersistent(root);
 			return root;
 		}
 
@@ -68,6 +81,7 @@ namespace Host
 			cam.nearClipPlane = -10f;
 			cam.farClipPlane = 10f;
 			go.AddComponent<BsFadeInOut>();
+			GuiStore.AddFadePlane(go);
 			return go;
 		}
 

@@ -28,8 +28,9 @@ namespace Host
 				case "--data": data = next; i++; break;
 				case "--frames": frames = int.Parse(next); i++; break;
 				case "--seed": seed = int.Parse(next); i++; break;
+				case "--cms": Boot.CmsServerAddress = next; i++; break;
 				default:
-					Console.Error.WriteLine("usage: Host [--scene NAME] [--script FILE] [--data PERSISTENT_DATA_DIR] [--frames N] [--seed N]");
+					Console.Error.WriteLine("usage: Host [--scene NAME] [--script FILE] [--data PERSISTENT_DATA_DIR] [--frames N] [--seed N] [--cms SERVER_ADDRESS]");
 					return 2;
 				}
 			}

@@ -9,7 +9,22 @@ namespace Host
 		public static void Register()
 		{
 			Persistent.Register();
+			Audio.Register();
 			Engine.RegisterScene("MainMenu", BuildMainMenu);
+			// Each area of the start registers its own scenes, prefabs and GUIs here.
+			Chapter.Register();
+			Enemies.Register();
+			Combat.Register();
+			Horde.Register();
+			Gallery.Register();
+			DeathClock.Register();
+			Hud.Register();
+			Presentation.Register();
+			DevTools.Register();
+			GuiStore.Register();
+			Settings.Register();
+			Tech.Register();
+
 		}
 
 		// The main menu: BsMainMenu with its groups and buttons.
@@ -26,7 +41,8 @@ namespace Host
 			menu.selectDifficultyGroup = Build.Object("SelectDifficultyGroup", root.transform);
 			menu.selectChapterGroup = Build.Object("SelectChapterGroup", root.transform);
 			menu.selectChapterBtnGroup = Build.Object("SelectChapterBtnGroup", menu.selectChapterGroup.transform);
-			menu.playButton = Button("PlayButton", menu.startGroup.transform);
+			// The title shows the play button alone; the start group goes with the first view.
+			menu.playButton = Button("PlayButton", root.transform);
 			menu.storyButton = Button("StoryButton", menu.selectModeGroup.transform);
 			menu.arenaButton = Button("ArenaButton", menu.selectModeGroup.transform);
 			menu.quitButton = Button("QuitButton", menu.startGroup.transform);

@@ -131,9 +131,13 @@ namespace Host
 				output.WriteLine("> no visible control named " + name);
 				return false;
 			}
-			UIManager.HostTap(control);
+			bool sent = UIManager.HostTap(control);
+			if (!sent)
+			{
+				output.WriteLine("> " + name + " takes no input now");
+			}
 			Engine.Frame(Program.FrameTime);
-			return true;
+			return sent;
 		}
 
 		public void Print()

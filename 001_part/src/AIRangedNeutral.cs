@@ -22,7 +22,7 @@ public class AIRangedNeutral : AISNeutral
         RangedAI rai = (RangedAI)ai;
 
         Moving = false;
-        NeutralWaitTime = Time.time + rai.neutralWaitTime + UnityEngine.Random.value * rai.neutralWaitTimeVariance;
+        NeutralWaitTime = Time.time + rai.neutralWaitTime + Random.value * rai.neutralWaitTimeVariance;
     }
 
     public override bool OnUpdate(EnemyAI ai)

@@ -58,7 +58,7 @@ public class AIRangedRetreat : AIState
                     {
                         // Heals only below 75% of max health, by a random amount up to 25% of max
                         // health, and never more than 3.
-                        ai.ctrl.CurHealth += UnityEngine.Random.value * Mathf.Min(ai.ctrl.MaxHealth * .25f, 3f);
+                        ai.ctrl.CurHealth += Random.value * Mathf.Min(ai.ctrl.MaxHealth * .25f, 3f);
                     }
 
                     return true;

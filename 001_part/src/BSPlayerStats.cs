@@ -74,7 +74,7 @@ public class BSPlayerStats : SyberioExplicitSingletonComponent<BSPlayerStats>
     public event ShardsOwnedChangedDelegate OnShardsOwnedChanged;
     
     /// \brief Delegate for on health changed callback.
-    public delegate void HealthChangedDelegate(bool Instant = false);
+    public delegate void HealthChangedDelegate();
     /// \brief Event to provide callback on health changed.
     public event HealthChangedDelegate HealthChanged;
     

@@ -326,7 +326,7 @@ public class BsChapterRankSettings
 			// The floor is raised to the actual time and the ceiling clamped below it, so the
 			// fraction stays between 0 and 1.
 			floorTime = Mathf.Max( floorTime, rankInfo.ChapterTime );
-			ceilingTime = Mathf.Min(ceilingTime, floorTime);
+			ceilingTime = Mathf.Min(ceilingTime, rankInfo.ChapterTime);
 
 			var fractionalBonusPart = 0f;
 

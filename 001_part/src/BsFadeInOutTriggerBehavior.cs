@@ -23,7 +23,7 @@ public class BsFadeInOutTriggerBehavior : BsTriggerBehavior
 
 				if( NextFrame == true)
 				{
-					thisBsGame.FadeInNextFrame();
+					thisBsGame.StartCoroutine(thisBsGame.FadeInNextFrame());
 				}
 				else
 				{

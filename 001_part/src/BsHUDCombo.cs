@@ -152,9 +152,8 @@ public class BsHUDCombo : MonoBehaviour {
     {
 		// Calculate the current combo level based on the hit count
 		int comboLevel = 0;
-		// Levels must be sorted by ascending hits. The last entry is never checked, so with hits
-		// of 1, 5, 10 and 20, a combo of 25 still stays on level 2.
-		for (int i = 0; i < ComboMeterLevels.Length - 1; i++)
+		// Levels must be sorted by ascending hits.
+		for (int i = 0; i < ComboMeterLevels.Length; i++)
 		{
 			if (currCombo >= ComboMeterLevels[i].hits)
 			{

@@ -299,9 +299,7 @@ public class BsHordeCombatController : BsCombatController
             
             int pickedIndex = 0;
             HordeWaveSettings pickedSettings = settings[pickedIndex];
-            // The strict > means a pick equal to an entry's weight stays on that entry. As a
-            // result the first entry covers one more value than its weight.
-            while( pickedSettings != null && pickedWeight > pickedSettings.SelectionWeight )
+            while( pickedSettings != null && pickedWeight >= pickedSettings.SelectionWeight )
             {
                 pickedIndex++;
                 pickedWeight -= pickedSettings.SelectionWeight;

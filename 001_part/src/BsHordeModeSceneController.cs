@@ -207,7 +207,7 @@ public class BsHordeModeSceneController : BsSceneController
         
         if( null != Metrics )
         {
-            Metrics.SetMetric(HordeModeMetrics.MetricTypes.WavesCompleted, wave);
+            Metrics.SetMetric(HordeModeMetrics.MetricTypes.WavesCompleted, wave + 1);
             Metrics.EndWave();
         }
         

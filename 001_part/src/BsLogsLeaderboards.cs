@@ -216,7 +216,7 @@ public class BsLogsLeaderboards : BsLogsPage
     // cancelling before completion calls a callback to MessageBoxButtonDelegate
     if(BsMessageDialog.InstanceExists)
     {
-      BsMessageDialog.Instance.Show(MessageboxTitle, MessageboxMessage, BsMessageDialog.ButtonCombination.Cancel, null, MessageBoxButtonDelegate);
+      BsMessageDialog.Instance.Show(MessageboxTitle, MessageboxMessage, BsMessageDialog.ButtonCombination.Cancel, null, MessageBoxButtonDelegate, false);
     }
 
     // Run on the manager rather than this page, so the coroutine survives this object being

@@ -233,6 +233,6 @@ public class BsLogsRatings : BsLogsPage
     }
     private void OnChapter6()
     {
-        SetState(RatingState.CHAPTER, BsChapters.EP1_CP4);
+        SetState(RatingState.CHAPTER, BsChapters.EP1_CP6);
     }
 }

@@ -1057,6 +1057,7 @@ public class BsPauseMenu : BsEZGUI, BsGUIManager.UIStateModifier
   {
     // Set where we should return back, should it want to
     this.buyCurrencyReturnLocation = buyCurrencyReturnLocation;
+    bool switchingPage = currentPage != page; // switchPage rebuilds the new page's list as it ends, then jumps to itemToJumpTo
 
     if ( currState != State.VISIBLE )
     {
@@ -1114,7 +1115,7 @@ public class BsPauseMenu : BsEZGUI, BsGUIManager.UIStateModifier
     // Set item to select
     if ( null != item )
     {
-      if ( currState != State.VISIBLE )
+      if ( currState != State.VISIBLE || switchingPage )
         itemToJumpTo = item;
       else
         JumpToItem(currList, item);

@@ -44,7 +44,7 @@ public class BsPuzzle : MonoBehaviour
 	{
 		Deactivate();
 		if(SuccessTrigger != null)
-			SuccessTrigger.Activate();
+			SuccessTrigger.Trigger();
 	}
 	
 	public virtual void Exit()

@@ -330,7 +330,7 @@ public abstract class BsSceneStateController : MonoBehaviour, BsGUIManager.UISta
 		
 		// forceSet skips the music switch entirely, in both directions.
 		if(!forceSet) {
-			HandleMusicSwitch(active ? MusicState.Play : MusicState.Stop);
+			HandleMusicSwitch(active ? MusicState.Start : MusicState.Stop);
 		}
 
 		// Stored last, so SetVisible and the parent's SetActiveController still see the previous

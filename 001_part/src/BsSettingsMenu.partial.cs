@@ -278,7 +278,7 @@ public class BsSettingsMenu : BsEZGUI
 			{
 				string sTitle = "#MESSAGE_CLEARDATA_HEADING#";
 				string sMessage = "#MESSAGE_CLEARDATA#";
-				BsMessageDialog.Instance.Show( sTitle, sMessage, BsMessageDialog.ButtonCombination.YesNo, this.ClearDataYesDelegate );
+				BsMessageDialog.Instance.Show( sTitle, sMessage, BsMessageDialog.ButtonCombination.YesNo, this.ClearDataYesDelegate, null, false );
 			}
 		}
 	}

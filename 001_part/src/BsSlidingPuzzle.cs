@@ -655,6 +655,7 @@ public class BsSlidingPuzzle : BsPuzzle
         if (IsComplete())
         {
             Debug.Log("Great success");
+            Success();
         }
     }
 

@@ -233,11 +233,8 @@ public class HordeModeMetrics : MonoBehaviour
 		}
 		{
 			int t = 7;
-			// DamageDealt uses Lower, so a session with less damage dealt counts as a new best.
-			// Because BestValue starts at 0 when nothing is saved, a Lower metric can only improve
-			// if its total goes negative.
 			Metrics[t] = new Metric(MetricTypes.DamageDealt,
-			                        Metric.BestComparer.Lower,
+			                        Metric.BestComparer.Higher,
 			                        savedValues != null && savedValues.Length > t ? savedValues[t] : 0,
 			                        BsLeaderboard.LeaderboardId.Arena_DamageDealt,
 			                        "#HORDE_METRIC_DAMAGEDEALT#");

@@ -161,6 +161,8 @@ public class HordeModePerkManager : MonoBehaviour
         {
             if (CanApply(Rush))
             {
+                // Charged at the price shown and checked, taken before the level changes.
+                int price = Rush ? RushCost : Cost;
                 // Rush jumps straight to MaxLevel. When MaxLevel is non-positive it sets Level to
                 // that value, so IsAttached stays false and the levelled effects compute at that
                 // level.
@@ -172,8 +174,6 @@ public class HordeModePerkManager : MonoBehaviour
                 if (SyberioEventPump.InstanceExists && PerkSettings.MaxLevel == 5 && Level == PerkSettings.MaxLevel)
                     SyberioEventPump.Instance.TriggerEvent("ArenaPerkMaxLv5", null, null, null, null, null); 
 
-                // OnApply runs before payment, so Cost and RushCost are read at the new Level; an
-                // Invest purchase also pays at the CostModifier it has just set.
                 this.OnApply();
 
                 HasApplied = true;
@@ -184,17 +184,14 @@ public class HordeModePerkManager : MonoBehaviour
                 {
                     if (Rush)
                     {
-                        // RushCost is recomputed here after the level change. With RushCost 2 and
-                        // RushCostPerLevel 1, rushing to level 5 charges 7, not the 2 checked in
-                        // CanApply at level 0.
-                        BSPlayerStats.Instance.UseSpiritStones(RushCost);
-                        if (RushCost > 0)
+                        BSPlayerStats.Instance.UseSpiritStones(price);
+                        if (price > 0)
                             free = false;
                     }
                     else
                     {
-                        BSPlayerStats.Instance.UseGold(Cost);
-                        if (Cost > 0)
+                        BSPlayerStats.Instance.UseGold(price);
+                        if (price > 0)
                             free = false;
                     }
                 }

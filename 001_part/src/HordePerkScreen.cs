@@ -754,7 +754,7 @@ public class HordePerkScreen : BsGUI, BsGUIManager.UIStateModifier
 	{
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP && BsMessageDialog.InstanceExists)
 		{
-			BsMessageDialog.Instance.Show("#MESSAGE_RETURN_TO_MENU_TITLE#", "#MESSAGE_RETURN_TO_MENU#", BsMessageDialog.ButtonCombination.YesNo, OnConfirmQuitBtnClick);
+			BsMessageDialog.Instance.Show("#MESSAGE_RETURN_TO_MENU_TITLE#", "#MESSAGE_RETURN_TO_MENU#", BsMessageDialog.ButtonCombination.YesNo, OnConfirmQuitBtnClick, null, false);
 		}
 	}
 

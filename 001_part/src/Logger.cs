@@ -234,7 +234,7 @@ public class Logger : SyberioExplicitSingletonComponent<Logger> {
 	
 	[Conditional ("LOGGING_ACTIVATED")]
 	public void OnDisable() {
-		UnityEngine.Debug.Log("Logger stopped");
+		Debug.Log("Logger stopped");
 	}
 	
 	[Conditional ("LOGGING_ACTIVATED")]

@@ -91,8 +91,8 @@ public class MusicTrack
 		if ( !audioSource.audio.isPlaying )
 		{
 			// The level the source had before this start is remembered as the fade-in target and
-			// the level restored after a fade-out.
-			maxVolume = audioSource.audio.volume;
+			// the level restored after a fade-out (its own level, before the category volume).
+			maxVolume = audioSource.Volume;
 			// force reset
 			audioSource.audio.Play();
 		

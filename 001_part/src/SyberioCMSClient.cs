@@ -242,7 +242,7 @@ public class SyberioCMSClient : SyberioExplicitSingletonComponent<SyberioCMSClie
                 {
                     serializeableData.LastSyncAppVersion = AppVersionObj;
                     serializeableData.LastSyncDateTime = DateTime.Now;
-                    serializeableData.LastSyncResult = State.Error;
+                    serializeableData.LastSyncResult = currentState;
                     serializeableData.Save();
                 }
                 if(OnStateChange != null)
@@ -851,8 +851,6 @@ public class SyberioCMSClient : SyberioExplicitSingletonComponent<SyberioCMSClie
         form.AddField("action", "fP");
         form.AddField("packageVersionId", info.PackageVersionId);
         form.AddField("encrypted", 1);
-
-        CurrentState = State.FetchPackageList;
 
         www = new UnityWWW(Url, form);
         yield return StartCoroutine(www.WaitWithTimout(WwwTimeout));

@@ -171,8 +171,9 @@ public class SyberioIAPManager : SyberioExplicitSingletonComponent<SyberioIAPMan
 	}
 
 	/// <summary>
-	/// Forgets the product list and the store connection, so the next Init starts again (e.g.
-	/// after new content arrived).
+	/// Forgets the product list and the store connection and starts again (e.g. after new
+	/// content arrived): the store manager's Reset is the only caller, and nothing else would
+	/// call Init again.
 	/// </summary>
 	public void Reset()
 	{
@@ -180,6 +181,7 @@ public class SyberioIAPManager : SyberioExplicitSingletonComponent<SyberioIAPMan
 		storeConnected = false;
 		initialised = false;
 		BillingService.Disconnect();
+		Init();
 	}
 
 	private Product FindProduct( string productId )

@@ -793,12 +793,12 @@ public static class SyberioUtils
 	#region Asset quality
 
 	/// <summary>
-	/// Desktop and editor runs (workstation GPU or no platform settings) use the game's
-	/// TestAssetQualityLevel; devices pick by memory and screen density.
+	/// Mobile devices pick by memory and screen density; desktop and editor runs (or a
+	/// workstation GPU, or no platform settings) use the game's TestAssetQualityLevel.
 	/// </summary>
 	public static AssetQualityLevel DetermineIdealQualityLevel()
 	{
-		if ( PlatformQualitySettings.InstanceExists )
+		if ( Application.isMobilePlatform && PlatformQualitySettings.InstanceExists )
 		{
 			PlatformQualitySettings platform = PlatformQualitySettings.Instance;
 			if ( platform.GPU != PlatformQualitySettings.GPUType.Workstation )

@@ -39,9 +39,11 @@ public sealed class CmsPackage
 /// Reads the packages folder. Each package is either a folder "&lt;Name&gt;/" (its files, zipped
 /// when the package list is asked for, paths relative to that folder) or a zip file
 /// "&lt;Name&gt;.zip". An optional "&lt;Name&gt;.json" beside it gives
-/// {"Version": "1.0.1", "MinAppVersion": "0.0.0"}; without it the version is 1.0.0 and any app
-/// version may use it. The folder is read again for every package list, so packages may be
-/// added or changed while the server runs; built zips are kept until their content changes or
+/// {"Version": "1.0.1", "MinAppVersion": "0.0.0"} (comments allowed); without it the version is
+/// 1.0.0 and any app version may use it. The client downloads a package whose version differs
+/// from the one it has cached (the app's built-in Resources/CMS/packageList counts as cached).
+/// The folder is read again for every package list, so packages may be added or changed while
+/// the server runs; built zips are kept until their content changes or
 /// the client asks to skip the server cache.
 /// </summary>
 internal sealed class CmsPackageStore
@@ -184,7 +186,10 @@ internal sealed class CmsPackageStore
 		{
 			return;
 		}
-		using ( JsonDocument document = JsonDocument.Parse( File.ReadAllText( path ) ) )
+		JsonDocumentOptions options = new JsonDocumentOptions();
+		options.CommentHandling = JsonCommentHandling.Skip;
+		options.AllowTrailingCommas = true;
+		using ( JsonDocument document = JsonDocument.Parse( File.ReadAllText( path ), options ) )
 		{
 			JsonElement root = document.RootElement;
 			JsonElement value;

@@ -38,7 +38,6 @@ public class UIManager : MonoBehaviour
 	public bool blockInput;
 	public POINTER_INFO[,] pointers = new POINTER_INFO[2, MaxPointers];
 
-	int m_lockCount;
 
 	sealed class PointerState
 	{
@@ -138,21 +137,17 @@ public class UIManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Blocks input until as many UnlockInput calls have been made.
+	/// Blocks input until the next UnlockInput. Not counted: the game locks from coroutines that
+	/// may be stopped before they unlock (their object hidden), and any later unlock frees input.
 	/// </summary>
 	public void LockInput()
 	{
-		m_lockCount++;
 		blockInput = true;
 	}
 
 	public void UnlockInput()
 	{
-		m_lockCount = Mathf.Max(0, m_lockCount - 1);
-		if (m_lockCount == 0)
-		{
-			blockInput = false;
-		}
+		blockInput = false;
 	}
 
 	// ---- raycasting ----

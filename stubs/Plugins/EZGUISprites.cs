@@ -6,6 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A quad sprite. Nothing is drawn; the sprite keeps its size, colour, UVs, camera and hidden state.
 /// </summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class SpriteRoot : MonoBehaviour
 {
 	public enum ANCHOR_METHOD

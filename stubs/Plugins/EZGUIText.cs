@@ -179,6 +179,7 @@ public static class FontStore
 /// A line or block of text. Nothing is drawn; the text keeps its string, colour, size, font and
 /// hidden state, lays itself out in lines (for widths and line counts), and can be listed by the host.
 /// </summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class SpriteText : MonoBehaviour
 {
 	public enum Anchor_Pos

@@ -70,7 +70,9 @@ namespace UnityEngine
 			{
 				return;
 			}
-			Engine.RaiseLog(exception.GetType().Name + ": " + exception.Message, GameFrames(exception.StackTrace), LogType.Exception);
+			// The context object is named, as Unity's console points at it.
+			string where = context != null ? " (" + context.GetType().Name + " on " + context.name + ")" : "";
+			Engine.RaiseLog(exception.GetType().Name + ": " + exception.Message + where, GameFrames(exception.StackTrace), LogType.Exception);
 		}
 
 		// The stack trace without the engine's reflection frames below the script's own.

@@ -386,6 +386,11 @@ namespace UnityEngine
 						f.SetValue(o, nv);
 					}
 				}
+				else if (depth < 7 && IsSerializableClass(v.GetType()))
+				{
+					// A serializable object set by a field initialiser still has its own unset fields filled.
+					Normalize(v, v.GetType(), depth + 1);
+				}
 			}
 		}
 	}

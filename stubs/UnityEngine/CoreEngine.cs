@@ -525,6 +525,7 @@ namespace UnityEngine
 					WWW.WaitForRequests(WWWWaitSeconds);
 				}
 				UnityEngine.Time.Advance(dt);
+				Handheld.InternalPlayPendingMovie();
 				Input.InternalBeginFrame();
 				RunStarts();
 				RunUpdate(false);
@@ -533,6 +534,7 @@ namespace UnityEngine
 				RunFixedUpdates();
 				Physics.InternalStep();
 				RunUpdate(true);
+				RenderLoop.Render();
 				RunCoroutines(true);
 				ProcessDestroys();
 				ProcessLevelLoads();

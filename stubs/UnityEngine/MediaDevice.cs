@@ -33,6 +33,17 @@ namespace UnityEngine
 
 	public sealed class Handheld
 	{
+		// Called by the frame loop: plays a requested movie (pauses and resumes the application).
+		internal static void InternalPlayPendingMovie()
+		{
+			if (s_MoviePending)
+			{
+				s_MoviePending = false;
+				Engine.SendApplicationPause(true);
+				Engine.SendApplicationPause(false);
+			}
+		}
+
 		static bool s_Use32BitDisplayBuffer;
 
 		// Every movie the game asked for, oldest first, and the last one (for the host and tests).
@@ -53,10 +64,16 @@ namespace UnityEngine
 			set { s_Use32BitDisplayBuffer = value; }
 		}
 
-		// The movie is not shown here; the request is recorded and the call returns at once, as after a
-		// movie that ended straight away.
+		// A movie asked for and not yet played (the application pauses for it at the next frame).
+		static bool s_MoviePending;
+
+		// The movie is not shown here; the request is recorded and the call returns at once. As on a
+		// device, the application is paused while the movie plays: at the start of the next frame it
+		// gets OnApplicationPause(true), then OnApplicationPause(false) as after a movie that ended
+		// straight away.
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
 		{
+			s_MoviePending = !string.IsNullOrEmpty(path);
 			MovieRequest r = new MovieRequest();
 			r.Path = path;
 			r.BackgroundColor = bgColor;

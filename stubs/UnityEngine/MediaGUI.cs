@@ -120,6 +120,7 @@ namespace UnityEngine
 
 	// Immediate-mode GUI: draws nothing. A button reports a click only when the host has queued a press
 	// for its text in HostButtonPresses (each queued press is used once). Labels drawn are kept in HostLabels.
+	// OnGUI runs once a frame (RenderLoop).
 	public class GUI
 	{
 		static Color s_Color = Color.white;
@@ -127,7 +128,7 @@ namespace UnityEngine
 		// Texts of buttons the host wants pressed, one press each.
 		public static readonly List<string> HostButtonPresses = new List<string>();
 
-		// Texts shown by Label calls, in order (the host clears it when it likes).
+		// Texts shown by Label calls in the last frame's GUI pass, in order (the render step clears it).
 		public static readonly List<string> HostLabels = new List<string>();
 
 		public static Color color

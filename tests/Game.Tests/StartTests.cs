@@ -1,3 +1,4 @@
+using System.IO;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -6,6 +7,11 @@ namespace Game.Tests
 {
 	public class StartTests
 	{
+		private static bool Visible(string name)
+		{
+			return Controls.Find(name) != null;
+		}
+
 		[Fact]
 		public void J1_BootLoadsTheMainMenuWithThePersistentGame()
 		{
@@ -14,11 +20,90 @@ namespace Game.Tests
 				Assert.Equal(Boot.BootScene, Application.loadedLevelName);
 				run.Wait(2f);
 				Assert.Equal("MainMenu", Application.loadedLevelName);
-				Assert.True(BsGame.InstanceExists);
 				Assert.True(BSPlayerStats.InstanceExists);
 				Assert.True(BsGUIManager.Instance.Ready);
 				Assert.NotNull(BsGame.Instance.UICamera);
 				Assert.True(BsMainMenu.InstanceExists);
+				Assert.NotEmpty(BsLoadingScreen.Instance.tipList);
+				Assert.False(BsLoadingScreen.Instance.IsVisible);
+				Assert.NotNull(BsGame.Instance.GameplaySettings);
+				Assert.True(Visible("PlayButton"));
+			}
+		}
+
+		[Fact]
+		public void J2_NewGameOnAFirstRunShowsHowToPlayThenLoadsTheFirstChapter()
+		{
+			using (GameRun run = new GameRun())
+			{
+				run.Run("wait 2", "press PlayButton", "wait 0.5");
+				Assert.True(Visible("StoryButton"));
+				run.Run("press StoryButton", "wait 0.5");
+				Assert.True(Visible("Difficulty0"));
+				run.Run("press BackButton", "wait 0.5");
+				Assert.True(Visible("StoryButton"));
+				// A first run has only the first difficulty open.
+				run.Run("press StoryButton", "wait 1", "press Difficulty1", "wait 0.5");
+				Assert.False(BsHowToPlay.Instance.IsVisible);
+				run.Run("press Difficulty0", "wait 0.5");
+				Assert.True(BsHowToPlay.Instance.IsVisible);
+				Assert.Equal(BsDifficulties.Easy, BsHowToPlay.Instance.difficulty);
+				// The loading screen came up (with the logo the boot asked for) while the chapter loaded.
+				Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Chapter1_TrainYard", 8f, Program.FrameTime));
+				Assert.Contains("Bringing in loading panel", run.Output);
+				Assert.Equal(BsDifficulties.Easy, BSPlayerStats.Instance.Difficulty);
+			}
+		}
+
+		[Fact]
+		public void J2_WithASaveStoryOffersContinueAndNewGameAsksBeforeOverwriting()
+		{
+			string data = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
+			try
+			{
+				using (GameRun run = new GameRun(dataDir: data))
+				{
+					run.Run("wait 2", "press PlayButton", "wait 0.5", "press StoryButton", "wait 1", "press Difficulty0", "wait 8");
+					Assert.Equal("Chapter1_TrainYard", Application.loadedLevelName);
+				}
+				using (GameRun run = new GameRun(dataDir: data))
+				{
+					run.Run("wait 2", "press PlayButton", "wait 0.5", "press StoryButton", "wait 0.5");
+					Assert.True(Visible("ContinueButton"));
+					Assert.False(Visible("NewGameButton"));
+					// Choosing chapters over a game in progress asks first; no goes back.
+					run.Run("press ChapterSelectButton", "wait 0.5");
+					Assert.True(BsMessageDialog.Instance.IsVisible);
+					run.Run("press NoButton/Button", "wait 1");
+					Assert.False(BsMessageDialog.Instance.IsVisible);
+					Assert.True(Visible("StoryButton"));
+					run.Run("press StoryButton", "wait 0.5", "press ContinueButton", "wait 0.5");
+					Assert.True(BsChapterStartScreen.Instance.IsVisible);
+					run.Run("wait 5", "press BsChapterStartScreen/ContinueButton", "wait 4");
+					Assert.Equal("Chapter1_TrainYard", Application.loadedLevelName);
+				}
+			}
+			finally
+			{
+				Directory.Delete(data, true);
+			}
+		}
+
+		[Fact]
+		public void J2_ArenaStaysLockedUntilUnlockedThenStartsHordeAndQuitEndsTheRun()
+		{
+			using (GameRun run = new GameRun())
+			{
+				run.Run("wait 2", "press PlayButton", "wait 0.5", "press ArenaButton", "wait 1");
+				Assert.Equal("MainMenu", Application.loadedLevelName);
+				BSPlayerStats.Instance.ArenaUnlocked = true;
+				run.Run("press BackButton", "wait 0.5", "press PlayButton", "wait 0.5", "press ArenaButton", "wait 6");
+				Assert.Equal("HordeMode_Arena", Application.loadedLevelName);
+			}
+			using (GameRun run = new GameRun())
+			{
+				run.Run("wait 2", "press QuitButton", "wait 0.2");
+				Assert.True(Engine.QuitRequested);
 			}
 		}
 	}

@@ -1,0 +1,80 @@
+// The start's GUIs of the first chapter, as GUI prefabs the GUI manager instantiates: navigation
+// HUD, cutscene HUD (a full-screen button to tap or hold, pause and fast-forward icons), subtitle
+// HUD and map menu (2D map with its fog of war). The gesture handler the barrier traces through is
+// in the persistent prefab.
+using System;
+using UnityEngine;
+
+namespace Host
+{
+	public static class ChapterUI
+	{
+		// The GUI objects are named as the pause menu knows them ("NavHUD", "CutsceneHUD").
+		public const string NavHUDPath = "GUI/NavHUD";
+		public const string CutsceneHUDPath = "GUI/CutsceneHUD";
+		public const string SubtitleHUDPath = "GUI/BsSubtitleHUD";
+		public const string MapMenuPath = "GUI/BsMapMenu";
+
+		public static void Register()
+		{
+			Persistent.AddGUI(NavHUDPath, BuildNavHUD);
+			Persistent.AddGUI(CutsceneHUDPath, BuildCutsceneHUD);
+			Persistent.AddGUI(SubtitleHUDPath, BuildSubtitleHUD);
+			Persistent.AddGUI(MapMenuPath, BuildMapMenu);
+		}
+
+		// The navigation HUD: a panel it brings in and dismisses.
+		private static GameObject BuildNavHUD()
+		{
+			GameObject root = Build.Object("NavHUD");
+			root.AddComponent<UIPanel>();
+			root.AddComponent<BsNavHUD>();
+			return root;
+		}
+
+		// A button over the whole screen, nearest the UI camera (over the HUD); its icons show
+		// pause and fast-forward.
+		private static GameObject BuildCutsceneHUD()
+		{
+			GameObject root = Build.Object("CutsceneHUD");
+			BsCutsceneHUD hud = root.AddComponent<BsCutsceneHUD>();
+			hud.FullScreenButton = Build.Child<UIButton3D>("FullScreenButton", root.transform);
+			hud.FullScreenButton.transform.localPosition = new Vector3(0f, 0f, -9f);
+			BoxCollider box = hud.FullScreenButton.gameObject.AddComponent<BoxCollider>();
+			box.size = new Vector3(4f, 3f, 0.1f);
+			hud.PausedIcon = Build.Child<PackedSprite>("PausedIcon", root.transform);
+			hud.FFwdingIcon = Build.Child<PackedSprite>("FastForwardIcon", root.transform);
+			return root;
+		}
+
+		// The subtitle line (localised: cutscenes give #KEY# lines) under its parent panel.
+		private static GameObject BuildSubtitleHUD()
+		{
+			GameObject root = Build.Object("BsSubtitleHUD");
+			BsSubtitleHUD hud = root.AddComponent<BsSubtitleHUD>();
+			hud.SubtitleParent = Build.Object("Subtitles", root.transform);
+			hud.Subtitle = Build.Child<SyberioLocalizedSpriteText>("Subtitle", hud.SubtitleParent.transform);
+			hud.Subtitle.transform.localPosition = new Vector3(0f, -0.8f, 1f);
+			return root;
+		}
+
+		// The map: a 2D map whose background covers 200 m of world at scale 0.015, with a fog of
+		// war mesh, zoom 1 to 2.5.
+		private static GameObject BuildMapMenu()
+		{
+			GameObject root = Build.Object("BsMapMenu");
+			root.AddComponent<UIPanel>();
+			root.AddComponent<EZScreenPlacement>();
+			BsMapMenu menu = root.AddComponent<BsMapMenu>();
+			Chapter.SetPrivate(menu, "playerMapIconPrefab", Resources.Load(Chapter.PlayerMarkerPrefab) as GameObject);
+			menu.Map = Build.Child<Syberio2DMap>("Map", root.transform);
+			menu.Map.transform.localPosition = new Vector3(0f, 0f, 2f);
+			SimpleSprite background = Build.Child<SimpleSprite>("Background", menu.Map.transform);
+			background.width = 3f;
+			background.height = 3f;
+			Chapter.SetPrivate(menu.Map, "fowMaterial", Resources.Load("GUI/Map/FogOfWar", typeof(Material)) as Material);
+			menu.MapTexture = Resources.Load("GUI/Map/TrainYard", typeof(Texture2D)) as Texture2D;
+			return root;
+		}
+	}
+}
