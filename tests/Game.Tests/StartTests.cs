@@ -82,6 +82,15 @@ namespace Game.Tests
 					run.Run("wait 5", "press BsChapterStartScreen/ContinueButton", "wait 4");
 					Assert.Equal("Chapter1_TrainYard", Application.loadedLevelName);
 				}
+				using (GameRun run = new GameRun(dataDir: data))
+				{
+					// Yes goes on to the difficulty, then to the chapters open at it.
+					run.Run("wait 2", "press PlayButton", "wait 0.5", "press StoryButton", "wait 0.5", "press ChapterSelectButton", "wait 0.5", "press YesButton/Button", "wait 1");
+					Assert.True(Visible("Difficulty0"));
+					run.Run("press Difficulty0", "wait 1");
+					Assert.True(Visible("Chapter1"));
+					Assert.False(Visible("Chapter2"));
+				}
 			}
 			finally
 			{
