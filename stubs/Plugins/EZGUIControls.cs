@@ -85,16 +85,7 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		{
 			return;
 		}
-		if (container != null)
-		{
-			POINTER_INFO forwarded = ptr;
-			forwarded.callerIsControl = true;
-			container.OnInput(ref forwarded);
-		}
-		if (inputDelegate != null)
-		{
-			inputDelegate(ref ptr);
-		}
+		EZGUIUtil.PassInput(container, inputDelegate, ref ptr);
 	}
 
 	/// <summary>
@@ -138,38 +129,18 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 }
 
 /// <summary>
-/// A control that is a 3D object (a model or a group of sprites) with a collider.
+/// What the controls and containers that are plain behaviours share: the enabled state, the
+/// hidden state, the container, the data and the input and value-changed delegates.
 /// </summary>
-public class ControlBase : MonoBehaviour, IUIObject
+public class EZControlBehaviour : MonoBehaviour
 {
-	public SpriteText spriteText;
 	public object data;
 
 	protected bool m_controlIsEnabled = true;
 	protected bool m_hidden;
-	protected bool deleted;
-	protected bool m_started;
 	protected IUIContainer container;
 	protected EZInputDelegate inputDelegate;
 	protected EZValueChangedDelegate changeDelegate;
-
-	protected virtual void Awake()
-	{
-		if (spriteText == null)
-		{
-			spriteText = GetComponentInChildren<SpriteText>();
-		}
-	}
-
-	public virtual void Start()
-	{
-		m_started = true;
-	}
-
-	public virtual void OnDestroy()
-	{
-		deleted = true;
-	}
 
 	public virtual bool controlIsEnabled
 	{
@@ -187,6 +158,70 @@ public class ControlBase : MonoBehaviour, IUIObject
 	{
 		get { return data; }
 		set { data = value; }
+	}
+
+	public bool IsHidden()
+	{
+		return m_hidden;
+	}
+
+	public void SetInputDelegate(EZInputDelegate del)
+	{
+		inputDelegate = del;
+	}
+
+	public void AddInputDelegate(EZInputDelegate del)
+	{
+		inputDelegate = (EZInputDelegate)Delegate.Combine(inputDelegate, del);
+	}
+
+	public void RemoveInputDelegate(EZInputDelegate del)
+	{
+		inputDelegate = (EZInputDelegate)Delegate.Remove(inputDelegate, del);
+	}
+
+	public void SetValueChangedDelegate(EZValueChangedDelegate del)
+	{
+		changeDelegate = del;
+	}
+
+	public void AddValueChangedDelegate(EZValueChangedDelegate del)
+	{
+		changeDelegate = (EZValueChangedDelegate)Delegate.Combine(changeDelegate, del);
+	}
+
+	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
+	{
+		changeDelegate = (EZValueChangedDelegate)Delegate.Remove(changeDelegate, del);
+	}
+}
+
+/// <summary>
+/// A control that is a 3D object (a model or a group of sprites) with a collider.
+/// </summary>
+public class ControlBase : EZControlBehaviour, IUIObject
+{
+	public SpriteText spriteText;
+
+	protected bool deleted;
+	protected bool m_started;
+
+	protected virtual void Awake()
+	{
+		if (spriteText == null)
+		{
+			spriteText = GetComponentInChildren<SpriteText>();
+		}
+	}
+
+	public virtual void Start()
+	{
+		m_started = true;
+	}
+
+	public virtual void OnDestroy()
+	{
+		deleted = true;
 	}
 
 	public virtual string Text
@@ -219,27 +254,13 @@ public class ControlBase : MonoBehaviour, IUIObject
 		}
 	}
 
-	public bool IsHidden()
-	{
-		return m_hidden;
-	}
-
 	public virtual void OnInput(ref POINTER_INFO ptr)
 	{
 		if (deleted || !m_controlIsEnabled || m_hidden)
 		{
 			return;
 		}
-		if (container != null)
-		{
-			POINTER_INFO forwarded = ptr;
-			forwarded.callerIsControl = true;
-			container.OnInput(ref forwarded);
-		}
-		if (inputDelegate != null)
-		{
-			inputDelegate(ref ptr);
-		}
+		EZGUIUtil.PassInput(container, inputDelegate, ref ptr);
 	}
 
 	/// <summary>
@@ -249,36 +270,6 @@ public class ControlBase : MonoBehaviour, IUIObject
 	{
 		get { return inputDelegate; }
 		set { inputDelegate = value; }
-	}
-
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
-	}
-
-	public void AddInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = (EZInputDelegate)Delegate.Combine(inputDelegate, del);
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = (EZInputDelegate)Delegate.Remove(inputDelegate, del);
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = (EZValueChangedDelegate)Delegate.Combine(changeDelegate, del);
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = (EZValueChangedDelegate)Delegate.Remove(changeDelegate, del);
 	}
 }
 
@@ -341,43 +332,11 @@ public class UIButton3D : ControlBase
 		{
 			return;
 		}
-		switch (ptr.evt)
-		{
-		case POINTER_INFO.INPUT_EVENT.MOVE:
-			if (m_ctrlState != CONTROL_STATE.OVER)
-			{
-				SetControlState(CONTROL_STATE.OVER);
-				if (soundOnOver != null)
-				{
-					soundOnOver.PlayOneShot(soundOnOver.clip);
-				}
-			}
-			break;
-		case POINTER_INFO.INPUT_EVENT.PRESS:
-		case POINTER_INFO.INPUT_EVENT.DRAG:
-			SetControlState(CONTROL_STATE.ACTIVE);
-			break;
-		case POINTER_INFO.INPUT_EVENT.TAP:
-		case POINTER_INFO.INPUT_EVENT.RELEASE:
-			SetControlState(ptr.type != POINTER_INFO.POINTER_TYPE.TOUCHPAD && ptr.hitInfo.collider == GetComponent<Collider>() ? CONTROL_STATE.OVER : CONTROL_STATE.NORMAL);
-			break;
-		case POINTER_INFO.INPUT_EVENT.MOVE_OFF:
-		case POINTER_INFO.INPUT_EVENT.RELEASE_OFF:
-			SetControlState(CONTROL_STATE.NORMAL);
-			break;
-		}
+		EZGUIUtil.ButtonStateInput(this, ref ptr, m_ctrlState == CONTROL_STATE.OVER, soundOnOver, state => SetControlState((CONTROL_STATE)state));
 		base.OnInput(ref ptr);
 		if (ptr.evt == whenToInvoke && !deleted)
 		{
-			if (soundOnClick != null)
-			{
-				soundOnClick.PlayOneShot(soundOnClick.clip);
-			}
-			EZGUIUtil.InvokeMethod(scriptWithMethodToInvoke, methodToInvoke, delay, this);
-			if (changeDelegate != null)
-			{
-				changeDelegate(this);
-			}
+			EZGUIUtil.ButtonClicked(this, soundOnClick, scriptWithMethodToInvoke, methodToInvoke, delay, changeDelegate);
 		}
 	}
 }
@@ -444,43 +403,11 @@ public class UIButton : AutoSpriteControlBase
 			base.OnInput(ref ptr);
 			return;
 		}
-		switch (ptr.evt)
-		{
-		case POINTER_INFO.INPUT_EVENT.MOVE:
-			if (m_ctrlState != CONTROL_STATE.OVER)
-			{
-				SetControlState(CONTROL_STATE.OVER);
-				if (soundOnOver != null)
-				{
-					soundOnOver.PlayOneShot(soundOnOver.clip);
-				}
-			}
-			break;
-		case POINTER_INFO.INPUT_EVENT.PRESS:
-		case POINTER_INFO.INPUT_EVENT.DRAG:
-			SetControlState(CONTROL_STATE.ACTIVE);
-			break;
-		case POINTER_INFO.INPUT_EVENT.TAP:
-		case POINTER_INFO.INPUT_EVENT.RELEASE:
-			SetControlState(ptr.type != POINTER_INFO.POINTER_TYPE.TOUCHPAD && ptr.hitInfo.collider == GetComponent<Collider>() ? CONTROL_STATE.OVER : CONTROL_STATE.NORMAL);
-			break;
-		case POINTER_INFO.INPUT_EVENT.MOVE_OFF:
-		case POINTER_INFO.INPUT_EVENT.RELEASE_OFF:
-			SetControlState(CONTROL_STATE.NORMAL);
-			break;
-		}
+		EZGUIUtil.ButtonStateInput(this, ref ptr, m_ctrlState == CONTROL_STATE.OVER, soundOnOver, state => SetControlState((CONTROL_STATE)state));
 		base.OnInput(ref ptr);
 		if (ptr.evt == whenToInvoke && !deleted)
 		{
-			if (soundOnClick != null)
-			{
-				soundOnClick.PlayOneShot(soundOnClick.clip);
-			}
-			EZGUIUtil.InvokeMethod(scriptWithMethodToInvoke, methodToInvoke, delay, this);
-			if (changeDelegate != null)
-			{
-				changeDelegate(this);
-			}
+			EZGUIUtil.ButtonClicked(this, soundOnClick, scriptWithMethodToInvoke, methodToInvoke, delay, changeDelegate);
 		}
 	}
 }

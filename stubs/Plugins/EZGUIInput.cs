@@ -104,6 +104,80 @@ public interface IUIListObject : IUIObject
 public static class EZGUIUtil
 {
 	/// <summary>
+	/// Passes a control's input on: a copy marked as coming from a control goes to the container
+	/// (null: none; a null targetObj is filled with fillTarget when that is given), then the
+	/// original goes to the input delegates.
+	/// </summary>
+	/// <summary>
+	/// A button's state on an input event, told to setState as the number of its state (NORMAL 0,
+	/// OVER 1, ACTIVE 2): pointing at it is OVER (with soundOnOver when it was not OVER already),
+	/// pressing or dragging ACTIVE, a tap or release OVER while a mouse is still on its collider
+	/// (else NORMAL), leaving it NORMAL.
+	/// </summary>
+	internal static void ButtonStateInput(Component button, ref POINTER_INFO ptr, bool isOver, AudioSource soundOnOver, Action<int> setState)
+	{
+		switch (ptr.evt)
+		{
+		case POINTER_INFO.INPUT_EVENT.MOVE:
+			if (!isOver)
+			{
+				setState(1);
+				if (soundOnOver != null)
+				{
+					soundOnOver.PlayOneShot(soundOnOver.clip);
+				}
+			}
+			break;
+		case POINTER_INFO.INPUT_EVENT.PRESS:
+		case POINTER_INFO.INPUT_EVENT.DRAG:
+			setState(2);
+			break;
+		case POINTER_INFO.INPUT_EVENT.TAP:
+		case POINTER_INFO.INPUT_EVENT.RELEASE:
+			setState(ptr.type != POINTER_INFO.POINTER_TYPE.TOUCHPAD && ptr.hitInfo.collider == button.GetComponent<Collider>() ? 1 : 0);
+			break;
+		case POINTER_INFO.INPUT_EVENT.MOVE_OFF:
+		case POINTER_INFO.INPUT_EVENT.RELEASE_OFF:
+			setState(0);
+			break;
+		}
+	}
+
+	/// <summary>
+	/// A button's click: the click sound, the script's method, then the value-changed delegates.
+	/// </summary>
+	internal static void ButtonClicked(IUIObject button, AudioSource soundOnClick, MonoBehaviour script, string methodName, float delay, EZValueChangedDelegate changeDelegate)
+	{
+		if (soundOnClick != null)
+		{
+			soundOnClick.PlayOneShot(soundOnClick.clip);
+		}
+		InvokeMethod(script, methodName, delay, button);
+		if (changeDelegate != null)
+		{
+			changeDelegate(button);
+		}
+	}
+
+	internal static void PassInput(IUIContainer container, EZInputDelegate inputDelegate, ref POINTER_INFO ptr, IUIObject fillTarget = null)
+	{
+		if (container != null)
+		{
+			POINTER_INFO forwarded = ptr;
+			forwarded.callerIsControl = true;
+			if (fillTarget != null && forwarded.targetObj == null)
+			{
+				forwarded.targetObj = fillTarget;
+			}
+			container.OnInput(ref forwarded);
+		}
+		if (inputDelegate != null)
+		{
+			inputDelegate(ref ptr);
+		}
+	}
+
+	/// <summary>
 	/// Calls methodToInvoke on the script the way EZGUI does (MonoBehaviour.Invoke, after the delay).
 	/// A method that takes one argument the control fits gets the control, at once or after the delay.
 	/// </summary>

@@ -9,7 +9,7 @@ using UnityEngine;
 /// viewable area) moves the mover. Drags on the list or its items scroll it; a tap on an item
 /// selects it.
 /// </summary>
-public class UIScrollList : MonoBehaviour, IUIContainer
+public class UIScrollList : EZControlBehaviour, IUIContainer
 {
 	public enum ORIENTATION
 	{
@@ -37,7 +37,6 @@ public class UIScrollList : MonoBehaviour, IUIContainer
 	public MonoBehaviour scriptWithMethodToInvoke;
 	public string methodToInvoke = "";
 	public Camera renderCamera;
-	public object data;
 
 	protected List<IUIListObject> items = new List<IUIListObject>();
 	protected float scrollPos;
@@ -47,11 +46,6 @@ public class UIScrollList : MonoBehaviour, IUIContainer
 	protected GameObject mover;
 	protected IUIListObject selectedItem;
 	protected IUIObject lastClickedControl;
-	protected bool m_controlIsEnabled = true;
-	protected bool m_hidden;
-	protected IUIContainer container;
-	protected EZInputDelegate inputDelegate;
-	protected EZValueChangedDelegate changeDelegate;
 	protected ItemSnappedDelegate itemSnappedDel;
 
 	bool m_dragging;
@@ -712,79 +706,19 @@ public class UIScrollList : MonoBehaviour, IUIContainer
 	}
 
 	// ---- IUIObject / IUIContainer ----
-
-	public virtual bool controlIsEnabled
-	{
-		get { return m_controlIsEnabled; }
-		set { m_controlIsEnabled = value; }
-	}
-
-	public IUIContainer Container
-	{
-		get { return container; }
-		set { container = value; }
-	}
-
-	public object Data
-	{
-		get { return data; }
-		set { data = value; }
-	}
-
-	public bool IsHidden()
-	{
-		return m_hidden;
-	}
-
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
-	}
-
-	public void AddInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = (EZInputDelegate)Delegate.Combine(inputDelegate, del);
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = (EZInputDelegate)Delegate.Remove(inputDelegate, del);
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = (EZValueChangedDelegate)Delegate.Combine(changeDelegate, del);
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = (EZValueChangedDelegate)Delegate.Remove(changeDelegate, del);
-	}
 }
 
 /// <summary>
 /// A list entry made of several controls and sprites under one object. The controls under it pass
 /// their input to it, and it passes the input to its list.
 /// </summary>
-public class UIListItemContainer : MonoBehaviour, IUIListObject, IUIContainer
+public class UIListItemContainer : EZControlBehaviour, IUIListObject, IUIContainer
 {
-	public object data;
-
 	protected UIScrollList m_list;
 	protected int m_index;
 	protected bool m_selected;
-	protected bool m_hidden;
-	protected bool m_controlIsEnabled = true;
 	protected Vector2 topLeftEdge = new Vector2(-0.5f, 0.5f);
 	protected Vector2 bottomRightEdge = new Vector2(0.5f, -0.5f);
-	protected IUIContainer container;
-	protected EZInputDelegate inputDelegate;
-	protected EZValueChangedDelegate changeDelegate;
 	protected bool m_started;
 
 	/// <summary>
@@ -1011,29 +945,6 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject, IUIContainer
 		}
 	}
 
-	public bool IsHidden()
-	{
-		return m_hidden;
-	}
-
-	public bool controlIsEnabled
-	{
-		get { return m_controlIsEnabled; }
-		set { m_controlIsEnabled = value; }
-	}
-
-	public IUIContainer Container
-	{
-		get { return container; }
-		set { container = value; }
-	}
-
-	public object Data
-	{
-		get { return data; }
-		set { data = value; }
-	}
-
 	/// <summary>
 	/// Input on the container or one of its controls goes on to the list, then to the container's
 	/// input delegates.
@@ -1046,53 +957,11 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject, IUIContainer
 		}
 		if (m_list != null)
 		{
-			POINTER_INFO forwarded = ptr;
-			forwarded.callerIsControl = true;
-			if (forwarded.targetObj == null)
-			{
-				forwarded.targetObj = this;
-			}
-			m_list.OnInput(ref forwarded);
+			EZGUIUtil.PassInput(m_list, inputDelegate, ref ptr, this);
 		}
-		else if (container != null)
+		else
 		{
-			POINTER_INFO forwarded = ptr;
-			forwarded.callerIsControl = true;
-			container.OnInput(ref forwarded);
+			EZGUIUtil.PassInput(container, inputDelegate, ref ptr);
 		}
-		if (inputDelegate != null)
-		{
-			inputDelegate(ref ptr);
-		}
-	}
-
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
-	}
-
-	public void AddInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = (EZInputDelegate)Delegate.Combine(inputDelegate, del);
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = (EZInputDelegate)Delegate.Remove(inputDelegate, del);
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = (EZValueChangedDelegate)Delegate.Combine(changeDelegate, del);
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = (EZValueChangedDelegate)Delegate.Remove(changeDelegate, del);
 	}
 }

@@ -78,16 +78,29 @@ public class iTween : MonoBehaviour
 	/// <summary>Puts the object at the given place at once and tweens it back to where it was.</summary>
 	public static void MoveFrom(GameObject target, Hashtable args)
 	{
+		LaunchFrom(target, args, "move", "position", VectorSource.Position,
+			(t, isLocal) => isLocal ? t.localPosition : t.position,
+			(t, isLocal, v) => { if (isLocal) t.localPosition = v; else t.position = v; });
+	}
+
+	/// <summary>
+	/// The work of the From tweens: reads the vector under key (whole or by "x"/"y"/"z", the missing
+	/// parts from the current value; "islocal" picks local or world), puts the object there at once,
+	/// and tweens it back to the value it had.
+	/// </summary>
+	static void LaunchFrom(GameObject target, Hashtable args, string type, string key, VectorSource source,
+		Func<Transform, bool, Vector3> read, Action<Transform, bool, Vector3> write)
+	{
 		if (target == null) return;
 		args = CleanArgs(args);
 		bool isLocal = GetBool(args, "islocal", false);
 		Transform t = target.transform;
-		Vector3 current = isLocal ? t.localPosition : t.position;
-		Vector3 from = ReadVector(args, "position", current, VectorSource.Position);
-		if (isLocal) t.localPosition = from; else t.position = from;
-		args["position"] = current;
+		Vector3 current = read(t, isLocal);
+		Vector3 from = ReadVector(args, key, current, source);
+		write(t, isLocal, from);
+		args[key] = current;
 		args.Remove("x"); args.Remove("y"); args.Remove("z");
-		LaunchClean(target, args, "move", "to", false);
+		LaunchClean(target, args, type, "to", false);
 	}
 
 	/// <summary>Moves by an amount, in the object's own axes unless "space" says world.</summary>
@@ -104,15 +117,9 @@ public class iTween : MonoBehaviour
 	/// <summary>Sets the scale at once and tweens back to the scale it had.</summary>
 	public static void ScaleFrom(GameObject target, Hashtable args)
 	{
-		if (target == null) return;
-		args = CleanArgs(args);
-		Transform t = target.transform;
-		Vector3 current = t.localScale;
-		Vector3 from = ReadVector(args, "scale", current, VectorSource.Scale);
-		t.localScale = from;
-		args["scale"] = current;
-		args.Remove("x"); args.Remove("y"); args.Remove("z");
-		LaunchClean(target, args, "scale", "to", false);
+		LaunchFrom(target, args, "scale", "scale", VectorSource.Scale,
+			(t, isLocal) => t.localScale,
+			(t, isLocal, v) => t.localScale = v);
 	}
 
 	/// <summary>Rotates to Euler angles (world unless "islocal"), the short way round on each axis.</summary>
@@ -124,16 +131,9 @@ public class iTween : MonoBehaviour
 	/// <summary>Sets the Euler angles at once and tweens back to the rotation it had.</summary>
 	public static void RotateFrom(GameObject target, Hashtable args)
 	{
-		if (target == null) return;
-		args = CleanArgs(args);
-		bool isLocal = GetBool(args, "islocal", false);
-		Transform t = target.transform;
-		Vector3 current = isLocal ? t.localEulerAngles : t.eulerAngles;
-		Vector3 from = ReadVector(args, "rotation", current, VectorSource.Euler);
-		if (isLocal) t.localEulerAngles = from; else t.eulerAngles = from;
-		args["rotation"] = current;
-		args.Remove("x"); args.Remove("y"); args.Remove("z");
-		LaunchClean(target, args, "rotate", "to", false);
+		LaunchFrom(target, args, "rotate", "rotation", VectorSource.Euler,
+			(t, isLocal) => isLocal ? t.localEulerAngles : t.eulerAngles,
+			(t, isLocal, v) => { if (isLocal) t.localEulerAngles = v; else t.eulerAngles = v; });
 	}
 
 	/// <summary>Rotates by whole turns: an amount of 1 is 360 degrees.</summary>

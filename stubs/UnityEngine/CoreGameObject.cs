@@ -567,9 +567,15 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = Messages.SendToObject(this, methodName, value, true);
+			ReportUnreceived(received, "SendMessage", methodName, options);
+		}
+
+		// A message nobody received is an error when the caller asked for a receiver.
+		static void ReportUnreceived(bool received, string kind, string methodName, SendMessageOptions options)
+		{
 			if (!received && options == SendMessageOptions.RequireReceiver)
 			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+				Debug.LogError(kind + " " + methodName + " has no receiver!");
 			}
 		}
 
@@ -595,10 +601,7 @@ namespace UnityEngine
 			{
 				received |= Messages.SendToObject(t.m_GameObject, methodName, value, true);
 			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-			}
+			ReportUnreceived(received, "SendMessage", methodName, options);
 		}
 
 		public void BroadcastMessage(string methodName)
@@ -619,10 +622,7 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
 			bool received = Broadcast(methodName, parameter);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-			}
+			ReportUnreceived(received, "BroadcastMessage", methodName, options);
 		}
 
 		bool Broadcast(string methodName, object parameter)

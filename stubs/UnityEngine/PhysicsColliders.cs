@@ -384,22 +384,7 @@ namespace UnityEngine
 				return true;
 			}
 			// Distance to a convex volume is convex along a line: find its minimum, then the first crossing.
-			float a = lo;
-			float b = hi;
-			for (int i = 0; i < 80 && b - a > 1e-6f; i++)
-			{
-				float m1 = a + (b - a) / 3f;
-				float m2 = b - (b - a) / 3f;
-				if (f(m1) <= f(m2))
-				{
-					b = m2;
-				}
-				else
-				{
-					a = m1;
-				}
-			}
-			float tMin = (a + b) * 0.5f;
+			float tMin = ConvexMin(f, lo, hi, 80);
 			if (f(tMin) > 1e-5f)
 			{
 				return false;
@@ -457,31 +442,33 @@ namespace UnityEngine
 			return hit;
 		}
 
+		// Where a function that is convex on [lo, hi] is least: a ternary search of at most maxSteps
+		// steps (until the interval is within 1e-6), giving the middle of what is left.
+		static float ConvexMin(Func<float, float> f, float lo, float hi, int maxSteps)
+		{
+			for (int i = 0; i < maxSteps && hi - lo > 1e-6f; i++)
+			{
+				float m1 = lo + (hi - lo) / 3f;
+				float m2 = hi - (hi - lo) / 3f;
+				if (f(m1) <= f(m2))
+				{
+					hi = m2;
+				}
+				else
+				{
+					lo = m1;
+				}
+			}
+			return (lo + hi) * 0.5f;
+		}
+
 		static bool CapsuleBox(ref WorldShape cap, ref WorldShape box, float tolerance, out Vector3 normal, out float depth, out Vector3 contact)
 		{
 			WorldShape bx = box;
 			Vector3 p0 = cap.p0;
 			Vector3 p1 = cap.p1;
 			Func<float, float> g = delegate(float s) { return bx.Distance(p0 + (p1 - p0) * s); };
-			float lo = 0f;
-			float hi = 1f;
-			if ((p1 - p0).sqrMagnitude > 1e-12f)
-			{
-				for (int i = 0; i < 50 && hi - lo > 1e-6f; i++)
-				{
-					float m1 = lo + (hi - lo) / 3f;
-					float m2 = hi - (hi - lo) / 3f;
-					if (g(m1) <= g(m2))
-					{
-						hi = m2;
-					}
-					else
-					{
-						lo = m1;
-					}
-				}
-			}
-			float sBest = (lo + hi) * 0.5f;
+			float sBest = (p1 - p0).sqrMagnitude > 1e-12f ? ConvexMin(g, 0f, 1f, 50) : 0.5f;
 			Vector3 p = p0 + (p1 - p0) * sBest;
 			Vector3 q = box.ClosestPoint(p);
 			float dist = (p - q).magnitude;
