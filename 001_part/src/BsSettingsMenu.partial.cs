@@ -307,7 +307,7 @@ public class BsSettingsMenu : BsEZGUI
 		{
 			if( BsMessageDialog.InstanceExists )
 			{			
-				BsMessageDialog.Instance.Show("#MESSAGE_RETURN_TO_MENU_TITLE#", "#MESSAGE_RETURN_TO_MENU#", BsMessageDialog.ButtonCombination.YesNo, this.OnConfirmQuitBtnClick, this.OnCancelQuitBtnClick);
+				BsMessageDialog.Instance.Show("#MESSAGE_RETURN_TO_MENU_TITLE#", "#MESSAGE_RETURN_TO_MENU#", BsMessageDialog.ButtonCombination.YesNo, this.OnConfirmQuitBtnClick, this.OnCancelQuitBtnClick, false);
 			}
 		}
 	}

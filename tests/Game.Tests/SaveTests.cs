@@ -495,6 +495,21 @@ namespace Game.Tests
 			});
 		}
 
+		[Fact]
+		public void J8_QuitFromTheMenuAsksThenReturnsToTheMainMenu()
+		{
+			using (GameRun run = new GameRun())
+			{
+				StartChapter(run);
+				BsSettingsMenu menu = OpenOptions(run);
+				Tap(run, menu.btnQuit);
+				Assert.True(BsMessageDialog.Instance.IsVisible);
+				Tap(run, DialogButton(BsMessageDialog.Instance.YesButton));
+				run.Wait(4f);
+				Assert.Equal("MainMenu", Application.loadedLevelName);
+			}
+		}
+
 		// ------------------------------------------------------------ J7 localisation
 
 		[Fact]

@@ -84,12 +84,14 @@ namespace Game.Tests
 				}
 				using (GameRun run = new GameRun(dataDir: data))
 				{
-					// Yes goes on to the difficulty, then to the chapters open at it.
-					run.Run("wait 2", "press PlayButton", "wait 0.5", "press StoryButton", "wait 0.5", "press ChapterSelectButton", "wait 0.5", "press YesButton/Button", "wait 1");
+					// Yes goes on to the difficulty, then to the chapters open at it, and back.
+					run.Run("wait 2", "press PlayButton", "wait 0.5", "press StoryButton", "wait 0.5", "press ChapterSelectButton", "wait 0.5", "press YesButton/Button", "wait 2");
 					Assert.True(Visible("Difficulty0"));
 					run.Run("press Difficulty0", "wait 1");
 					Assert.True(Visible("Chapter1"));
 					Assert.False(Visible("Chapter2"));
+					run.Run("press BackButton", "wait 1");
+					Assert.True(Visible("Difficulty0"));
 				}
 			}
 			finally
