@@ -122,58 +122,14 @@ namespace Game.Tests
 
 		public enum Stroke { Forward, Reversed, OtherShape, FirstHalf, None }
 
-		// One finger along a polyline, a few frames a segment, as a player traces.
-		private static void Trace(Vector2[] points)
-		{
-			Input.HostSetTouches(new Touch(0, points[0], TouchPhase.Began) { tapCount = 1 });
-			Engine.Frame(Frame);
-			Vector2 last = points[0];
-			for (int s = 1; s < points.Length; s++)
-			{
-				for (int i = 1; i <= 4; i++)
-				{
-					Vector2 p = Vector2.Lerp(points[s - 1], points[s], i / 4f);
-					Input.HostSetTouches(new Touch(0, p, TouchPhase.Moved) { deltaPosition = p - last, tapCount = 1 });
-					Engine.Frame(Frame);
-					last = p;
-				}
-			}
-			Input.HostSetTouches(new Touch(0, last, TouchPhase.Ended) { tapCount = 1 });
-			Engine.Frame(Frame);
-			Input.HostSetTouches();
-			Engine.Frame(Frame);
-		}
-
-		// The screen path of a gesture from the game's gesture file: 40 pixels along each stored
-		// direction, kept in the lower left corner (clear of the HUD's buttons).
-		private static Vector2[] ShapePath(GestureShape shape, int directions = -1)
-		{
-			FMLGestureLibary library = new FMLGestureLibary();
-			library.DeserializeFromString(((TextAsset)Resources.Load("Gestures/gestures", typeof(TextAsset))).text);
-			Vector2[] dirs = library.GetTestGesture((int)shape);
-			int count = directions < 0 ? dirs.Length : directions;
-			Vector2[] points = new Vector2[count + 1];
-			Vector2 min = Vector2.zero;
-			for (int i = 0; i < count; i++)
-			{
-				points[i + 1] = points[i] + dirs[i].normalized * 40f;
-				min = Vector2.Min(min, points[i + 1]);
-			}
-			for (int i = 0; i < points.Length; i++)
-			{
-				points[i] += new Vector2(20f, 20f) - min;
-			}
-			return points;
-		}
-
 		private static void Draw(Stroke stroke, GestureShape shape)
 		{
 			switch (stroke)
 			{
-			case Stroke.Forward: Trace(ShapePath(shape)); break;
-			case Stroke.Reversed: Trace(ShapePath(shape).Reverse().ToArray()); break;
-			case Stroke.OtherShape: Trace(ShapePath(shape == GestureShape.Symbol12 ? GestureShape.Symbol1 : GestureShape.Symbol12)); break;
-			case Stroke.FirstHalf: Trace(ShapePath(shape, 2)); break;
+			case Stroke.Forward: GameRun.Trace(GameRun.ShapePath(shape)); break;
+			case Stroke.Reversed: GameRun.Trace(GameRun.ShapePath(shape).Reverse().ToArray()); break;
+			case Stroke.OtherShape: GameRun.Trace(GameRun.ShapePath(shape == GestureShape.Symbol12 ? GestureShape.Symbol1 : GestureShape.Symbol12)); break;
+			case Stroke.FirstHalf: GameRun.Trace(GameRun.ShapePath(shape, 2)); break;
 			}
 		}
 

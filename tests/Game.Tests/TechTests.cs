@@ -768,7 +768,7 @@ namespace Game.Tests
 					if (WaitUntil(run, () => QuickTimeEventController.Instance.isQTEActive || Showing("OneHand/comboSplash"), 2f) && QuickTimeEventController.Instance.isQTEActive)
 					{
 						Assert.True(WaitUntil(run, () => BsQTEHUD.Instance.State == BsQTEHUD.HudState.ShowingSymbol && BsGUIManager.Instance.CurrentGUI == BsQTEHUD.Instance, 3f));
-						Trace(ShapePath(BsQTEHUD.Instance.NextShape));
+						GameRun.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
 						Assert.True(WaitUntil(run, () => !QuickTimeEventController.Instance.isQTEActive, 10f));
 						Assert.True(enemy.isAlive);
 					}
@@ -1106,49 +1106,6 @@ namespace Game.Tests
 			Engine.Frame(Frame);
 			Input.HostSetTouches();
 			Engine.Frame(Frame);
-		}
-
-		// One finger along a polyline, a few frames a segment, as a player traces.
-		private static void Trace(Vector2[] points)
-		{
-			Input.HostSetTouches(new Touch(0, points[0], TouchPhase.Began) { tapCount = 1 });
-			Engine.Frame(Frame);
-			Vector2 last = points[0];
-			for (int s = 1; s < points.Length; s++)
-			{
-				for (int i = 1; i <= 4; i++)
-				{
-					Vector2 p = Vector2.Lerp(points[s - 1], points[s], i / 4f);
-					Input.HostSetTouches(new Touch(0, p, TouchPhase.Moved) { deltaPosition = p - last, tapCount = 1 });
-					Engine.Frame(Frame);
-					last = p;
-				}
-			}
-			Input.HostSetTouches(new Touch(0, last, TouchPhase.Ended) { tapCount = 1 });
-			Engine.Frame(Frame);
-			Input.HostSetTouches();
-			Engine.Frame(Frame);
-		}
-
-		// The screen path of a gesture from the game's gesture file: 40 pixels along each stored
-		// direction, in the lower left corner.
-		private static Vector2[] ShapePath(GestureShape shape)
-		{
-			FMLGestureLibary library = new FMLGestureLibary();
-			library.DeserializeFromString(((TextAsset)Resources.Load("Gestures/gestures", typeof(TextAsset))).text);
-			Vector2[] dirs = library.GetTestGesture((int)shape);
-			Vector2[] points = new Vector2[dirs.Length + 1];
-			Vector2 min = Vector2.zero;
-			for (int i = 0; i < dirs.Length; i++)
-			{
-				points[i + 1] = points[i] + dirs[i].normalized * 40f;
-				min = Vector2.Min(min, points[i + 1]);
-			}
-			for (int i = 0; i < points.Length; i++)
-			{
-				points[i] += new Vector2(20f, 20f) - min;
-			}
-			return points;
 		}
 	}
 }
