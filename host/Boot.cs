@@ -15,9 +15,13 @@ namespace Host
 		public static string CmsServerAddress = "http://127.0.0.1:8765/";
 
 		private static bool registered;
+		// The scene the boot scene opens in place of the main menu (the start's --scene).
+		private static string firstScene;
 
 		// Registers everything, seeds Random, points the persistent data at dataFolder (when given)
-		// and loads the first scene.
+		// and loads the boot scene. Another first scene is started as the boot scene starts the
+		// main menu: its scene loader loads it, and the scene's own factory makes the persistent
+		// prefab.
 		public static void Start(string scene = BootScene, string dataFolder = null, int seed = 1)
 		{
 			if (dataFolder != null)
@@ -27,7 +31,15 @@ namespace Host
 			}
 			Register();
 			UnityEngine.Random.seed = seed;
-			Engine.LoadScene(scene);
+			firstScene = scene == BootScene ? null : scene;
+			Engine.LoadScene(BootScene);
+		}
+
+		// The factory that each of the game's scenes holds; it makes the persistent prefab once.
+		public static void AddPersistentPrefabFactory()
+		{
+			GameObject factory = Build.Object("PersistentPrefabFactory");
+			factory.AddComponent<SyberioPersistentPrefabFactory>().PrefabPathsToInstantiate = new string[] { PersistentPrefab };
 		}
 
 		public static void Register()
@@ -46,14 +58,16 @@ namespace Host
 			Scenes.Register();
 		}
 
-		// The boot scene: the scene loader, the persistent prefabs and the loader that opens the
-		// main menu.
+		// The boot scene: the scene loader and the loader that opens the main menu (whose scene
+		// makes the persistent prefab).
 		private static void BuildBootScene()
 		{
 			Build.Object("SceneLoader").AddComponent<SyberioSceneLoader>();
-			GameObject factory = Build.Object("PersistentPrefabFactory");
-			factory.AddComponent<SyberioPersistentPrefabFactory>().PrefabPathsToInstantiate = new string[] { PersistentPrefab };
-			Build.Object("MainMenuLoader").AddComponent<BsMainMenuLoader>();
+			BsMainMenuLoader loader = Build.Object("MainMenuLoader").AddComponent<BsMainMenuLoader>();
+			if (firstScene != null)
+			{
+				loader.MainMenuScene = firstScene;
+			}
 		}
 	}
 }

@@ -452,6 +452,7 @@ namespace Host
 		// manager, the player, the follow camera and the navigation controller (the default one).
 		private static GameObject BuildSceneBase(string name, bool interior)
 		{
+			Boot.AddPersistentPrefabFactory();
 			GameObject gameplay = Build.Object("Gameplay");
 			BsSceneController scene = gameplay.AddComponent<BsSceneController>();
 			scene.isInterior = interior;

@@ -25,9 +25,7 @@ namespace Host
 
 		public static void BuildScene()
 		{
-			Build.Object("SceneLoader").AddComponent<SyberioSceneLoader>();
-			GameObject factory = Build.Object("PersistentPrefabFactory");
-			factory.AddComponent<SyberioPersistentPrefabFactory>().PrefabPathsToInstantiate = new string[] { Boot.PersistentPrefab };
+			Boot.AddPersistentPrefabFactory();
 
 			// The fly camera, which also takes the hi-res screenshots.
 			GameObject camObject = Build.Object("DevCamera");

@@ -29,6 +29,7 @@ namespace Host
 
 		private static void BuildScene(string name, bool boss)
 		{
+			Boot.AddPersistentPrefabFactory();
 			GameObject gameplay = Build.Object("Gameplay");
 			BsSceneController scene = gameplay.AddComponent<BsSceneController>();
 			scene.defaultPlayer = new BsSceneStateController.StateControllerActor();

@@ -35,6 +35,7 @@ namespace Host
 
 		public static void BuildArena()
 		{
+			Boot.AddPersistentPrefabFactory();
 			GameObject gameplay = Build.Object("Gameplay");
 			BsHordeModeSceneController scene = gameplay.AddComponent<BsHordeModeSceneController>();
 			scene.defaultPlayer = new BsSceneStateController.StateControllerActor();

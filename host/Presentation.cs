@@ -482,14 +482,12 @@ namespace Host
 
 		// ---------------------------------------------------------------- the intro video
 
-		// The first scene of a full build, in place of the boot scene: the scene loader, the
-		// persistent prefab (quality settings are set before any graphical scene) and the intro
+		// The first scene of a full build (`--scene IntroVideo`, which makes the scene loader first):
+		// the persistent prefab (quality settings are set before any graphical scene) and the intro
 		// video, which goes on to the main menu.
 		public static void BuildIntroScene()
 		{
-			Build.Object("SceneLoader").AddComponent<SyberioSceneLoader>();
-			GameObject factory = Build.Object("PersistentPrefabFactory");
-			factory.AddComponent<SyberioPersistentPrefabFactory>().PrefabPathsToInstantiate = new string[] { Boot.PersistentPrefab };
+			Boot.AddPersistentPrefabFactory();
 			BsIntroVideo intro = Build.Child<BsIntroVideo>("IntroVideo", null);
 			BsIntroVideo.VideoInfo video = new BsIntroVideo.VideoInfo { filename = IntroVideoFile, skipable = true };
 			intro.androidVideos = new BsIntroVideo.VideoInfo[] { video };

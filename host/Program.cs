@@ -29,8 +29,16 @@ namespace Host
 				case "--frames": frames = int.Parse(next); i++; break;
 				case "--seed": seed = int.Parse(next); i++; break;
 				case "--cms": Boot.CmsServerAddress = next; i++; break;
+				case "--device":
+					if (!Devices.Use(next))
+					{
+						Console.Error.WriteLine("devices: " + string.Join(", ", Devices.Names));
+						return 2;
+					}
+					i++;
+					break;
 				default:
-					Console.Error.WriteLine("usage: Host [--scene NAME] [--script FILE] [--data PERSISTENT_DATA_DIR] [--frames N] [--seed N] [--cms SERVER_ADDRESS]");
+					Console.Error.WriteLine("usage: Host [--scene NAME] [--script FILE] [--data PERSISTENT_DATA_DIR] [--frames N] [--seed N] [--cms SERVER_ADDRESS] [--device NAME]");
 					return 2;
 				}
 			}

@@ -11,7 +11,10 @@ namespace Host
 			Persistent.Register();
 			Audio.Register();
 			Engine.RegisterScene("MainMenu", BuildMainMenu);
-			// Each area of the start registers its own scenes, prefabs and GUIs here.
+			// Each area of the start registers its own scenes, prefabs and GUIs here. The store's
+			// pause menu comes before the HUDs: a HUD that shows itself as it starts (the nav HUD in a
+			// scene with the player) would else have the pause menu's first hide wait on a fade.
+			GuiStore.Register();
 			Chapter.Register();
 			Enemies.Register();
 			Combat.Register();
@@ -21,7 +24,6 @@ namespace Host
 			Hud.Register();
 			Presentation.Register();
 			DevTools.Register();
-			GuiStore.Register();
 			Settings.Register();
 			Tech.Register();
 
@@ -30,6 +32,7 @@ namespace Host
 		// The main menu: BsMainMenu with its groups and buttons.
 		public static void BuildMainMenu()
 		{
+			Boot.AddPersistentPrefabFactory();
 			GameObject root = Build.Object("MainMenu");
 			Camera cam = Build.Child<Camera>("Main Camera", root.transform);
 			cam.gameObject.tag = "MainCamera";
@@ -41,11 +44,13 @@ namespace Host
 			menu.selectDifficultyGroup = Build.Object("SelectDifficultyGroup", root.transform);
 			menu.selectChapterGroup = Build.Object("SelectChapterGroup", root.transform);
 			menu.selectChapterBtnGroup = Build.Object("SelectChapterBtnGroup", menu.selectChapterGroup.transform);
-			// The title shows the play button alone; the start group goes with the first view.
+			menu.socialGroup = Build.Object("SocialGroup", root.transform);
+			// The title shows the play button and the social group (with quit); the start group goes
+			// with the first view, which is the content update's while the content client syncs.
 			menu.playButton = Button("PlayButton", root.transform);
 			menu.storyButton = Button("StoryButton", menu.selectModeGroup.transform);
 			menu.arenaButton = Button("ArenaButton", menu.selectModeGroup.transform);
-			menu.quitButton = Button("QuitButton", menu.startGroup.transform);
+			menu.quitButton = Button("QuitButton", menu.socialGroup.transform);
 			menu.startWithChaptersButton = Button("NewGameButton", menu.selectStoryGroup.transform);
 			menu.continueWithChaptersButton = Button("ContinueButton", menu.selectStoryGroup.transform);
 			menu.chapterSelectButton = Button("ChapterSelectButton", menu.selectStoryGroup.transform);

@@ -102,11 +102,12 @@ public class SyberioIAPManager : SyberioExplicitSingletonComponent<SyberioIAPMan
 	}
 
 	/// <summary>
-	/// Receipts can be validated once the content server client exists and is not busy syncing.
+	/// Receipts can be validated once the content server client exists and is not busy syncing,
+	/// and the player's stats (which hold the pending receipts and take the answers) are ready.
 	/// </summary>
 	public bool CanValidateReceipts
 	{
-		get { return SyberioCMSClient.InstanceExists && !SyberioCMSClient.Instance.IsBusy; }
+		get { return SyberioCMSClient.InstanceExists && !SyberioCMSClient.Instance.IsBusy && BSPlayerStats.InstanceExists && BSPlayerStats.Instance.Initialized; }
 	}
 
 	private ProductList LoadProductList()

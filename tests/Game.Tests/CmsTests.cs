@@ -89,10 +89,12 @@ namespace Game.Tests
 		{
 			using (LocalServer local = new LocalServer())
 			{
-				local.AddPackage("Settings", "gameplaySettings.txt", SettingsWithReasonableGold(1234));
+				local.AddPackage("Settings", "gameplaySettings.txt", SettingsWithReasonableGold(1234).Replace("\"StartingGold\": 1000", "\"StartingGold\": 2500"));
 				List<SyberioCMSClient.State> states = new List<SyberioCMSClient.State>();
 				using (GameRun run = new GameRun())
 				{
+					// The main menu's persistent prefab holds the client.
+					Assert.True(Engine.RunUntil(() => SyberioCMSClient.InstanceExists, 2f, Program.FrameTime));
 					SyberioCMSClient.Instance.OnStateChange += state => states.Add(state);
 					WaitForSync(run);
 					SyberioCMSClient cms = SyberioCMSClient.Instance;
@@ -109,6 +111,8 @@ namespace Game.Tests
 					// Resources file; a file no package holds still comes from Resources.
 					Assert.True(File.Exists(Path.Combine(SyberioCMSClient.DataPath, "Settings", "gameplaySettings.txt")));
 					Assert.Equal(1234, BsGame.Instance.GameplaySettings.MiscSettings.ReasonableGold);
+					// A new player's purse is the served settings' (the stats wait for the sync).
+					Assert.Equal(2500, BSPlayerStats.Instance.Gold);
 					Assert.Equal(Resource("Settings/chapterRankSettings.txt"), ReadAll(cms.GetCachedFile("Settings", "chapterRankSettings.txt", "Settings/chapterRankSettings")));
 
 					Exception ex;

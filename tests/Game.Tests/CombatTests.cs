@@ -126,10 +126,10 @@ namespace Game.Tests
 		{
 			switch (stroke)
 			{
-			case Stroke.Forward: GameRun.Trace(GameRun.ShapePath(shape)); break;
-			case Stroke.Reversed: GameRun.Trace(GameRun.ShapePath(shape).Reverse().ToArray()); break;
-			case Stroke.OtherShape: GameRun.Trace(GameRun.ShapePath(shape == GestureShape.Symbol12 ? GestureShape.Symbol1 : GestureShape.Symbol12)); break;
-			case Stroke.FirstHalf: GameRun.Trace(GameRun.ShapePath(shape, 2)); break;
+			case Stroke.Forward: ScriptRunner.Trace(GameRun.ShapePath(shape)); break;
+			case Stroke.Reversed: ScriptRunner.Trace(GameRun.ShapePath(shape).Reverse().ToArray()); break;
+			case Stroke.OtherShape: ScriptRunner.Trace(GameRun.ShapePath(shape == GestureShape.Symbol12 ? GestureShape.Symbol1 : GestureShape.Symbol12)); break;
+			case Stroke.FirstHalf: ScriptRunner.Trace(GameRun.ShapePath(shape, 2)); break;
 			}
 		}
 
@@ -162,27 +162,6 @@ namespace Game.Tests
 		}
 			// ---------------------------------------------------------------- quick-time events
 
-		// Two fingers side by side moving the same way across a screen rect: a double swipe.
-		private static void DoubleSwipe(Rect rect)
-		{
-			Vector2 from = new Vector2(rect.xMin - 20f, rect.center.y - 20f);
-			Vector2 to = new Vector2(rect.xMax + 20f, rect.center.y - 20f);
-			Vector2 off = new Vector2(0f, 40f);
-			Input.HostSetTouches(new Touch(0, from, TouchPhase.Began), new Touch(1, from + off, TouchPhase.Began));
-			Engine.Frame(Frame);
-			Vector2 last = from;
-			for (int i = 1; i <= 5; i++)
-			{
-				Vector2 p = Vector2.Lerp(from, to, i / 5f);
-				Input.HostSetTouches(new Touch(0, p, TouchPhase.Moved) { deltaPosition = p - last }, new Touch(1, p + off, TouchPhase.Moved) { deltaPosition = p - last });
-				Engine.Frame(Frame);
-				last = p;
-			}
-			Input.HostSetTouches(new Touch(0, to, TouchPhase.Ended), new Touch(1, to + off, TouchPhase.Ended));
-			Engine.Frame(Frame);
-			Input.HostSetTouches();
-			Engine.Frame(Frame);
-		}
 
 		// The screen rect the one-hand input handler gives an enemy.
 		private static Rect ScreenRect(EnemyController e)
@@ -213,7 +192,7 @@ namespace Game.Tests
 		// which asks for a symbol.
 		private static void HaymakerIntoQTE(GameRun run, EnemyController e)
 		{
-			DoubleSwipe(ScreenRect(e));
+			GameRun.DoubleSwipe(ScreenRect(e));
 			Assert.True(WaitUntil(run, () => QuickTimeEventController.Instance.isQTEActive, 2f));
 			Assert.Equal("qte", PlayerController.Instance.curStateName);
 			Assert.Equal("qte", e.curStateName);
@@ -322,7 +301,7 @@ namespace Game.Tests
 			case Gesture.Swipe: run.Script.Stroke(new Vector2(rect.xMin - 20f, c.y), new Vector2(rect.xMax + 20f, c.y), 0.15f); break;
 			case Gesture.Tap: run.Script.Stroke(c, c, 0.1f); break;
 			case Gesture.HoldAndRelease: run.Script.Stroke(c, c, 1.2f); break;
-			case Gesture.DoubleSwipe: DoubleSwipe(rect); break;
+			case Gesture.DoubleSwipe: GameRun.DoubleSwipe(rect); break;
 			case Gesture.TwoFingerHold: Fingers(15, onFrame, new Touch(0, new Vector2(100f, 300f), TouchPhase.Began), new Touch(1, new Vector2(650f, 300f), TouchPhase.Began)); break;
 			case Gesture.TwoFingerTap: Fingers(1, onFrame, new Touch(0, new Vector2(200f, 150f), TouchPhase.Began), new Touch(1, new Vector2(210f, 150f), TouchPhase.Began)); break;
 			}

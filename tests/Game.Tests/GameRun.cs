@@ -48,26 +48,10 @@ namespace Game.Tests
 			Script.Run(lines);
 		}
 
-		// One finger along a polyline, a few frames a segment, as a player traces.
-		public static void Trace(Vector2[] points)
+		// Two fingers side by side moving the same way across a screen rect: a double swipe.
+		public static void DoubleSwipe(Rect rect)
 		{
-			Input.HostSetTouches(new Touch(0, points[0], TouchPhase.Began) { tapCount = 1 });
-			Engine.Frame(Program.FrameTime);
-			Vector2 last = points[0];
-			for (int s = 1; s < points.Length; s++)
-			{
-				for (int i = 1; i <= 4; i++)
-				{
-					Vector2 p = Vector2.Lerp(points[s - 1], points[s], i / 4f);
-					Input.HostSetTouches(new Touch(0, p, TouchPhase.Moved) { deltaPosition = p - last, tapCount = 1 });
-					Engine.Frame(Program.FrameTime);
-					last = p;
-				}
-			}
-			Input.HostSetTouches(new Touch(0, last, TouchPhase.Ended) { tapCount = 1 });
-			Engine.Frame(Program.FrameTime);
-			Input.HostSetTouches();
-			Engine.Frame(Program.FrameTime);
+			ScriptRunner.Swipe2(new Vector2(rect.xMin - 20f, rect.center.y - 20f), new Vector2(rect.xMax + 20f, rect.center.y - 20f), 5 * Program.FrameTime);
 		}
 
 		// The screen path of a gesture from the game's gesture file: 40 pixels along each stored

@@ -290,12 +290,10 @@ namespace Game.Tests
 
 		// ---------------------------------------------------------------- J32 shooting gallery
 
-		// Loads a gallery scene as a scene change does; the player walks into its trigger at the
-		// start, so the gallery is running when this returns.
+		// A gallery scene started as the first scene (no game code names it); the player walks into
+		// its trigger at the start, so the gallery is running when this returns.
 		private static BsShootingGalleryController EnterGallery(GameRun run, string scene)
 		{
-			run.Wait(2f);
-			BsGame.Instance.LoadLevel(scene, true);
 			run.Wait(3f);
 			Assert.Equal(scene, Application.loadedLevelName);
 			BsShootingGalleryController gallery = GameObject.Find("GalleryTrigger").GetComponent<BsVisibleAndActiveCombatTrigger>().CombatController as BsShootingGalleryController;
@@ -323,7 +321,7 @@ namespace Game.Tests
 		[Fact]
 		public void J32_GalleryHoldsThePlayerOnItsLineWhileTappedShotsClearBuzzardsAndSlotHoppingThrowers()
 		{
-			using (GameRun run = new GameRun())
+			using (GameRun run = new GameRun(Gallery.SceneName))
 			{
 				BsShootingGalleryController gallery = EnterGallery(run, Gallery.SceneName);
 				PlayerController player = PlayerController.Instance;
@@ -343,10 +341,6 @@ namespace Game.Tests
 					Assert.Equal(gallery.GalleryPositions[thrower.SlotIndex].position, thrower.FirePosition);
 					Assert.Equal(gallery.spawnPointsOnActivate[thrower.SlotIndex].position, thrower.RetreatPosition);
 				}
-				// With no target of its own the player is given the nearest thrower.
-				Assert.NotNull(player.curTarget);
-				Assert.NotNull(player.curTarget.GetComponent<RangedAI>());
-
 				// A dodge across the line keeps the player on it.
 				Dodge(Screen.width * 0.9f, Screen.height * 0.3f);
 				run.Wait(1f);
@@ -364,6 +358,9 @@ namespace Game.Tests
 				TapAt(run, buzzard.transform.position);
 				run.Wait(1f);
 				Assert.True(buzzard == null);
+				// With no target of its own the player is given the nearest thrower.
+				Assert.NotNull(player.curTarget);
+				Assert.NotNull(player.curTarget.GetComponent<RangedAI>());
 
 				// Taps on the throwers: a hurt one retreats and comes back to another slot.
 				Dictionary<RangedAI, int> first = new Dictionary<RangedAI, int>();
@@ -383,7 +380,12 @@ namespace Game.Tests
 							hopped = true;
 						}
 					}
+					// The player's target, or (with the other buzzard targeted) a living thrower.
 					EnemyController target = player.curTarget != null ? player.curTarget.GetComponent<EnemyController>() : null;
+					if (target == null && gallery.enemies.Count > 0)
+					{
+						target = gallery.enemies[0].actor.GetComponent<EnemyController>();
+					}
 					if (target != null && target.isAlive && (hopped || target.CurrentAI.curStateName != "retreat"))
 					{
 						TapAt(run, target.transform.position + Vector3.up);
@@ -402,7 +404,7 @@ namespace Game.Tests
 		[Fact]
 		public void J32_BossGallerySheriffsGatlingIsDodgedAndTheGalleryIsWonAfterItsJams()
 		{
-			using (GameRun run = new GameRun())
+			using (GameRun run = new GameRun(Gallery.BossSceneName))
 			{
 				BsBossShootingGalleryController gallery = (BsBossShootingGalleryController)EnterGallery(run, Gallery.BossSceneName);
 				PlayerController player = PlayerController.Instance;

@@ -30,9 +30,12 @@ namespace Game.Tests
 			}
 		}
 
+		// The start's --device Tegra3.
 		public static Device Tegra3()
 		{
-			return new Device("NVIDIA Tegra 3", 4, "asus Nexus 7");
+			Device device = new Device(SystemInfo.graphicsDeviceName, SystemInfo.processorCount);
+			Devices.Use("Tegra3");
+			return device;
 		}
 
 		public void Dispose()
@@ -385,6 +388,7 @@ namespace Game.Tests
 			int before = Handheld.MovieRequests.Count;
 			using (GameRun run = new GameRun(Presentation.IntroScene))
 			{
+				Assert.True(Engine.RunUntil(() => Application.loadedLevelName == Presentation.IntroScene, 1f, Program.FrameTime));
 				run.Wait(0.1f);
 				string copy = Path.Combine(run.DataDir, Presentation.IntroVideoFile);
 				Assert.True(File.Exists(copy));

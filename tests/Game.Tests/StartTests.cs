@@ -27,6 +27,9 @@ namespace Game.Tests
 				Assert.NotEmpty(BsLoadingScreen.Instance.tipList);
 				Assert.False(BsLoadingScreen.Instance.IsVisible);
 				Assert.NotNull(BsGame.Instance.GameplaySettings);
+				// A new player's purse as Resources/Settings/gameplaySettings.txt gives it.
+				Assert.Equal(1000, BSPlayerStats.Instance.Gold);
+				Assert.Equal(2, BSPlayerStats.Instance.SpiritStones);
 				Assert.True(Visible("PlayButton"));
 			}
 		}

@@ -535,30 +535,16 @@ namespace Game.Tests
 		}
 
 		// One finger drawn through the given screen directions (x right, y up), a fifth of the screen
-		// height each, over several frames a segment.
+		// height each, 8 frames a segment.
 		private static void Trace(Vector2 start, params Vector2[] directions)
 		{
-			float dt = Host.Program.FrameTime;
-			float length = Screen.height * 0.2f;
-			Vector2 at = start;
-			Input.HostSetTouches(new Touch(0, at, TouchPhase.Began));
-			Input.HostSetMouse(new Vector3(at.x, at.y, 0f), true);
-			Engine.Frame(dt);
-			foreach (Vector2 direction in directions)
+			Vector2[] points = new Vector2[directions.Length + 1];
+			points[0] = start;
+			for (int i = 0; i < directions.Length; i++)
 			{
-				for (int i = 0; i < 8; i++)
-				{
-					at += direction.normalized * (length / 8f);
-					Input.HostSetTouches(new Touch(0, at, TouchPhase.Moved));
-					Input.HostSetMouse(new Vector3(at.x, at.y, 0f), true);
-					Engine.Frame(dt);
-				}
+				points[i + 1] = points[i] + directions[i].normalized * (Screen.height * 0.2f);
 			}
-			Input.HostSetTouches(new Touch(0, at, TouchPhase.Ended));
-			Input.HostSetMouse(new Vector3(at.x, at.y, 0f), false);
-			Engine.Frame(dt);
-			Input.HostSetTouches();
-			Engine.Frame(dt);
+			ScriptRunner.Trace(points, directions.Length * 8 * Host.Program.FrameTime);
 		}
 
 		[Fact]

@@ -764,11 +764,11 @@ namespace Game.Tests
 				{
 					run.Wait(1f);
 					player.transform.position = enemy.transform.position + (player.transform.position - enemy.transform.position).normalized * 1.5f;
-					DoubleSwipe(ScreenRect(enemy));
+					GameRun.DoubleSwipe(ScreenRect(enemy));
 					if (WaitUntil(run, () => QuickTimeEventController.Instance.isQTEActive || Showing("OneHand/comboSplash"), 2f) && QuickTimeEventController.Instance.isQTEActive)
 					{
 						Assert.True(WaitUntil(run, () => BsQTEHUD.Instance.State == BsQTEHUD.HudState.ShowingSymbol && BsGUIManager.Instance.CurrentGUI == BsQTEHUD.Instance, 3f));
-						GameRun.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
+						ScriptRunner.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
 						Assert.True(WaitUntil(run, () => !QuickTimeEventController.Instance.isQTEActive, 10f));
 						Assert.True(enemy.isAlive);
 					}
@@ -1086,27 +1086,6 @@ namespace Game.Tests
 
 		// ------------------------------------------------------------ touch input
 
-		// Two fingers side by side moving the same way across a screen rect: a double swipe.
-		private static void DoubleSwipe(Rect rect)
-		{
-			Vector2 from = new Vector2(rect.xMin - 20f, rect.center.y - 20f);
-			Vector2 to = new Vector2(rect.xMax + 20f, rect.center.y - 20f);
-			Vector2 off = new Vector2(0f, 40f);
-			Input.HostSetTouches(new Touch(0, from, TouchPhase.Began), new Touch(1, from + off, TouchPhase.Began));
-			Engine.Frame(Frame);
-			Vector2 last = from;
-			for (int i = 1; i <= 5; i++)
-			{
-				Vector2 p = Vector2.Lerp(from, to, i / 5f);
-				Input.HostSetTouches(new Touch(0, p, TouchPhase.Moved) { deltaPosition = p - last }, new Touch(1, p + off, TouchPhase.Moved) { deltaPosition = p - last });
-				Engine.Frame(Frame);
-				last = p;
-			}
-			Input.HostSetTouches(new Touch(0, to, TouchPhase.Ended), new Touch(1, to + off, TouchPhase.Ended));
-			Engine.Frame(Frame);
-			Input.HostSetTouches();
-			Engine.Frame(Frame);
-		}
 	}
 }
 
