@@ -287,6 +287,8 @@ namespace Host
 			menu.TickSound.clip = (AudioClip)Resources.Load("GUI/Store/Tick", typeof(AudioClip));
 
 			menu.WilliamPrefabPath = WilliamPath;
+			// The menu turns the scene camera off; its panel hide turns it back on.
+			SetField(menu, "pauseCameraOnShow", true);
 			Build.Fill(menu, 0);
 			return root;
 		}
