@@ -115,7 +115,8 @@ namespace Host
 					return existing;
 				}
 				GameObject child = ft == typeof(Transform) ? Object(name, parent) : Object(name, parent);
-				Component made = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+				// A prefab's labels are the localised kind, which shows a #KEY# text in the locale.
+				Component made = ft == typeof(Transform) ? child.transform : child.AddComponent(ft == typeof(SpriteText) ? typeof(SyberioLocalizedSpriteText) : ft);
 				if (made is MonoBehaviour)
 				{
 					Fill(made, depth - 1);

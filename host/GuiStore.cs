@@ -88,9 +88,10 @@ namespace Host
 			return Build.Object(name, parent);
 		}
 
+		// A label of the kind the game's prefabs hold: it shows a #KEY# text in the locale.
 		private static SpriteText Text(string name, Transform parent, string text = "")
 		{
-			SpriteText t = Build.Child<SpriteText>(name, parent);
+			SpriteText t = Build.Child<SyberioLocalizedSpriteText>(name, parent);
 			t.anchor = SpriteText.Anchor_Pos.Middle_Center;
 			t.alignment = SpriteText.Alignment_Type.Center;
 			t.characterSize = 0.06f;

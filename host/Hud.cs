@@ -414,11 +414,12 @@ namespace Host
 			return slider;
 		}
 
+		// A label of the kind the game's prefabs hold: it shows a #KEY# text in the locale.
 		public static SpriteText Text(string name, Transform parent, string text)
 		{
 			GameObject go = Build.Object(name, parent);
 			go.AddComponent<MeshRenderer>();
-			SpriteText label = go.AddComponent<SpriteText>();
+			SpriteText label = go.AddComponent<SyberioLocalizedSpriteText>();
 			label.Text = text;
 			return label;
 		}

@@ -13,7 +13,7 @@ namespace Host
 
 		private static SpriteText Text(string name, Transform parent, string text)
 		{
-			SpriteText t = Build.Child<SpriteText>(name, parent);
+			SpriteText t = Build.Child<SyberioLocalizedSpriteText>(name, parent);
 			t.Text = text;
 			return t;
 		}

@@ -54,7 +54,11 @@ namespace Host
 			Audio.FillSoundBank(Add<SoundBank>(root));
 			Audio.FillMusicBank(Add<MusicBank>(root));
 			Add<NotificationBar>(root);
-			Add<BsLoadingScreen>(root);
+			// The tip is under the tip panel and the chapter art and texts under the chapter panel:
+			// a dismissed panel hides what it holds.
+			BsLoadingScreen loading = Add<BsLoadingScreen>(root);
+			Under(loading.tipPanel, loading.tipText, loading.tipSprite);
+			Under(loading.chapterFadePanel, loading.ChapterFade, loading.chapTitleText, loading.chapSubtitleText, loading.descriptionText);
 			Add<BsSystemMessage>(root);
 			Add<PlayerStartPositionManager>(root);
 			Add<BSGestureHandler>(root).DistanceFromCamera = 1f;
@@ -69,6 +73,14 @@ namespace Host
 			T c = Host.Build.Child<T>(typeof(T).Name, root.transform);
 			Host.Build.Fill(c, 2);
 			return c;
+		}
+
+		private static void Under(Component parent, params Component[] parts)
+		{
+			foreach (Component part in parts)
+			{
+				part.transform.parent = parent.transform;
+			}
 		}
 
 		public static GameObject BuildUICamera()

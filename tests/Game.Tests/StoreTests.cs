@@ -62,8 +62,14 @@ namespace Game.Tests
 			run.Wait(2f);
 			Assert.IsType<BsPauseMenu>(BsGUIManager.Instance.CurrentGUI);
 			Assert.Equal(page, menu.CurrentPage);
-			Assert.Equal(item.DisplayableName.ToUpper(), menu.txtItemTitle.Text.Split(' ')[0]);
+			Assert.Equal(L(item.DisplayableName.ToUpper()).Split(' ')[0], menu.txtItemTitle.Text.Split(' ')[0]);
 			return menu;
+		}
+
+		// A text as the game's localised labels show it.
+		private static string L(string text)
+		{
+			return SyberioLocalizationManager.SLocalizeString(text);
 		}
 
 		private static StoreItemInfoInv Item(InventoryItem.InventoryItemType type)
@@ -150,7 +156,7 @@ namespace Game.Tests
 					Assert.False(BsLogsMenu.Instance.IsVisible);
 
 					Tap(run, menu.btnItems.button);
-					Assert.Equal("#ITEM_SMALLREMEDY#", menu.txtItemTitle.Text);
+					Assert.Equal(L("#ITEM_SMALLREMEDY#"), menu.txtItemTitle.Text);
 					Assert.Equal("150 GOLD", menu.btnBuyOneSmall.Text);
 					Hold(run, menu.btnBuyOneSmall, 1.2f);
 					Assert.Equal(850, BSPlayerStats.Instance.Gold);
@@ -271,7 +277,7 @@ namespace Game.Tests
 				Tap(run, menu.btnAttachments.button);
 				menu.ShowPageAndItem(BsPauseMenu.PausePage.Attachments, soulshank);
 				run.Wait(1f);
-				Assert.Equal("#EQUIP_SOULSHANK#", menu.txtItemTitle.Text);
+				Assert.Equal(L("#EQUIP_SOULSHANK#"), menu.txtItemTitle.Text);
 				Assert.False(stats.HasEquipment(BsEquipmentItems.Soulshank));
 				Assert.Equal(0f, menu.btnBuyOneLarge.transform.localPosition.y);
 				Assert.Equal("[#F2D02F]8,000 GOLD[#FFFFFF]", menu.btnBuyOneLarge.Text);
@@ -343,7 +349,7 @@ namespace Game.Tests
 						Assert.True(stats.UpgradeLevel(Upgrade.BladeBladeMaster, true));
 					}
 					BsPauseMenu menu = ShowInStore(run, BsPauseMenu.PausePage.Upgrades, BsStoreItemManager.UpgradeItemsDictionary[Upgrade.BladeBladeMaster]);
-					Assert.Equal("#BUTTON_FULLY_UPGRADED#", menu.BtnUpgradeUpgradeTxt.Text);
+					Assert.Equal(L("#BUTTON_FULLY_UPGRADED#"), menu.BtnUpgradeUpgradeTxt.Text);
 					button = menu.btnUpgrade;
 				}
 				Assert.True(button.Grey);
@@ -381,7 +387,7 @@ namespace Game.Tests
 					Hold(run, menu.btnUpgrade, 1.2f);
 				}
 				Assert.True(Dialog.IsVisible);
-				Assert.Equal(heading, Dialog.MessageTitle.Text);
+				Assert.Equal(L(heading), Dialog.MessageTitle.Text);
 				Assert.Equal(100, BSPlayerStats.Instance.Gold);
 				Assert.Equal(1, BSPlayerStats.Instance.SpiritStones);
 
@@ -389,7 +395,7 @@ namespace Game.Tests
 				run.Wait(2f);
 				Assert.False(Dialog.IsVisible);
 				Assert.Equal(BsPauseMenu.PausePage.GoldBundles, menu.CurrentPage);
-				Assert.Equal(bundle, menu.txtItemTitle.Text);
+				Assert.Equal(L(bundle), menu.txtItemTitle.Text);
 			}
 		}
 
@@ -408,7 +414,7 @@ namespace Game.Tests
 					BsPauseMenu menu = OpenStore(run);
 					Tap(run, menu.btnGetGold3DButton);
 					Assert.Equal(BsPauseMenu.PausePage.GoldBundles, menu.CurrentPage);
-					Assert.Equal("#IAP_GOLD_SMALL#", menu.txtItemTitle.Text);
+					Assert.Equal(L("#IAP_GOLD_SMALL#"), menu.txtItemTitle.Text);
 					Assert.Equal("$0.99", menu.btnBuyOneLarge.Text);
 					Hold(run, menu.btnBuyOneLarge, 1.2f);
 					run.Wait(2f);
@@ -537,7 +543,7 @@ namespace Game.Tests
 				Tap(run, ((UIListItemContainer)logs.LeftScrollList.GetItem(3)).GetComponentInChildren<UIButton3D>());
 				Assert.Equal(BsChapters.EP1_CP2, ratings.CurrentChapter);
 				Assert.Equal("Chapter 2 ratings", ratings.TitleSprite.Text);
-				Assert.Equal("#HEADING_CHAPTER# 2 - #RATING_HEADING_COMPLETE#", ratings.RatingsChapter.ChapterName.Text);
+				Assert.Equal(L("#HEADING_CHAPTER# 2 - #RATING_HEADING_COMPLETE#"), ratings.RatingsChapter.ChapterName.Text);
 				// Chapters past the highest unlocked one are not offered.
 				Assert.False(((UIListItemContainer)logs.LeftScrollList.GetItem(5)).GetComponentInChildren<UIButton3D>().controlIsEnabled);
 
@@ -557,7 +563,7 @@ namespace Game.Tests
 				}
 				Assert.True(expected > 0);
 				Assert.Equal(expected, list.scrollList.Count);
-				Assert.Equal(list.creditsData[0].Title, ((UIListItemContainer)list.scrollList.GetItem(0)).Text);
+				Assert.Equal(L(list.creditsData[0].Title), ((UIListItemContainer)list.scrollList.GetItem(0)).Text);
 
 				// The leaderboards page opens when a sign-in completes; it draws its sample rows.
 				GorillaGraphManager.Instance.OnSignInComplete(GorillaGraphManager.Result.Success);
@@ -588,7 +594,7 @@ namespace Game.Tests
 				BsLogsMenu logs = BsLogsMenu.Instance;
 				Tap(run, ((UIListItemContainer)logs.LeftScrollList.GetItem(1)).GetComponentInChildren<UIButton3D>());
 				UIListItemContainer button = (UIListItemContainer)logs.LeftScrollList.GetItem(1 + chapter);
-				Assert.Equal("#HEADING_CHAPTER# " + chapter, button.Text);
+				Assert.Equal(L("#HEADING_CHAPTER# " + chapter), button.Text);
 				Tap(run, button.GetComponentInChildren<UIButton3D>());
 				BsLogsRatings ratings = logs.episode1Panel.GetComponent<BsLogsRatings>();
 				Assert.Equal((BsChapters)(chapter - 1), ratings.CurrentChapter);
@@ -646,7 +652,7 @@ namespace Game.Tests
 					run.Wait(2f);
 					Assert.True(Item(InventoryItem.InventoryItemType.MinorElixer).Unlocked);
 					Assert.True(Dialog.IsVisible);
-					Assert.Equal("#MESSAGE_UNLOCK_TITEL#", Dialog.MessageTitle.Text);
+					Assert.Equal(L("#MESSAGE_UNLOCK_TITEL#"), Dialog.MessageTitle.Text);
 					Assert.Equal("#ITEM_MINORELIXER#", Dialog.Unlocks[0].ItemInfo.Name);
 
 					// Queued while the dialog is up: it waits, then shows when the dialog closes.
@@ -655,7 +661,7 @@ namespace Game.Tests
 					Tap(run, Dialog.Unlocks[0].Button);
 					run.Wait(2.5f);
 					Assert.Equal(BsPauseMenu.PausePage.Items, menu.CurrentPage);
-					Assert.Equal("#ITEM_MINORELIXER#", menu.txtItemTitle.Text);
+					Assert.Equal(L("#ITEM_MINORELIXER#"), menu.txtItemTitle.Text);
 					Assert.False(Dialog.HasPendingUnlockNotifications);
 					Assert.True(Dialog.IsVisible);
 					Assert.Equal("#UPGRADE_IRONFISTHAYMAKER#", Dialog.Unlocks[0].ItemInfo.Name);
@@ -712,7 +718,7 @@ namespace Game.Tests
 				}
 				Assert.False(bar.IsShowing);
 				Assert.False(bar.HasQueue);
-				Assert.Equal(new[]
+				Assert.Equal(Array.ConvertAll(new[]
 				{
 					"Earned [#F2D02F]500 GOLD[#FFFFFF]",
 					"Found [#E03C1B]#ITEM_SMALLREMEDY#[#FFFFFF]",
@@ -721,7 +727,7 @@ namespace Game.Tests
 					"Found a spirit fragment",
 					"Acquired [#52C6F2]2 SPIRIT STONES[#FFFFFF]",
 					"#NOTIFICATION_LAST#",
-				}, shown);
+				}, L), shown);
 			}
 		}
 

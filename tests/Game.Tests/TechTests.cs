@@ -616,7 +616,7 @@ namespace Game.Tests
 					Assert.Same(unlocked, page.Unlocks[i].ItemInfo);
 					if (unlocked != null)
 					{
-						Assert.Contains(unlocked.Name, shown);
+						Assert.Contains(SyberioLocalizationManager.SLocalizeString(unlocked.Name), shown);
 					}
 				}
 
@@ -823,7 +823,7 @@ namespace Game.Tests
 				Walk(run, Tech.TechniqueStoreTutorialName + "Trigger");
 				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI == menu && menu.CurrentPage == BsPauseMenu.PausePage.Techniques && Hint("#TUT_TECH1#"), 5f));
 				Assert.Equal(Tech.TechniqueStoreTutorialName, BsSceneController.Instance.CurrentController.name);
-				Assert.Equal("#TECH_BURNINGBLADE#", menu.txtItemTitle.Text);
+				Assert.Equal(SyberioLocalizationManager.SLocalizeString("#TECH_BURNINGBLADE#"), menu.txtItemTitle.Text);
 				Assert.All(menu.NavButtons, b => Assert.Equal(b == menu.btnTechniques, b.button.controlIsEnabled));
 				Assert.False(menu.btnReturn.button.controlIsEnabled);
 				Assert.True(BsGame.Instance.SuppressSave);
@@ -883,7 +883,7 @@ namespace Game.Tests
 				Assert.All(menu.NavButtons, b => Assert.Equal(b == menu.btnItems, b.button.controlIsEnabled));
 				Assert.False(menu.btnReturn.button.controlIsEnabled);
 				Assert.False(menu.btnUse.controlIsEnabled);
-				Assert.Equal("#ITEM_SMALLREMEDY#", menu.txtItemTitle.Text);
+				Assert.Equal(SyberioLocalizationManager.SLocalizeString("#ITEM_SMALLREMEDY#"), menu.txtItemTitle.Text);
 				Hold(run, menu.btnBuyOneSmall, 1.2f);
 				Assert.Equal(1, Count(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(gold, stats.Gold);
