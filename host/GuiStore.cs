@@ -551,7 +551,8 @@ namespace Host
 		{
 			GameObject go = Obj(name, null);
 			go.AddComponent<UIListItemContainer>();
-			Button3D("Button", go.transform, "", 0.8f, 0.2f);
+			// In front of the side list's own collider, so a tap on it reaches the button.
+			Button3D("Button", go.transform, "", 0.8f, 0.2f).transform.localPosition = new Vector3(0f, 0f, -0.02f);
 			return go;
 		}
 

@@ -758,6 +758,15 @@ public class UIManager : MonoBehaviour
 			SpriteText label = c.gameObject.GetComponentInChildren<SpriteText>();
 			if (label != null && label.IsShowing && string.Equals(label.PlainText.Trim(), nameOrText.Trim(), StringComparison.OrdinalIgnoreCase))
 			{
+				// The text is on the nearest shown control above it (a list item's button, not the item).
+				for (Transform t = label.transform; t != c.gameObject.transform; t = t.parent)
+				{
+					IUIObject inner = EZGUIUtil.ControlOn(t.gameObject);
+					if (inner != null && all.Contains(inner))
+					{
+						return inner;
+					}
+				}
 				return c;
 			}
 		}
