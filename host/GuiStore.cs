@@ -230,18 +230,21 @@ namespace Host
 			menu.btnReturn = NavButton("ReturnButton", nav.transform, "RETURN");
 			menu.NavButtonHilight = Obj("NavHighlight", t);
 
-			// Purchase buttons (moved in and out together by buyButtons).
+			// Purchase buttons (moved in and out together by buyButtons, which the menu slides to
+			// local y -1.784, each button to local y 0): their row puts them at the screen's bottom
+			// under the store list (x 0.85), a page's two buttons side by side.
 			menu.pnlStoreListAndBtns = Build.Child<UIPanel>("StoreListAndButtons", t);
 			Transform store = menu.pnlStoreListAndBtns.transform;
 			menu.buyButtons = Obj("BuyButtons", store);
-			Transform buy = menu.buyButtons.transform;
-			menu.btnBuyOneSmall = PurchaseButton("BuyOneButton", buy, "BUY");
-			menu.btnBuyInfinite = PurchaseButton("BuyInfiniteButton", buy, "BUY INFINITE");
-			menu.btnBuyOneLarge = PurchaseButton("BuyButton", buy, "BUY");
-			menu.btnUpgrade = PurchaseButton("UpgradeButton", buy, "UPGRADE");
-			menu.btnUse = PurchaseButton("UseButton", buy, "USE");
-			menu.btnUnlock = PurchaseButton("UnlockButton", buy, "UNLOCK");
-			menu.btnEquip = PurchaseButton("EquipButton", buy, "EQUIP");
+			Transform buy = Obj("Row", menu.buyButtons.transform).transform;
+			buy.localPosition = new Vector3(0.85f, 1f, 0f);
+			menu.btnBuyOneSmall = PurchaseButton("BuyOneButton", buy, "BUY", -0.2f);
+			menu.btnBuyInfinite = PurchaseButton("BuyInfiniteButton", buy, "BUY INFINITE", 0.2f);
+			menu.btnBuyOneLarge = PurchaseButton("BuyButton", buy, "BUY", 0f);
+			menu.btnUpgrade = PurchaseButton("UpgradeButton", buy, "UPGRADE", 0f);
+			menu.btnUse = PurchaseButton("UseButton", buy, "USE", 0.2f);
+			menu.btnUnlock = PurchaseButton("UnlockButton", buy, "UNLOCK", 0f);
+			menu.btnEquip = PurchaseButton("EquipButton", buy, "EQUIP", 0f);
 			menu.BtnUpgradeAmountTxt = Text("UpgradeAmount", menu.btnUpgrade.transform);
 			menu.BtnUpgradeUpgradeTxt = Text("UpgradeLabel", menu.btnUpgrade.transform);
 
@@ -304,9 +307,10 @@ namespace Host
 			return nav;
 		}
 
-		private static BsPauseMenuPurchaseButton PurchaseButton(string name, Transform parent, string label)
+		private static BsPauseMenuPurchaseButton PurchaseButton(string name, Transform parent, string label, float x)
 		{
 			BsPauseMenuPurchaseButton button = Sprite<BsPauseMenuPurchaseButton>(name, parent);
+			button.transform.localPosition = new Vector3(x, 0f, 0f);
 			Box(button.gameObject);
 			button.spriteText = Text("Label", button.transform, label);
 			button.SubTexts = new SpriteText[] { button.spriteText };
@@ -372,7 +376,8 @@ namespace Host
 			gold.goldDecal = Sprite<PackedSprite>("GoldDecal", gold.goMainPanel.transform);
 			gold.woodBackground = Build.Child<PackedSpriteParent>("Wood", gold.goMainPanel.transform);
 			gold.goButton = Obj("GetGold", gold.ContainingPanel.transform);
-			gold.goButton.transform.localPosition = new Vector3(1.5f, 0.9f, 0f);
+			// Left of the currency counters and the HUD's pause button, on the screen.
+			gold.goButton.transform.localPosition = new Vector3(0.8f, 0.88f, 0f);
 			gold.button = Button3D("GetGoldButton", gold.goButton.transform, "GET GOLD");
 			gold.button.scriptWithMethodToInvoke = gold;
 			gold.button.methodToInvoke = "OnBuyGoldBtnClick";
@@ -398,8 +403,12 @@ namespace Host
 		// upgrade poses), with his touch area to spin and zoom him and his effect bank.
 		public static GameObject BuildStoreWilliam()
 		{
+			// Left of the store list; his body's collider (an actor has one) behind the UI and his
+			// touch area, so taps reach the menu's and dialogs' buttons.
 			GameObject root = Obj("StoreWilliam", null);
+			root.transform.localPosition = new Vector3(-0.8f, 0f, 0f);
 			root.AddComponent<UIPanel>();
+			root.AddComponent<BoxCollider>().center = new Vector3(0f, 0f, 1f);
 			StoreWilliam will = root.AddComponent<StoreWilliam>();
 			Build.Fill(will, 0);
 			Transform t = root.transform;
@@ -420,6 +429,7 @@ namespace Host
 			Build.Fill(will.storeBank, 0);
 			will.storeLight = Build.Child<Light>("StoreLight", t);
 			will.touchArea = Build.Child<UIButton3D>("TouchArea", t);
+			will.touchArea.transform.localPosition = new Vector3(0f, 0f, 0.2f);
 			Box(will.touchArea.gameObject, 1f, 2f);
 			will.BladeRampTextures = new Texture[0];
 			root.AddComponent<EquipmentReplicator>();
