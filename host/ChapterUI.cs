@@ -17,18 +17,23 @@ namespace Host
 
 		public static void Register()
 		{
+			// The map is loaded first: the navigation HUD's map button calls it.
+			Persistent.AddGUI(MapMenuPath, BuildMapMenu);
 			Persistent.AddGUI(NavHUDPath, BuildNavHUD);
 			Persistent.AddGUI(CutsceneHUDPath, BuildCutsceneHUD);
 			Persistent.AddGUI(SubtitleHUDPath, BuildSubtitleHUD);
-			Persistent.AddGUI(MapMenuPath, BuildMapMenu);
 		}
 
-		// The navigation HUD: a panel it brings in and dismisses.
+		// The navigation HUD: a panel it brings in and dismisses, with the map button under the
+		// HUD's pause button (an EZGUI button whose tap calls the map's ToggleShown: a tap opens
+		// the map, the next closes it).
 		private static GameObject BuildNavHUD()
 		{
 			GameObject root = Build.Object("NavHUD");
 			root.AddComponent<UIPanel>();
 			root.AddComponent<BsNavHUD>();
+			UIButton3D map = Hud.Button<UIButton3D>("MapButton", root.transform, BsMapMenu.Instance, "ToggleShown");
+			Hud.Place(map.gameObject, EZScreenPlacement.HORIZONTAL_ALIGN.SCREEN_RIGHT, EZScreenPlacement.VERTICAL_ALIGN.SCREEN_TOP, -50f, -120f);
 			return root;
 		}
 
@@ -64,7 +69,8 @@ namespace Host
 		{
 			GameObject root = Build.Object("BsMapMenu");
 			root.AddComponent<UIPanel>();
-			root.AddComponent<EZScreenPlacement>();
+			// Centred on the screen (the map scrolls the player's spot to its centre).
+			Hud.Place(root, EZScreenPlacement.HORIZONTAL_ALIGN.SCREEN_CENTER, EZScreenPlacement.VERTICAL_ALIGN.SCREEN_CENTER, 0f, 0f);
 			BsMapMenu menu = root.AddComponent<BsMapMenu>();
 			Chapter.SetPrivate(menu, "playerMapIconPrefab", Resources.Load(Chapter.PlayerMarkerPrefab) as GameObject);
 			menu.Map = Build.Child<Syberio2DMap>("Map", root.transform);
