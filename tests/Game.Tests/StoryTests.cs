@@ -309,6 +309,8 @@ namespace Game.Tests
 				GameObject gate = GameObject.Find("Scenery").transform.Find("GateOpen").gameObject;
 				Assert.False(gate.active);
 
+				// After a visit to the pause menu (its closing gives the scene camera back).
+				run.Run("press PauseBtn/Button", "wait 2", "press ReturnButton/Button", "wait 2");
 				// The switch: the player runs to its spot, the switch's trigger opens the gate and,
 				// after its delay, the switch starts its controller (the gate cutscene).
 				TapAt(run, yardSwitch.transform.position + Vector3.up);
