@@ -21,7 +21,7 @@ namespace Host
 			"corruptTrailSmoke", "diveIndicator", "walkIndicator", "staggerDust", "pickupSpawn", "pickupIdle", "pickupCollect",
 			"impactCharged1", "jumpSmoke", "landSmoke", "spinSmoke", "muzzleFlash", "muzzleFlashStatic", "muzzleFlashCharged1",
 			"muzzleFlashCharged2", "muzzleFlashCharged3", "flameCharge0", "flameCharge1", "flameCharge2", "flameCharge3",
-			"flameChargeLevelPop1", "flameChargeLevelPop2", "flameChargeLevelPop3", "flamingPulse", "hollowPointCast",
+			"flameChargeLevelPop1", "flameChargeLevelPop2", "flameChargeLevelPop3", "flamingPulse", "hollowPointCast", "runningDust",
 			"hollowPointActive", "regeneration", "Rend", "Health", "staticFistIdle", "staticFistCharge", "staticFistBlock",
 			"staticFistBlockHit", "staticFistHaymakerHit", "feathersExplode", "deathSmoke_0", "deathSmoke_1", "deathSmoke_2",
 			"deathSmokeGreen",
@@ -43,7 +43,7 @@ namespace Host
 			"itemRabbitsFootHigh", "itemSnakeOil", "itemSnakeOilHigh", "itemDice", "itemDiceHigh", "Spirit", "secondWind",
 			"flamingBlade", "chargedBarrier", "incendiaryRoundsActive", "staticRounds", "unrelentingAssaultActive",
 			"UnrelentingAssaultActivate", "staticGroundPound1", "staticGroundPound2", "shockFlashLarge", "shockFlashSmall",
-			"shockFlashTiny", "fireFlashLarge", "fireFlashSmall", "deathFlash", "reaperScytheTauntSparks",
+			"shockFlashTiny", "fireFlashLarge", "fireFlashSmall", "deathFlash", "reaperScytheTauntSparks", "stunStars", "stunStarsGreen",
 		};
 
 		// The effect the developers' effect tester plays.

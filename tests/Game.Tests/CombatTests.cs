@@ -128,7 +128,7 @@ namespace Game.Tests
 			{
 			case Stroke.Forward: GameRun.Trace(GameRun.ShapePath(shape)); break;
 			case Stroke.Reversed: GameRun.Trace(GameRun.ShapePath(shape).Reverse().ToArray()); break;
-			case Stroke.OtherShape: GameRun.Trace(GameRun.ShapePath(shape == GestureShape.Symbol12 ? GestureShape.Symbol1 : GestureShape.Symbol12)); break;
+			case Stroke.OtherShape: GameRun.Trace(GameRun.ShapePath(shape == GestureShape.Symbol1 ? GestureShape.Symbol2 : GestureShape.Symbol1)); break;
 			case Stroke.FirstHalf: GameRun.Trace(GameRun.ShapePath(shape, 2)); break;
 			}
 		}
