@@ -252,6 +252,7 @@ namespace Host
 			storm.RainValues.mist.emitters = new ParticleEmitter[] { RainEmitter("Mist", rain.transform, 20f) };
 			storm.RainValues.mist.minIntensity = 0.6f;
 			storm.RainValues.rainAmbient.soundSet = "rain";
+			storm.RainValues.rainAmbient.minStormIntensity = 0.1f;
 			storm.RainValues.windAmbient.soundSet = "ambientwind";
 			storm.RainValues.windAmbient.minStormIntensity = 0.5f;
 			storm.LightningValues.LightningSoundSet = "thunder";

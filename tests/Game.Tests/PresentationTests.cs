@@ -252,6 +252,7 @@ namespace Game.Tests
 				Assert.Same(shadows.shadowCamera.targetTexture, Shader.GlobalTexture("_ShadowTex"));
 				Assert.False(blob.GetChild(0).gameObject.activeSelf);
 				Assert.Equal((int)PlatformQualitySettings.ShaderLOD.High, Shader.globalMaximumLOD);
+				Assert.DoesNotContain(PlayingSounds(), s => s.AudioSource.clip.name.StartsWith("rain"));
 
 				// The storm trigger sets the targets; the intensity climbs at the trigger's rate.
 				PlayerController.Instance.transform.position = GameObject.Find(Presentation.StormTriggerName).transform.position;
