@@ -90,15 +90,29 @@ namespace Host
 			return go;
 		}
 
-		// Fills the music bank with every track, as the persistent prefab's bank holds them.
+		// The main menu's track: the menu scene's own bank holds it.
+		public const string MenuTrack = "menumusic";
+
+		// Fills the persistent prefab's bank with every track but the menu's.
 		public static void FillMusicBank(MusicBank bank)
 		{
 			bank.persistentTracks = true;
-			bank.musicTracks = new MusicTrack[MusicTracks.Length];
-			for (int i = 0; i < MusicTracks.Length; i++)
-			{
-				bank.musicTracks[i] = new MusicTrack { trackName = MusicTracks[i], fadeInTime = 1f, fadeOutTime = 1f, audioObject = (GameObject)Resources.Load("Audio/Music/" + MusicTracks[i]) };
-			}
+			bank.musicTracks = Array.ConvertAll(Array.FindAll(MusicTracks, name => name != MenuTrack), Track);
+		}
+
+		// The main menu's bank: it adds its track to the persistent bank (MusicBank.Awake); its
+		// tracks persist (a bank that does not drops them as its own scene loads) until the scene
+		// loader releases them, held through the load of a game the menu starts.
+		public static void AddMenuMusicBank(Transform parent)
+		{
+			MusicBank bank = Build.Child<MusicBank>("MusicBank", parent);
+			bank.persistentTracks = true;
+			bank.musicTracks = new MusicTrack[] { Track(MenuTrack) };
+		}
+
+		private static MusicTrack Track(string name)
+		{
+			return new MusicTrack { trackName = name, fadeInTime = 1f, fadeOutTime = 1f, audioObject = (GameObject)Resources.Load("Audio/Music/" + name) };
 		}
 
 		// Fills the sound bank with every sound set, each with its placeholder clips of equal weight.

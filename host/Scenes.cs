@@ -41,6 +41,7 @@ namespace Host
 			menu.selectDifficultyGroup = Build.Object("SelectDifficultyGroup", root.transform);
 			menu.selectChapterGroup = Build.Object("SelectChapterGroup", root.transform);
 			menu.selectChapterBtnGroup = Build.Object("SelectChapterBtnGroup", menu.selectChapterGroup.transform);
+			Audio.AddMenuMusicBank(root.transform);
 			// The title shows the play button alone; the start group goes with the first view.
 			menu.playButton = Button("PlayButton", root.transform);
 			menu.storyButton = Button("StoryButton", menu.selectModeGroup.transform);

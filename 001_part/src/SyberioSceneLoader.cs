@@ -36,6 +36,7 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 	public bool DebugLogging = false;
 
 	private bool loading;
+	private bool releaseHeldMusic;
 	private string loadingSceneName;
 	private int loadRequestId;
 	private string lastLoadedSceneName = string.Empty;
@@ -127,6 +128,7 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 		if ( playLoadingMusic )
 		{
 			PlayLoadingMusic( musicTag );
+			releaseHeldMusic = true;
 		}
 
 		if ( async )
@@ -193,6 +195,13 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 		loading = false;
 		loadingSceneName = null;
 		Log( "Loaded " + sceneName );
+
+		// Tracks held to play through the load (the loading music) are let go now it is done.
+		if ( releaseHeldMusic && MusicBank.InstanceExists )
+		{
+			MusicBank.Instance.ReleaseHeldTracks();
+		}
+		releaseHeldMusic = false;
 
 		if ( OnSceneLoaded != null )
 		{

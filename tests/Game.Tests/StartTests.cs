@@ -45,6 +45,8 @@ namespace Game.Tests
 				// A first run has only the first difficulty open.
 				run.Run("press StoryButton", "wait 1", "press Difficulty1", "wait 0.5");
 				Assert.False(BsHowToPlay.Instance.IsVisible);
+				AudioSource menuMusic = MusicBank.Instance[Audio.MenuTrack].Source.AudioSource;
+				Assert.True(menuMusic.isPlaying);
 				run.Run("press Difficulty0", "wait 0.5");
 				Assert.True(BsHowToPlay.Instance.IsVisible);
 				Assert.Equal(BsDifficulties.Easy, BsHowToPlay.Instance.difficulty);
@@ -52,6 +54,9 @@ namespace Game.Tests
 				Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Chapter1_TrainYard", 8f, Program.FrameTime));
 				Assert.Contains("Bringing in loading panel", run.Output);
 				Assert.Equal(BsDifficulties.Easy, BSPlayerStats.Instance.Difficulty);
+				// The menu music played through the load and stopped once it was done.
+				Assert.False(menuMusic.isPlaying);
+				Assert.False(MusicBank.Instance.HasMusicTrack(Audio.MenuTrack));
 			}
 		}
 
