@@ -75,8 +75,9 @@ namespace Host
 		}
 
 		// The encounter: two corrupted on activation, then a wave of a corrupted and a reaper once
-		// both are down; barriers close the area while it runs; winning gives gold, a barrier shard,
-		// a checkpoint, the won notice and hands back to navigation.
+		// both are down; barriers close the area while it runs; winning gives gold, a shard of the
+		// next barrier (the yard holds its own barrier's), a checkpoint, the won notice and hands
+		// back to navigation.
 		public static BsCombatController AddEncounter(GameObject gameplay)
 		{
 			Transform controllers = gameplay.transform.Find("Controllers") ?? gameplay.transform;
@@ -100,7 +101,7 @@ namespace Host
 					aiDelay = 0.5f,
 				};
 			}
-			combat.itemDropSettings = new BsCombatController.ItemDropSettings { UniquePrefabToDrop = InventoryItem.UniqueItemDrops.BarrierShard1 };
+			combat.itemDropSettings = new BsCombatController.ItemDropSettings { UniquePrefabToDrop = InventoryItem.UniqueItemDrops.BarrierShard2 };
 
 			combat.spawnPointsOnActivate = new Transform[]
 			{

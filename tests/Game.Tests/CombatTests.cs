@@ -109,7 +109,7 @@ namespace Game.Tests
 				}, 10f));
 				BsEarnedGoldSettings earned = BsGame.Instance.GameplaySettings.EarnedGoldSettings;
 				Assert.True(stats.Gold - gold >= earned.CombatGoldBase + (int)(330f * earned.CombatGoldEnemyHealthScale));
-				Assert.True(stats.IsShardCollected(1, 0));
+				Assert.True(stats.IsShardCollected(2, 0));
 				Assert.All(barriers, b => Assert.False(b.collider.enabled));
 				Assert.False(combat.gameObject.active);
 
