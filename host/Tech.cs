@@ -44,13 +44,14 @@ namespace Host
 		public const string UpgradeTutorialName = "UpgradeTutorial";
 		public const string BackpackTutorialName = "BackpackTutorial";
 		public const string DodgeOverlayName = "DodgeOverlay";
+		public const string BlockOverlayName = "BlockOverlay";
 		public const string ControlSelectName = "ControlSelect";
 
 		// The yard's tutorials: the slash/shoot/punch fight, the technique fight, and the store
 		// tutorials (technique card, item, upgrade) and the backpack hint, each a state
-		// controller under Controllers/Tutorials started by its trigger ("<name>Trigger"); two
-		// overlay triggers (the dodge picture, the one- or two-hand choice), each firing its
-		// "...Dismissed" trigger when the player closes it.
+		// controller under Controllers/Tutorials started by its trigger ("<name>Trigger"); three
+		// overlay triggers (the dodge picture, the one- or two-hand choice, the block picture),
+		// each firing its "...Dismissed" trigger when the player closes it.
 		public static void AddTutorials(GameObject gameplay)
 		{
 			BsNavigationController nav = Chapter.Navigation(gameplay);
@@ -91,6 +92,11 @@ namespace Host
 			select.OneHandSettings = Overlay("controlSelectSplash");
 			select.TwoHandButtonSettings = Overlay("controlSelectSplash");
 			select.PCSettings = Overlay("controlSelectSplash");
+			// The block picture (the two-finger hold the combat's block reminder shows); once seen,
+			// fights give block hints.
+			BsShowOverlayTriggerBehaviour block = OverlayTrigger<BsShowOverlayTriggerBehaviour>(BlockOverlayName, triggers, ref z, signs, BsTutorialManager.TutorialType.Block);
+			block.OneHandSettings = Overlay("OneHand/holdTwoFingersSplash");
+			block.TwoHandButtonSettings = Overlay("TwoHand/holdTwoFingersSplash");
 		}
 
 		private static BsShowOverlayTriggerBehaviour.OverlaySettings Overlay(string picture)
