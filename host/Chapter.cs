@@ -23,7 +23,9 @@
 //   Interactables/YardSwitch (PathX - 3, z 8), Interactables/SaloonDoor (PathX + 7, z 12),
 //   Interactables/PuzzleStand (PathX - 7, z 18) with Interactables/SlidingPuzzle behind it,
 //   Collectables/Shard1, Shard2 (z 18), SpiritFragment, Remedy, TechniqueCard (PathX + 12..16),
-//   DemonBarrier (id 1) across the path at z 25. Combat and other areas' parts come through Extras.
+//   DemonBarrier (id 1) across the path at z 25, the one way into the fenced ground beyond it
+//   (x PathX - 8..PathX + 8, z 25..60; Scenery/Fence, on Chapter.CollisionLayer, as Chapter.Wall
+//   builds walls). Combat and other areas' parts come through Extras.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -50,6 +52,10 @@ namespace Host
 
 		// The barrier of the yard and the id its shards carry.
 		public const int BarrierId = 1;
+
+		// The layer of the levels' static collision (walls, barriers): the scenes' combat collision
+		// keeps the actors out of what stands on it.
+		public const int CollisionLayer = 12;
 
 		// Run at the end of the train-yard builder with the "Gameplay" root.
 		public static readonly List<Action<GameObject>> Extras = new List<Action<GameObject>>();
@@ -369,6 +375,15 @@ namespace Host
 			BoxCollider blocker = Build.Child<BoxCollider>("Blocker", barrier.transform);
 			blocker.size = new Vector3(6f, 4f, 0.5f);
 			barrier.Blocker = blocker;
+			blocker.gameObject.layer = CollisionLayer;
+			// The fenced ground beyond the barrier (where the yard's fight is): walls either side of
+			// the barrier, along the ground's sides and across its far end; the barrier is the way in.
+			Transform fence = Build.Object("Fence", scenery.transform).transform;
+			Wall("FenceWest", fence, new Vector3(PathX - 5.5f, 0f, 25f), new Vector3(5f, 4f, 0.5f));
+			Wall("FenceEast", fence, new Vector3(PathX + 5.5f, 0f, 25f), new Vector3(5f, 4f, 0.5f));
+			Wall("FenceLeft", fence, new Vector3(PathX - 8f, 0f, 42.5f), new Vector3(0.5f, 4f, 35f));
+			Wall("FenceRight", fence, new Vector3(PathX + 8f, 0f, 42.5f), new Vector3(0.5f, 4f, 35f));
+			Wall("FenceFar", fence, new Vector3(PathX, 0f, 60f), new Vector3(16f, 4f, 0.5f));
 
 			GameObject broken = Build.Object("PathOpen", scenery.transform);
 			broken.SetActiveRecursively(false);
@@ -461,7 +476,7 @@ namespace Host
 			SetPrivate(scene, "serializableSceneSettings", new BsSceneController.SerializableSceneSettings { lastCameraTriggers = new List<string>() });
 			SetPrivate(scene, "skippedChapterPlayerStartInfo", new BsSceneController.SkippedChapterPlayerStartInfo[0]);
 
-			Build.Child<CombatCollision>("CombatCollision", gameplay.transform);
+			Build.Child<CombatCollision>("CombatCollision", gameplay.transform).collisionLayer = 1 << CollisionLayer;
 			Build.Object("EnemyPool");
 
 			BuildPlayer(null).transform.position = new Vector3(PathX, 0f, 0f);
@@ -580,6 +595,16 @@ namespace Host
 			trigger.serializableItemSettings = new BsItemStateController.SerializableItemSettings { isActive = true };
 			trigger.relatedItems = new GameObject[0];
 			return trigger;
+		}
+
+		// A wall of static collision.
+		public static GameObject Wall(string name, Transform parent, Vector3 position, Vector3 size)
+		{
+			GameObject go = Build.Object(name, parent);
+			go.transform.position = position;
+			go.layer = CollisionLayer;
+			go.AddComponent<BoxCollider>().size = size;
+			return go;
 		}
 
 		// An object the player taps (its UIButton3D and collider) to walk up to it.

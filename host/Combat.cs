@@ -144,6 +144,7 @@ namespace Host
 		{
 			GameObject go = Build.Object(name, parent);
 			go.transform.localPosition = local;
+			go.layer = Chapter.CollisionLayer;
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.size = new Vector3(20f, 4f, 0.5f);
 			go.AddComponent<MeshRenderer>();

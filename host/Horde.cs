@@ -44,7 +44,13 @@ namespace Host
 			Chapter.SetPrivate(scene, "skippedChapterPlayerStartInfo", new BsSceneController.SkippedChapterPlayerStartInfo[0]);
 			scene.CurrentPerkSelection = new List<HordeModePerkManager.HordeModePerk>();
 
-			Build.Child<CombatCollision>("CombatCollision", gameplay.transform);
+			Build.Child<CombatCollision>("CombatCollision", gameplay.transform).collisionLayer = 1 << Chapter.CollisionLayer;
+			// The arena's walls round the fight ground (the waves spawn within 8 m of its middle).
+			Transform walls = Build.Object("ArenaWalls", gameplay.transform).transform;
+			Chapter.Wall("WallNorth", walls, new Vector3(0f, 0f, 15f), new Vector3(30f, 4f, 0.5f));
+			Chapter.Wall("WallSouth", walls, new Vector3(0f, 0f, -15f), new Vector3(30f, 4f, 0.5f));
+			Chapter.Wall("WallEast", walls, new Vector3(15f, 0f, 0f), new Vector3(0.5f, 4f, 30f));
+			Chapter.Wall("WallWest", walls, new Vector3(-15f, 0f, 0f), new Vector3(0.5f, 4f, 30f));
 			Build.Object("EnemyPool");
 			Build.Child<BsActorModifierManager>("ActorModifierManager", gameplay.transform);
 			Combat.AddQTEController(gameplay.transform);

@@ -34,6 +34,8 @@ namespace Game.Tests
 		private static BsCombatController StartFight(GameRun run)
 		{
 			PlayerController.Instance.transform.position = GameObject.Find(Combat.StartTriggerName).transform.position;
+			// Put past the barrier, as a relocation does (BsRelocatePlayerTriggerBehavior).
+			PlayerController.Instance.collisionInfo.Reset();
 			run.Wait(0.5f);
 			return Encounter();
 		}
@@ -493,7 +495,7 @@ namespace Game.Tests
 
 		// The fight on, its own two enemies held back (their AI paused, as the combat's AI delay
 		// does), and one enemy of the given kind spawned from the pool in front of the player.
-		private static EnemyController SpawnAlone(GameRun run, string name, float distance = 4f)
+		private static EnemyController SpawnAlone(GameRun run, string name, float distance = 4f, bool middle = false)
 		{
 			BsCombatController combat = StartFight(run);
 			foreach (EnemyController other in Alive(combat))
@@ -501,6 +503,12 @@ namespace Game.Tests
 				other.CurrentAI.TimedDisable(1000f);
 			}
 			PlayerController p = PlayerController.Instance;
+			if (middle)
+			{
+				// Away from the fight's barriers, with room on every side.
+				p.transform.position = combat.transform.position;
+				p.collisionInfo.Reset();
+			}
 			EnemyController e = combat.SpawnEnemy(name, p.transform.position + p.transform.forward * distance, false, true);
 			Assert.NotNull(e);
 			return e;
@@ -613,7 +621,7 @@ namespace Game.Tests
 			using (GameRun run = StartChapter())
 			{
 				PlayerController p = PlayerController.Instance;
-				EnemyController e = SpawnAlone(run, "Sheriff");
+				EnemyController e = SpawnAlone(run, "Sheriff", middle: true);
 				SheriffAI sheriff = (SheriffAI)e.CurrentAI;
 				BsCombatController combat = e.currentCombatController;
 				List<string> states = new List<string>();

@@ -644,6 +644,8 @@ namespace Game.Tests
 				Camera cam = BsSceneController.Instance.CurrentCamera;
 				CameraController camera = cam.GetComponent<CameraController>();
 				player.transform.position = GameObject.Find(Combat.StartTriggerName).transform.position;
+				// Put past the barrier, as a relocation does (BsRelocatePlayerTriggerBehavior).
+				PlayerController.Instance.collisionInfo.Reset();
 				run.Wait(1f);
 				Assert.Equal(PlayerControllerMode.Combat, player.Mode);
 				Assert.Equal(CameraController.CameraStateLabel.CombatCamera, camera.CurrentCameraState);
@@ -787,6 +789,8 @@ namespace Game.Tests
 		private static EnemyController StartFight(GameRun run, out BsCombatController combat)
 		{
 			PlayerController.Instance.transform.position = GameObject.Find(Combat.StartTriggerName).transform.position;
+			// Put past the barrier, as a relocation does (BsRelocatePlayerTriggerBehavior).
+			PlayerController.Instance.collisionInfo.Reset();
 			run.Wait(0.5f);
 			combat = (BsCombatController)BsSceneController.Instance.CurrentController;
 			EnemyController first = null;

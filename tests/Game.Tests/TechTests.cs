@@ -53,6 +53,8 @@ namespace Game.Tests
 		private static BsCombatController StartFight(GameRun run)
 		{
 			PlayerController.Instance.transform.position = GameObject.Find(Combat.StartTriggerName).transform.position;
+			// Put past the barrier, as a relocation does (BsRelocatePlayerTriggerBehavior).
+			PlayerController.Instance.collisionInfo.Reset();
 			run.Wait(0.5f);
 			BsCombatController combat = BsSceneController.Instance.CurrentController as BsCombatController;
 			Assert.NotNull(combat);
