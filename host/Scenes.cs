@@ -44,6 +44,7 @@ namespace Host
 			menu.selectDifficultyGroup = Build.Object("SelectDifficultyGroup", root.transform);
 			menu.selectChapterGroup = Build.Object("SelectChapterGroup", root.transform);
 			menu.selectChapterBtnGroup = Build.Object("SelectChapterBtnGroup", menu.selectChapterGroup.transform);
+			Audio.AddMenuMusicBank(root.transform);
 			menu.socialGroup = Build.Object("SocialGroup", root.transform);
 			// The title shows the play button and the social group (with quit); the start group goes
 			// with the first view, which is the content update's while the content client syncs.

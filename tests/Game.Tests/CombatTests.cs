@@ -34,6 +34,8 @@ namespace Game.Tests
 		private static BsCombatController StartFight(GameRun run)
 		{
 			PlayerController.Instance.transform.position = GameObject.Find(Combat.StartTriggerName).transform.position;
+			// Put past the barrier, as a relocation does (BsRelocatePlayerTriggerBehavior).
+			PlayerController.Instance.collisionInfo.Reset();
 			run.Wait(0.5f);
 			return Encounter();
 		}
@@ -109,7 +111,7 @@ namespace Game.Tests
 				}, 10f));
 				BsEarnedGoldSettings earned = BsGame.Instance.GameplaySettings.EarnedGoldSettings;
 				Assert.True(stats.Gold - gold >= earned.CombatGoldBase + (int)(330f * earned.CombatGoldEnemyHealthScale));
-				Assert.True(stats.IsShardCollected(1, 0));
+				Assert.True(stats.IsShardCollected(2, 0));
 				Assert.All(barriers, b => Assert.False(b.collider.enabled));
 				Assert.False(combat.gameObject.active);
 
@@ -128,7 +130,7 @@ namespace Game.Tests
 			{
 			case Stroke.Forward: ScriptRunner.Trace(GameRun.ShapePath(shape)); break;
 			case Stroke.Reversed: ScriptRunner.Trace(GameRun.ShapePath(shape).Reverse().ToArray()); break;
-			case Stroke.OtherShape: ScriptRunner.Trace(GameRun.ShapePath(shape == GestureShape.Symbol12 ? GestureShape.Symbol1 : GestureShape.Symbol12)); break;
+			case Stroke.OtherShape: ScriptRunner.Trace(GameRun.ShapePath(shape == GestureShape.Symbol1 ? GestureShape.Symbol2 : GestureShape.Symbol1)); break;
 			case Stroke.FirstHalf: ScriptRunner.Trace(GameRun.ShapePath(shape, 2)); break;
 			}
 		}
@@ -472,7 +474,7 @@ namespace Game.Tests
 
 		// The fight on, its own two enemies held back (their AI paused, as the combat's AI delay
 		// does), and one enemy of the given kind spawned from the pool in front of the player.
-		private static EnemyController SpawnAlone(GameRun run, string name, float distance = 4f)
+		private static EnemyController SpawnAlone(GameRun run, string name, float distance = 4f, bool middle = false)
 		{
 			BsCombatController combat = StartFight(run);
 			foreach (EnemyController other in Alive(combat))
@@ -480,6 +482,12 @@ namespace Game.Tests
 				other.CurrentAI.TimedDisable(1000f);
 			}
 			PlayerController p = PlayerController.Instance;
+			if (middle)
+			{
+				// Away from the fight's barriers, with room on every side.
+				p.transform.position = combat.transform.position;
+				p.collisionInfo.Reset();
+			}
 			EnemyController e = combat.SpawnEnemy(name, p.transform.position + p.transform.forward * distance, false, true);
 			Assert.NotNull(e);
 			return e;
@@ -592,7 +600,7 @@ namespace Game.Tests
 			using (GameRun run = StartChapter())
 			{
 				PlayerController p = PlayerController.Instance;
-				EnemyController e = SpawnAlone(run, "Sheriff");
+				EnemyController e = SpawnAlone(run, "Sheriff", middle: true);
 				SheriffAI sheriff = (SheriffAI)e.CurrentAI;
 				BsCombatController combat = e.currentCombatController;
 				List<string> states = new List<string>();

@@ -255,6 +255,7 @@ namespace Game.Tests
 				Assert.Same(shadows.shadowCamera.targetTexture, Shader.GlobalTexture("_ShadowTex"));
 				Assert.False(blob.GetChild(0).gameObject.activeSelf);
 				Assert.Equal((int)PlatformQualitySettings.ShaderLOD.High, Shader.globalMaximumLOD);
+				Assert.DoesNotContain(PlayingSounds(), s => s.AudioSource.clip.name.StartsWith("rain"));
 
 				// The storm trigger sets the targets; the intensity climbs at the trigger's rate.
 				PlayerController.Instance.transform.position = GameObject.Find(Presentation.StormTriggerName).transform.position;
@@ -647,6 +648,8 @@ namespace Game.Tests
 				Camera cam = BsSceneController.Instance.CurrentCamera;
 				CameraController camera = cam.GetComponent<CameraController>();
 				player.transform.position = GameObject.Find(Combat.StartTriggerName).transform.position;
+				// Put past the barrier, as a relocation does (BsRelocatePlayerTriggerBehavior).
+				PlayerController.Instance.collisionInfo.Reset();
 				run.Wait(1f);
 				Assert.Equal(PlayerControllerMode.Combat, player.Mode);
 				Assert.Equal(CameraController.CameraStateLabel.CombatCamera, camera.CurrentCameraState);
@@ -790,6 +793,8 @@ namespace Game.Tests
 		private static EnemyController StartFight(GameRun run, out BsCombatController combat)
 		{
 			PlayerController.Instance.transform.position = GameObject.Find(Combat.StartTriggerName).transform.position;
+			// Put past the barrier, as a relocation does (BsRelocatePlayerTriggerBehavior).
+			PlayerController.Instance.collisionInfo.Reset();
 			run.Wait(0.5f);
 			combat = (BsCombatController)BsSceneController.Instance.CurrentController;
 			EnemyController first = null;
