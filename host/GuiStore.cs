@@ -228,6 +228,13 @@ namespace Host
 			menu.btnJournal = NavButton("JournalButton", nav.transform, "JOURNAL");
 			menu.btnOptions = NavButton("OptionsButton", nav.transform, "OPTIONS");
 			menu.btnReturn = NavButton("ReturnButton", nav.transform, "RETURN");
+			// The page buttons in a row at the top of the screen (the menu slides each to local y
+			// -0.134), the return button under its right end.
+			nav.transform.localPosition = new Vector3(0f, 0.834f, 0f);
+			for (int i = 0; i < nav.transform.childCount; i++)
+			{
+				nav.transform.GetChild(i).localPosition = i < 6 ? new Vector3(-1.1f + 0.4f * i, -0.134f, 0f) : new Vector3(0.5f, -0.334f, 0f);
+			}
 			menu.NavButtonHilight = Obj("NavHighlight", t);
 
 			// Purchase buttons (moved in and out together by buyButtons, which the menu slides to

@@ -213,7 +213,9 @@ namespace Host
 			PackedSprite background = Sprite<PackedSprite>("Background", t);
 			PackedSprite stateIcon = Sprite<PackedSprite>("StateIcon", t);
 			stateIcon.animations = Anims("Pause", "Back", "Resume", "FastForward");
+			// The capsules' colliders sit behind their buttons, so a tap reaches the button.
 			PackedSprite capsule = Sprite<PackedSprite>("Capsule", t);
+			capsule.transform.localPosition = new Vector3(0f, 0f, 0.05f);
 			capsule.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.15f, 0.15f, 0.05f);
 			UIButton3D button = Button<UIButton3D>("Button", t, null, null);
 			ButtonPressAnimator animator = button.gameObject.AddComponent<ButtonPressAnimator>();
@@ -224,6 +226,7 @@ namespace Host
 			GameObject ffSmall = Build.Object("SmallClamps", ff.transform);
 			Sprite<PackedSprite>("SmallClamp", ffSmall.transform);
 			GameObject ffCapsule = Build.Object("Capsule", ff.transform);
+			ffCapsule.transform.localPosition = new Vector3(0f, 0f, 0.05f);
 			ffCapsule.AddComponent<BoxCollider>().size = new Vector3(0.15f, 0.15f, 0.05f);
 			Sprite<PackedSprite>("CapsuleSprite", ffCapsule.transform);
 			UIButton3D ffButton = Button<UIButton3D>("FFButton", ff.transform, null, null);
