@@ -333,6 +333,16 @@ public class SpriteText : MonoBehaviour
 					continue;
 				}
 			}
+			if (parseColorTags && string.CompareOrdinal(s, i, "RGBA(", 0, 5) == 0)
+			{
+				// A Color written as text (its own ToString form) is a colour tag too.
+				int close = s.IndexOf(')', i);
+				if (close > i && IsColorValues(s.Substring(i + 5, close - i - 5)))
+				{
+					i = close;
+					continue;
+				}
+			}
 			if (c != '\n' && removeUnsupportedCharacters && spriteFont != null && !spriteFont.ContainsCharacter(c))
 			{
 				continue;
@@ -340,6 +350,12 @@ public class SpriteText : MonoBehaviour
 			sb.Append(c);
 		}
 		return sb.ToString();
+	}
+
+	static bool IsColorValues(string values)
+	{
+		string[] parts = values.Split(',');
+		return parts.Length == 4 && Array.TrueForAll(parts, p => float.TryParse(p, NumberStyles.Float, CultureInfo.InvariantCulture, out _));
 	}
 
 	static bool IsHex(string s, int start, int end)
