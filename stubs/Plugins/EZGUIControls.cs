@@ -657,7 +657,8 @@ public class UISlider : AutoSpriteControlBase
 	}
 
 	/// <summary>
-	/// A press or drag on the bar itself moves the knob there.
+	/// A press on the bar itself moves the knob there; the input is then the knob's, which it
+	/// delivers with itself as the pointer's target (a drag moves it on).
 	/// </summary>
 	public override void OnInput(ref POINTER_INFO ptr)
 	{
@@ -665,15 +666,18 @@ public class UISlider : AutoSpriteControlBase
 		{
 			return;
 		}
-		if (ptr.evt == POINTER_INFO.INPUT_EVENT.PRESS || ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG)
+		float v;
+		if (ptr.evt == POINTER_INFO.INPUT_EVENT.PRESS && ValueFromRay(ptr.ray, out v))
 		{
-			float v;
-			if (ValueFromRay(ptr.ray, out v))
-			{
-				ScrollKnobMoved(knob, v);
-			}
+			ScrollKnobMoved(knob, v);
 		}
-		base.OnInput(ref ptr);
+		if (knob == null)
+		{
+			base.OnInput(ref ptr);
+			return;
+		}
+		ptr.targetObj = knob;
+		knob.OnInput(ref ptr);
 	}
 }
 
