@@ -62,7 +62,9 @@ public class SyberioIAPManager : SyberioExplicitSingletonComponent<SyberioIAPMan
 	private ProductList productList;
 	private bool storeConnected;
 	private bool initialised;
-	private readonly Queue<Action> pendingAnswers = new Queue<Action>();
+	// Seconds of real time a store takes to answer a request.
+	private const float AnswerDelay = 1f;
+	private readonly Queue<KeyValuePair<float, Action>> pendingAnswers = new Queue<KeyValuePair<float, Action>>();
 
 	private void Log( string message )
 	{
@@ -262,18 +264,18 @@ public class SyberioIAPManager : SyberioExplicitSingletonComponent<SyberioIAPMan
 
 	private void QueueAnswer( Action answer )
 	{
-		pendingAnswers.Enqueue( answer );
+		pendingAnswers.Enqueue( new KeyValuePair<float, Action>( Time.realtimeSinceStartup + AnswerDelay, answer ) );
 	}
 
 	/// <summary>
-	/// Store answers are handed on a frame after the request, as a real store answers later.
+	/// Store answers are handed on after a short real-time wait, as a real store answers once it
+	/// has been asked.
 	/// </summary>
 	private void Update()
 	{
-		int count = pendingAnswers.Count;
-		while ( count-- > 0 )
+		while ( pendingAnswers.Count > 0 && pendingAnswers.Peek().Key <= Time.realtimeSinceStartup )
 		{
-			pendingAnswers.Dequeue()();
+			pendingAnswers.Dequeue().Value();
 		}
 	}
 }
