@@ -512,18 +512,18 @@ public class SyberioCMSClient : SyberioExplicitSingletonComponent<SyberioCMSClie
             www.Dispose();
             LastError = "Timeout performing handshake";
             Debug.LogWarning(LastError);
-            CurrentState = State.Error;
-
             UnpackPreviouslyDownloadedPackages();
+
+            CurrentState = State.Error;
             yield break;
         }
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.LogWarning("Error performing handshake: " + www.error);
             LastError = www.error;
-            CurrentState = State.Error;
-
             UnpackPreviouslyDownloadedPackages();
+
+            CurrentState = State.Error;
             yield break;
         }
 
@@ -580,9 +580,9 @@ public class SyberioCMSClient : SyberioExplicitSingletonComponent<SyberioCMSClie
                     {
                         Debug.LogWarning("Unknown error parsing handshake response: " + www.text);
                     }
-                    CurrentState = State.Error;
-
                     UnpackPreviouslyDownloadedPackages();
+
+                    CurrentState = State.Error;
                 }
                 yield break;
             }

@@ -128,6 +128,7 @@ namespace Game.Tests
 				using (LocalServer local = new LocalServer())
 				{
 					local.AddPackage("Settings", "gameplaySettings.txt", SettingsWithReasonableGold(4321));
+					local.AddPackage("Localization", "strings.en.txt", Resource("Localization/strings.en.txt").Replace("\"Music\"", "\"Server music\""));
 					using (GameRun run = new GameRun(dataDir: dir))
 					{
 						WaitForSync(run);
@@ -135,12 +136,14 @@ namespace Game.Tests
 					}
 				}
 
-				// The server is gone: the handshake fails and the cached packages are unpacked again.
+				// The server is gone: the handshake fails and the cached packages are unpacked again,
+				// before the strings are reloaded on the state change.
 				using (GameRun run = new GameRun(dataDir: dir))
 				{
 					WaitForSync(run);
 					Assert.Equal(SyberioCMSClient.State.Error, SyberioCMSClient.Instance.CurrentState);
 					Assert.Equal(4321, BsGame.Instance.GameplaySettings.MiscSettings.ReasonableGold);
+					Assert.Equal("Server music", SyberioLocalizationManager.SLocalizeString("#OPTIONS_MUSIC_VOLUME#"));
 					Exception ex;
 					Assert.Equal(SyberioCMSClient.State.Error, SyberioCMSClient.SerializableData.Load(out ex).LastSyncResult);
 				}
