@@ -220,6 +220,8 @@ namespace Host
 			RuleTrigger("NotInChapter1", triggers, z).notInChapter = BsChapters.EP1_CP1;
 			z += 4f;
 			RuleTrigger("OnlyInChapter1", triggers, z).onlyInChapter = BsChapters.EP1_CP1;
+			z += 4f;
+			Trigger("FadeOutNextFrame", triggers, new Vector3(PathX + 30f, 0f, z), Vector3.one * 2f).gameObject.AddComponent<BsFadeInOutTriggerBehavior>().NextFrame = true;
 		}
 
 		private static BsTrigger RuleTrigger(string name, Transform triggers, float z)

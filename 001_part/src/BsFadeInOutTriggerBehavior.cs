@@ -39,7 +39,7 @@ public class BsFadeInOutTriggerBehavior : BsTriggerBehavior
 		  	{
 					if( NextFrame == true)
 					{
-						thisBsGame.FadeOutNextFrame(); // note - next frame fade out always uses default fade time
+						thisBsGame.StartCoroutine(thisBsGame.FadeOutNextFrame()); // note - next frame fade out always uses default fade time
 					}
 					else
 					{

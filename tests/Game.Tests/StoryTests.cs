@@ -196,6 +196,12 @@ namespace Game.Tests
 					Assert.False(BsGame.Instance.FadeScript.FadedOut, fade + " left the screen black");
 					Stand(run, clear);
 				}
+				// Fade out next frame (also only on a faded-out screen): the fade to black starts again.
+				BsGame.Instance.InstantBlack();
+				run.Run("frames 2");
+				Stand(run, at("FadeOutNextFrame"));
+				Assert.True(BsGame.Instance.FadeScript.FadingOut && BsGame.Instance.FadeScript.CurrentAlpha < 1f);
+				Stand(run, clear);
 
 				// Relocate: the player is put on the relocation point, facing its way.
 				Stand(run, at("Relocate"));
