@@ -62,6 +62,13 @@ public abstract class BsTechnique
         {
             NotificationBar.Instance.DisplayTechnique(technique, null);
         }
+
+        // The card's uses go to the player's technique inventory, as a collected item goes to the
+        // item inventory.
+        if (BSPlayerStats.InstanceExists)
+        {
+            BSPlayerStats.Instance.setTechniqueConsumable(technique, BSPlayerStats.Instance.getTechniqueConsumable(technique) + numUses);
+        }
     }
 
     public virtual bool Activate(PlayerController playerObject, ref string stateName)

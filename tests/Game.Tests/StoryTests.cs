@@ -505,9 +505,11 @@ namespace Game.Tests
 					Stand(run, items.Find("SpiritFragment").position);
 					Assert.Equal(fragments + 1, stats.SpiritFragments);
 
-					// A technique card: its notice.
+					// A technique card: its use goes to the technique.
+					int uses = stats.getTechniqueConsumable(BsTechniques.Regeneration);
 					Stand(run, items.Find("TechniqueCard").position);
 					Assert.False(items.Find("TechniqueCard").gameObject.active);
+					Assert.Equal(uses + 1, stats.getTechniqueConsumable(BsTechniques.Regeneration));
 					Stand(run, new Vector3(Chapter.PathX, 0f, -5f));
 
 					// Touching an item again does nothing more.
