@@ -32,6 +32,11 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		deleted = true;
 	}
 
+	protected virtual void OnDisable()
+	{
+		UIManager.Detarget(this);
+	}
+
 	public virtual bool controlIsEnabled
 	{
 		get { return m_controlIsEnabled; }
@@ -222,6 +227,11 @@ public class ControlBase : EZControlBehaviour, IUIObject
 	public virtual void OnDestroy()
 	{
 		deleted = true;
+	}
+
+	protected virtual void OnDisable()
+	{
+		UIManager.Detarget(this);
 	}
 
 	public virtual string Text

@@ -392,16 +392,18 @@ public class UIManager : MonoBehaviour
 
 		FillTable(st.slot, ptr, pos);
 
-		if (st.target != null && evt != POINTER_INFO.INPUT_EVENT.NO_CHANGE && !blockInput)
-		{
-			Send(st.target, ref ptr);
-		}
-
 		st.lastPos = pos;
 		st.lastRay = ptr.ray;
+		IUIObject target = st.target;
 		if (ended)
 		{
+			// A lifted finger is gone before its release is handled: a control that the release
+			// switches off is not sent it twice.
 			m_pointers.Remove(id);
+		}
+		if (target != null && evt != POINTER_INFO.INPUT_EVENT.NO_CHANGE && !blockInput)
+		{
+			Send(target, ref ptr);
 		}
 	}
 
@@ -433,11 +435,12 @@ public class UIManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Hands the event to the control if it is still alive and active.
+	/// Hands the event to the control if it is still alive and active (or, evenIfInactive, being
+	/// switched off).
 	/// </summary>
-	static void Send(IUIObject control, ref POINTER_INFO ptr)
+	static void Send(IUIObject control, ref POINTER_INFO ptr, bool evenIfInactive = false)
 	{
-		if (!EZGUIUtil.IsAlive(control) || !control.gameObject.activeInHierarchy)
+		if (!EZGUIUtil.IsAlive(control) || !(evenIfInactive || control.gameObject.activeInHierarchy))
 		{
 			return;
 		}
@@ -448,6 +451,32 @@ public class UIManager : MonoBehaviour
 		catch (Exception e)
 		{
 			Debug.LogException(e);
+		}
+	}
+
+	/// <summary>
+	/// A control that a finger is on is being switched off: the finger's release (RELEASE_OFF) is
+	/// delivered to it now, and the finger targets nothing after.
+	/// </summary>
+	internal static void Detarget(IUIObject control)
+	{
+		if (s_instance == null)
+		{
+			return;
+		}
+		List<PointerState> all = new List<PointerState>(s_instance.m_pointers.Values);
+		all.Add(s_instance.m_hostPointer);
+		foreach (PointerState st in all)
+		{
+			if (st != null && ReferenceEquals(st.target, control))
+			{
+				st.target = null;
+				POINTER_INFO ptr = s_instance.HostPointer(control, st.lastPos, POINTER_INFO.INPUT_EVENT.RELEASE_OFF, st.lastRay, false);
+				ptr.id = st.id;
+				ptr.type = st.type;
+				ptr.isTap = st.isTap;
+				Send(control, ref ptr, true);
+			}
 		}
 	}
 

@@ -410,12 +410,27 @@ namespace Game.Tests
 				Assert.True(cutscene.ElapsedTime - before > 1.5f, "fast forward went " + (cutscene.ElapsedTime - before));
 				Assert.True(Shows("#CUT_GATE_02#"), "second subtitle not shown");
 
-				// At its end the end trigger fires and navigation takes over again.
-				Assert.True(Engine.RunUntil(() => BsSceneController.Instance.CurrentController is BsNavigationController, 8f, dt), "cutscene never ended");
+				// Held again on past its end: the end trigger fires and navigation takes over again.
+				// The HUD hides a second before the end and its button gets the finger's release then,
+				// so play goes on at normal speed.
+				float fastest = 1f;
+				Input.HostSetTouches(new Touch(0, c, TouchPhase.Began));
+				Engine.Frame(dt);
+				Assert.True(Engine.RunUntil(() =>
+				{
+					Input.HostSetTouches(new Touch(0, c, TouchPhase.Stationary));
+					fastest = Mathf.Max(fastest, cutscene.PlaybackSpeed);
+					return BsSceneController.Instance.CurrentController is BsNavigationController;
+				}, 8f, dt), "cutscene never ended");
+				Input.HostSetTouches(new Touch(0, c, TouchPhase.Ended));
+				Engine.Frame(dt);
+				Input.HostSetTouches();
+				Assert.Equal(4f, fastest);
 				Assert.True(gone.active);
 				Assert.False(BsCutsceneHUD.Instance.IsVisible);
 				Assert.Equal(PlayerControllerMode.Navigation, player.Mode);
 				run.Wait(1f);
+				Assert.Equal(1f, Time.timeScale);
 				Assert.True(player.InputEnabled);
 				Assert.True(cutscene.serializableStateSettings.hasActivated);
 			}
