@@ -588,6 +588,8 @@ namespace Host
 			GameObject root = Obj("MessageDialog", null);
 			root.AddComponent<UIPanel>();
 			BsMessageDialog dialog = root.AddComponent<BsMessageDialog>();
+			// A menu shown again after the dialog goes back to what was before the dialog, not to it.
+			dialog.ShouldStorePauseBack = false;
 			Transform t = root.transform;
 			dialog.InputBlocker = Obj("InputBlocker", t);
 			dialog.SmallBackground = Obj("SmallBackground", t);

@@ -355,8 +355,14 @@ namespace Game.Tests
 					Assert.Equal(!nav, stats.WantsNavArrow);
 					Assert.Equal(!subs, stats.SubtitlesEnabled);
 					Assert.Equal(!twoHand, stats.TwoHandControls);
-					// Changing the controls is confirmed with a message.
+					// Changing the controls is confirmed with a message; after OK the pause menu's
+					// return goes back to play, not to the dialog.
 					Assert.True(BsMessageDialog.Instance.IsVisible);
+					Tap(run, DialogButton(BsMessageDialog.Instance.YesButton));
+					run.Wait(3f);
+					Tap(run, BsPauseMenu.Instance.btnReturn.button);
+					run.Wait(2f);
+					Assert.IsType<BsNavHUD>(BsGUIManager.Instance.CurrentGUI);
 					invert = !invert;
 					twoHand = !twoHand;
 				}
