@@ -196,6 +196,12 @@ namespace Game.Tests
 					Assert.False(BsGame.Instance.FadeScript.FadedOut, fade + " left the screen black");
 					Stand(run, clear);
 				}
+				// Fade out next frame (also only on a faded-out screen): the fade to black starts again.
+				BsGame.Instance.InstantBlack();
+				run.Run("frames 2");
+				Stand(run, at("FadeOutNextFrame"));
+				Assert.True(BsGame.Instance.FadeScript.FadingOut && BsGame.Instance.FadeScript.CurrentAlpha < 1f);
+				Stand(run, clear);
 
 				// Relocate: the player is put on the relocation point, facing its way.
 				Stand(run, at("Relocate"));
@@ -406,12 +412,27 @@ namespace Game.Tests
 				Assert.True(cutscene.ElapsedTime - before > 1.5f, "fast forward went " + (cutscene.ElapsedTime - before));
 				Assert.True(Shows("#CUT_GATE_02#"), "second subtitle not shown");
 
-				// At its end the end trigger fires and navigation takes over again.
-				Assert.True(Engine.RunUntil(() => BsSceneController.Instance.CurrentController is BsNavigationController, 8f, dt), "cutscene never ended");
+				// Held again on past its end: the end trigger fires and navigation takes over again.
+				// The HUD hides a second before the end and its button gets the finger's release then,
+				// so play goes on at normal speed.
+				float fastest = 1f;
+				Input.HostSetTouches(new Touch(0, c, TouchPhase.Began));
+				Engine.Frame(dt);
+				Assert.True(Engine.RunUntil(() =>
+				{
+					Input.HostSetTouches(new Touch(0, c, TouchPhase.Stationary));
+					fastest = Mathf.Max(fastest, cutscene.PlaybackSpeed);
+					return BsSceneController.Instance.CurrentController is BsNavigationController;
+				}, 8f, dt), "cutscene never ended");
+				Input.HostSetTouches(new Touch(0, c, TouchPhase.Ended));
+				Engine.Frame(dt);
+				Input.HostSetTouches();
+				Assert.Equal(4f, fastest);
 				Assert.True(gone.active);
 				Assert.False(BsCutsceneHUD.Instance.IsVisible);
 				Assert.Equal(PlayerControllerMode.Navigation, player.Mode);
 				run.Wait(1f);
+				Assert.Equal(1f, Time.timeScale);
 				Assert.True(player.InputEnabled);
 				Assert.True(cutscene.serializableStateSettings.hasActivated);
 			}
@@ -501,9 +522,11 @@ namespace Game.Tests
 					Stand(run, items.Find("SpiritFragment").position);
 					Assert.Equal(fragments + 1, stats.SpiritFragments);
 
-					// A technique card: its notice.
+					// A technique card: its use goes to the technique.
+					int uses = stats.getTechniqueConsumable(BsTechniques.Regeneration);
 					Stand(run, items.Find("TechniqueCard").position);
 					Assert.False(items.Find("TechniqueCard").gameObject.active);
+					Assert.Equal(uses + 1, stats.getTechniqueConsumable(BsTechniques.Regeneration));
 					Stand(run, new Vector3(Chapter.PathX, 0f, -5f));
 
 					// Touching an item again does nothing more.
