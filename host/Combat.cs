@@ -142,11 +142,7 @@ namespace Host
 		// A wall that rises while the fight runs: collider, glowing mesh and a light.
 		private static CombatBarrier Barrier(string name, Transform parent, Vector3 local)
 		{
-			GameObject go = Build.Object(name, parent);
-			go.transform.localPosition = local;
-			go.layer = Chapter.CollisionLayer;
-			BoxCollider box = go.AddComponent<BoxCollider>();
-			box.size = new Vector3(20f, 4f, 0.5f);
+			GameObject go = Chapter.Wall(name, parent, parent.TransformPoint(local), new Vector3(20f, 4f, 0.5f));
 			go.AddComponent<MeshRenderer>();
 			Build.Child<Light>("Glow", go.transform).intensity = 2f;
 			CombatBarrier barrier = go.AddComponent<CombatBarrier>();

@@ -483,7 +483,7 @@ namespace Host
 
 		// ---------------------------------------------------------------- the intro video
 
-		// The first scene of a full build (`--scene IntroVideo`, which makes the scene loader first):
+		// The first scene of a full build (`--scene IntroVideo`, opened by the boot's scene loader):
 		// the persistent prefab (quality settings are set before any graphical scene) and the intro
 		// video, which goes on to the main menu.
 		public static void BuildIntroScene()

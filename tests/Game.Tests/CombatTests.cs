@@ -45,24 +45,11 @@ namespace Game.Tests
 			return combat.enemies.Select(a => (EnemyController)a.ActorController).Where(e => e.isAlive && e.gameObject.active).ToList();
 		}
 
-		private static bool WaitUntil(GameRun run, Func<bool> condition, float seconds)
-		{
-			for (float t = 0f; t < seconds; t += Frame)
-			{
-				if (condition())
-				{
-					return true;
-				}
-				run.Wait(Frame);
-			}
-			return condition();
-		}
-
 		// The player's blow that ends each enemy, once its spawn move is over.
 		private static void Kill(GameRun run, IEnumerable<EnemyController> enemies)
 		{
 			List<EnemyController> list = enemies.ToList();
-			Assert.True(WaitUntil(run, () => list.All(e => e.curStateName != "spawn"), 5f));
+			Assert.True(run.WaitUntil(() => list.All(e => e.curStateName != "spawn"), 5f));
 			foreach (EnemyController e in list)
 			{
 				e.TakeDamage(PlayerController.Instance.gameObject, e.CurHealth * 10f + 10f, 3, 0f, "", "", 0f, DamageType.HeavyMelee, false);
@@ -91,8 +78,8 @@ namespace Game.Tests
 
 				// Both down: the wave comes from the pool at the wave spawn points.
 				Kill(run, first);
-				Assert.True(WaitUntil(run, () => Alive(combat).Count == 0, 2f));
-				Assert.True(WaitUntil(run, () => Alive(combat).Count == 2, 6f));
+				Assert.True(run.WaitUntil(() => Alive(combat).Count == 0, 2f));
+				Assert.True(run.WaitUntil(() => Alive(combat).Count == 2, 6f));
 				List<EnemyController> wave = Alive(combat);
 				Assert.Equal(new[] { "Corrupted", "Reaper" }, wave.Select(e => e.name));
 				Assert.True(combat.HasMoreWaves == false);
@@ -100,7 +87,7 @@ namespace Game.Tests
 				// The last one down wins: gold for the fight, the barrier shard, back to navigation.
 				List<string> notices = new List<string>();
 				Kill(run, wave);
-				Assert.True(WaitUntil(run, () =>
+				Assert.True(run.WaitUntil(() =>
 				{
 					SpriteText label = NotificationBar.Instance.label;
 					if (label != null && !string.IsNullOrEmpty(label.Text) && !notices.Contains(label.Text))
@@ -156,7 +143,7 @@ namespace Game.Tests
 				Assert.True(BSGestureHandler.Instance.Showing);
 				run.Wait(0.1f);
 				Draw(stroke, shape);
-				Assert.True(WaitUntil(run, () => results.Count > 0, 3f));
+				Assert.True(run.WaitUntil(() => results.Count > 0, 3f));
 				Assert.Equal(new[] { expected }, results);
 				Assert.Equal(shape, reported);
 				Assert.False(BSGestureHandler.Instance.Showing);
@@ -179,7 +166,7 @@ namespace Game.Tests
 		{
 			PlayerController p = PlayerController.Instance;
 			EnemyController e = Alive(combat)[0];
-			Assert.True(WaitUntil(run, () => e.curStateName != "spawn", 3f));
+			Assert.True(run.WaitUntil(() => e.curStateName != "spawn", 3f));
 			p.transform.position = e.transform.position + (p.transform.position - e.transform.position).normalized * 1.5f;
 			p.RotateTo(e.transform.position);
 			run.Wait(0.2f);
@@ -195,12 +182,12 @@ namespace Game.Tests
 		private static void HaymakerIntoQTE(GameRun run, EnemyController e)
 		{
 			GameRun.DoubleSwipe(ScreenRect(e));
-			Assert.True(WaitUntil(run, () => QuickTimeEventController.Instance.isQTEActive, 2f));
+			Assert.True(run.WaitUntil(() => QuickTimeEventController.Instance.isQTEActive, 2f));
 			Assert.Equal("qte", PlayerController.Instance.curStateName);
 			Assert.Equal("qte", e.curStateName);
 			// The gesture is asked for in slow motion, on the QTE HUD.
-			Assert.True(WaitUntil(run, () => BsQTEHUD.Instance.State == BsQTEHUD.HudState.ShowingSymbol, 3f));
-			Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI == BsQTEHUD.Instance && Time.timeScale < 0.5f, 0.5f));
+			Assert.True(run.WaitUntil(() => BsQTEHUD.Instance.State == BsQTEHUD.HudState.ShowingSymbol, 3f));
+			Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI == BsQTEHUD.Instance && Time.timeScale < 0.5f, 0.5f));
 		}
 
 		[Fact]
@@ -226,7 +213,7 @@ namespace Game.Tests
 				HaymakerIntoQTE(run, e);
 
 				Draw(Stroke.Forward, BsQTEHUD.Instance.NextShape);
-				Assert.True(WaitUntil(run, () => !QuickTimeEventController.Instance.isQTEActive, 15f));
+				Assert.True(run.WaitUntil(() => !QuickTimeEventController.Instance.isQTEActive, 15f));
 				// The fragment notice waits in the queue: notices are held while a fight runs.
 				Assert.True(NotificationBar.Instance.HasQueue);
 				Assert.False(e.isAlive);
@@ -248,9 +235,9 @@ namespace Game.Tests
 				EnemyController e = DazeOne(run, combat);
 				HaymakerIntoQTE(run, e);
 				Draw(Stroke.OtherShape, BsQTEHUD.Instance.NextShape);
-				Assert.True(WaitUntil(run, () => PlayerController.Instance.GetCurrentMoveName() == QuickTimeEventController.QTE_FAILURE_PLAYER_GENERIC, 1f));
+				Assert.True(run.WaitUntil(() => PlayerController.Instance.GetCurrentMoveName() == QuickTimeEventController.QTE_FAILURE_PLAYER_GENERIC, 1f));
 				Assert.StartsWith(QuickTimeEventController.QTE_FAILURE, e.GetCurrentMoveName());
-				Assert.True(WaitUntil(run, () => !QuickTimeEventController.Instance.isQTEActive, 5f));
+				Assert.True(run.WaitUntil(() => !QuickTimeEventController.Instance.isQTEActive, 5f));
 				Assert.True(e.isAlive);
 				Assert.True(e.CurrentAI.enabled);
 				Assert.IsType<BsCombatHUD>(BsGUIManager.Instance.CurrentGUI);
@@ -266,7 +253,7 @@ namespace Game.Tests
 			BsCombatController combat = StartFight(run);
 			PlayerController p = PlayerController.Instance;
 			EnemyController e = Alive(combat)[0];
-			Assert.True(WaitUntil(run, () => e.curStateName != "spawn" && !e.CurrentAI.TimedDeactivation, 4f));
+			Assert.True(run.WaitUntil(() => e.curStateName != "spawn" && !e.CurrentAI.TimedDeactivation, 4f));
 			p.transform.position = e.transform.position + (p.transform.position - e.transform.position).normalized * distance;
 			p.RotateTo(e.transform.position);
 			run.Wait(0.1f);
@@ -419,7 +406,7 @@ namespace Game.Tests
 				float health = p.CurHealth;
 				AudioLowPassFilter filter = BsSceneController.Instance.CurrentCamera.GetComponent<AudioLowPassFilter>();
 				Assert.False(filter.enabled);
-				Assert.True(WaitUntil(run, () => p.CurHealth < health, 8f));
+				Assert.True(run.WaitUntil(() => p.CurHealth < health, 8f));
 				Assert.True(p.lastDamageSource.GetComponent<EnemyController>() != null);
 				Assert.Equal(20 - p.streakDecrementOnDamage, p.StreakMeter);
 				Assert.Equal(1, p.hitsSustainedWithoutResponse);
@@ -438,7 +425,7 @@ namespace Game.Tests
 				p.Weapon.GetComponent<Gunblade>().bladeAttributes.bladeBleedEffect = true;
 				EnemyController e = FaceAnEnemy(run);
 				Perform(run, Gesture.Swipe, ScreenRect(e), () => { });
-				Assert.True(WaitUntil(run, () => e.attachedEffects.OfType<BleedingStatus>().Any(), 1.5f));
+				Assert.True(run.WaitUntil(() => e.attachedEffects.OfType<BleedingStatus>().Any(), 1.5f));
 				run.Wait(0.3f);
 				float health = e.CurHealth;
 				run.Wait(0.5f);
@@ -506,7 +493,7 @@ namespace Game.Tests
 		{
 			PlayerController p = PlayerController.Instance;
 			float last = p.lastDamageTime;
-			return WaitUntil(run, () =>
+			return run.WaitUntil(() =>
 			{
 				string state = e.CurrentAI.curStateName;
 				if (!string.IsNullOrEmpty(state) && !states.Contains(state))
@@ -554,7 +541,7 @@ namespace Game.Tests
 
 				BsCombatController combat = e.currentCombatController;
 				Kill(run, new[] { e });
-				Assert.True(WaitUntil(run, () => !e.gameObject.active, 15f));
+				Assert.True(run.WaitUntil(() => !e.gameObject.active, 15f));
 				Assert.False(combat.enemies.Any(a => a.ActorController == e));
 				Assert.False(e.isValidTarget);
 				Assert.Equal("EnemyPool", e.transform.parent.name);
@@ -576,7 +563,7 @@ namespace Game.Tests
 				EnemyPool pool = BsSceneController.Instance.EnemyPool;
 				List<string> moves = new List<string>();
 				bool thrown = false;
-				Assert.True(WaitUntil(run, () =>
+				Assert.True(run.WaitUntil(() =>
 				{
 					string move = e.GetCurrentMoveName();
 					if (move != null && !moves.Contains(move)) moves.Add(move);
@@ -587,7 +574,7 @@ namespace Game.Tests
 				Assert.True(thrown);
 				// The fire burns the player standing in it.
 				float health = p.CurHealth;
-				Assert.True(WaitUntil(run, () => p.CurHealth < health && p.lastDamageSource.GetComponent<MolotovFire>() != null, 3f));
+				Assert.True(run.WaitUntil(() => p.CurHealth < health && p.lastDamageSource.GetComponent<MolotovFire>() != null, 3f));
 			}
 		}
 
@@ -604,25 +591,25 @@ namespace Game.Tests
 				SheriffAI sheriff = (SheriffAI)e.CurrentAI;
 				BsCombatController combat = e.currentCombatController;
 				List<string> states = new List<string>();
-				Func<string, float, bool> reaches = (state, seconds) => WaitUntil(run, () =>
+				Func<string, float, bool> reaches = (state, seconds) => run.WaitUntil(() =>
 				{
 					string now = sheriff.curStateName;
 					if (!string.IsNullOrEmpty(now) && (states.Count == 0 || states[states.Count - 1] != now)) states.Add(now);
 					return now == state;
 				}, seconds);
 
-				Assert.True(WaitUntil(run, () => sheriff.Corrupted1 != null && sheriff.Corrupted2 != null, 3f));
+				Assert.True(run.WaitUntil(() => sheriff.Corrupted1 != null && sheriff.Corrupted2 != null, 3f));
 				List<EnemyController> allies = new List<EnemyController> { sheriff.Corrupted1, sheriff.Corrupted2 };
 				Kill(run, new[] { allies[0] });
 				Assert.True(reaches("raging", 5f), string.Join(",", states));
 				Kill(run, new[] { allies[1] });
 				Assert.True(reaches("rallying", 20f), string.Join(",", states));
 				// The summoned pair come from the pool (the dead allies' own bodies, reused).
-				Assert.True(WaitUntil(run, () => !sheriff.Corrupted1Death && !sheriff.Corrupted2Death && sheriff.Corrupted1.isAlive && sheriff.Corrupted2.isAlive, 10f), string.Join(",", states));
+				Assert.True(run.WaitUntil(() => !sheriff.Corrupted1Death && !sheriff.Corrupted2Death && sheriff.Corrupted1.isAlive && sheriff.Corrupted2.isAlive, 10f), string.Join(",", states));
 				Assert.Equal(2, Alive(combat).Count(a => a.CurrentAI is CorruptedAI && a.curStateName != "dead"));
 
 				// With his allies up again, the player's blows build rage until he lashes out.
-				Assert.True(WaitUntil(run, () =>
+				Assert.True(run.WaitUntil(() =>
 				{
 					if (sheriff.curStateName != "lashing" && e.curStateName != "spawn")
 					{
@@ -633,7 +620,7 @@ namespace Game.Tests
 
 				((SheriffController)e).inCabalCombat = true;
 				Assert.True(reaches("minigunning", 2f), string.Join(",", states));
-				Assert.True(WaitUntil(run, () => e.curStateName == "minigunning" && !e.isValidTarget, 2f));
+				Assert.True(run.WaitUntil(() => e.curStateName == "minigunning" && !e.isValidTarget, 2f));
 			}
 		}
 			// Elite modifiers from Settings/actorModifiers: those whose filter takes the enemy's type
@@ -673,7 +660,7 @@ namespace Game.Tests
 				Assert.Equal(retaliate - 3, ai.aggressiveRetaliateAttackThreshold);
 
 				Kill(run, new[] { e });
-				Assert.True(WaitUntil(run, () => !e.gameObject.active, 10f));
+				Assert.True(run.WaitUntil(() => !e.gameObject.active, 10f));
 				Assert.Null(e.ActiveActorModifier);
 				Assert.Equal(retaliate, ai.aggressiveRetaliateAttackThreshold);
 			}

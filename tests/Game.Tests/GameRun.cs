@@ -43,6 +43,12 @@ namespace Game.Tests
 			Script.Wait(seconds);
 		}
 
+		// Runs frames until the condition holds, for at most the given seconds; whether it holds.
+		public bool WaitUntil(Func<bool> condition, float seconds)
+		{
+			return Engine.RunUntil(condition, seconds, Program.FrameTime);
+		}
+
 		public void Run(params string[] lines)
 		{
 			Script.Run(lines);

@@ -30,19 +30,6 @@ namespace Game.Tests
 			return run;
 		}
 
-		private static bool WaitUntil(GameRun run, Func<bool> condition, float seconds)
-		{
-			for (float t = 0f; t < seconds; t += Frame)
-			{
-				if (condition())
-				{
-					return true;
-				}
-				run.Wait(Frame);
-			}
-			return condition();
-		}
-
 		private static void Tap(GameRun run, IUIObject control)
 		{
 			Assert.True(UIManager.HostTap(control), "could not tap " + control.gameObject.name);
@@ -58,7 +45,7 @@ namespace Game.Tests
 			run.Wait(0.5f);
 			BsCombatController combat = BsSceneController.Instance.CurrentController as BsCombatController;
 			Assert.NotNull(combat);
-			Assert.True(WaitUntil(run, () => Enemies(combat).Count > 0 && Enemies(combat).All(e => e.curStateName != "spawn"), 5f));
+			Assert.True(run.WaitUntil(() => Enemies(combat).Count > 0 && Enemies(combat).All(e => e.curStateName != "spawn"), 5f));
 			return combat;
 		}
 
@@ -167,7 +154,7 @@ namespace Game.Tests
 					BsTechnique tech = player.CurrentTechnique;
 					Assert.True(tech != null, type + " did not start: " + player.curStateName + " spirit " + stats.Spirit + " cards " + stats.getTechniqueConsumable(type) + " mode " + player.Mode + " target " + player.curTarget);
 					Assert.Equal(type, tech.TechniqueType);
-					Assert.True(WaitUntil(run, () => tech.HasCasted || player.CurrentTechnique == null, 3f), type + " never cast");
+					Assert.True(run.WaitUntil(() => tech.HasCasted || player.CurrentTechnique == null, 3f), type + " never cast");
 					Assert.Equal(cards - 1, stats.getTechniqueConsumable(type));
 
 					switch (type)
@@ -176,7 +163,7 @@ namespace Game.Tests
 						case BsTechniques.Impale:
 						case BsTechniques.HandCannon:
 							Assert.Equal(0f, stats.Spirit);
-							Assert.True(WaitUntil(run, () => Enemies(combat).Sum(e => e.CurHealth) < enemyHealth, 2f), type + " hurt no enemy");
+							Assert.True(run.WaitUntil(() => Enemies(combat).Sum(e => e.CurHealth) < enemyHealth, 2f), type + " hurt no enemy");
 							break;
 						case BsTechniques.SecondWind:
 							Assert.Equal(stats.MaxSpirit - 1f, stats.Spirit, 2);
@@ -219,13 +206,13 @@ namespace Game.Tests
 						Assert.Same(tech, player.CurrentTechnique);
 						Assert.True(stats.Spirit < spirit, type + " drained no spirit");
 						stats.Spirit = 0.05f;
-						Assert.True(WaitUntil(run, () => player.CurrentTechnique == null, 2f), type + " never ended");
-						Assert.True(WaitUntil(run, () => player.attachedEffects.All(e => e is BsPowerup), 1f), type + " left its effect on");
+						Assert.True(run.WaitUntil(() => player.CurrentTechnique == null, 2f), type + " never ended");
+						Assert.True(run.WaitUntil(() => player.attachedEffects.All(e => e is BsPowerup), 1f), type + " left its effect on");
 						Assert.False(player.moveModifiers.StaticRounds || player.moveModifiers.UnrelentingAssault);
 						Assert.Equal(10f, player.ApplyDamageDealtModifiers(10f, dummy, DamageType.HeavyMelee), 3);
 						Assert.Equal(10f, player.ApplyDamageTakenModifiers(10f, dummy, DamageType.LightMelee), 3);
 					}
-					Assert.True(WaitUntil(run, () => player.CurrentTechnique == null && player.curStateName != "castingTechnique", 3f));
+					Assert.True(run.WaitUntil(() => player.CurrentTechnique == null && player.curStateName != "castingTechnique", 3f));
 					Assert.Contains(tech + " cast", run.Output);
 				}
 				Assert.Equal((int)BsTechniques.Count, stats.TutorialState.TechniquesCast);
@@ -270,7 +257,7 @@ namespace Game.Tests
 					GiveTechniques(BsTechniques.Regeneration);
 					stats.Spirit = stats.MaxSpirit;
 					CastFromTray(run, BsTechniques.Regeneration);
-					Assert.True(WaitUntil(run, () => player.CurrentTechnique != null && player.CurrentTechnique.HasCasted, 3f));
+					Assert.True(run.WaitUntil(() => player.CurrentTechnique != null && player.CurrentTechnique.HasCasted, 3f));
 				}
 				stats.Spirit = why == "LowSpirit" ? BsGame.Instance.GameplaySettings.UpgradeSettings.TechniqueMinCastCost * 0.5f : stats.MaxSpirit;
 				stats.Health = 60f;
@@ -295,7 +282,7 @@ namespace Game.Tests
 						tray.HorizontalItemList.ScrollToItem(tile, 0f);
 						run.Wait(Frame);
 						Tap(run, tile.GetComponentInChildren<UIButton>());
-						Assert.True(WaitUntil(run, () => BsMessageDialog.Instance.IsVisible, 1f));
+						Assert.True(run.WaitUntil(() => BsMessageDialog.Instance.IsVisible, 1f));
 						break;
 					default:
 						Assert.False(card.isCardButtonActive);
@@ -438,15 +425,15 @@ namespace Game.Tests
 
 				// Death: the remedy comes back, the gold earned stays.
 				player.TakeDamage(Enemies(combat)[0].gameObject, 1000f, 3, 0f, "", "", 0f, DamageType.HeavyMelee, false);
-				Assert.True(WaitUntil(run, () => player.curStateName == "dead", 1f));
+				Assert.True(run.WaitUntil(() => player.curStateName == "dead", 1f));
 				Assert.False(player.isAlive);
 				Assert.Equal(gold + 500, stats.Gold);
 				Assert.Equal(remedies, Count(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(BsHUD.HUDState.HealthFadeOnly, BsHUD.Instance.currentState);
 				Assert.True(UIManager.instance.blockInput);
 
-				Assert.True(WaitUntil(run, () => run.Output.Contains("Retry"), 10f));
-				Assert.True(WaitUntil(run, () => player == null && PlayerController.InstanceExists && BsSceneController.Instance.Initialized, 10f));
+				Assert.True(run.WaitUntil(() => run.Output.Contains("Retry"), 10f));
+				Assert.True(run.WaitUntil(() => player == null && PlayerController.InstanceExists && BsSceneController.Instance.Initialized, 10f));
 				run.Wait(1f);
 				PlayerController again = PlayerController.Instance;
 				Assert.True(again.isAlive);
@@ -457,7 +444,7 @@ namespace Game.Tests
 				BsCombatController fight = BsSceneController.Instance.CurrentController as BsCombatController;
 				Assert.NotNull(fight);
 				Assert.Equal(Combat.EncounterName, fight.name);
-				Assert.True(WaitUntil(run, () => Enemies(fight).Count == 2 && Enemies(fight).All(e => e.CurHealth == e.MaxHealth), 5f));
+				Assert.True(run.WaitUntil(() => Enemies(fight).Count == 2 && Enemies(fight).All(e => e.CurHealth == e.MaxHealth), 5f));
 				Assert.False(UIManager.instance.blockInput);
 				Assert.Equal(PlayerControllerMode.Combat, again.Mode);
 			}
@@ -482,12 +469,12 @@ namespace Game.Tests
 				int retries = stats.TutorialState.Retries;
 
 				BsGUIManager.Instance.ShowGUI(BsGameOverScreen.Instance);
-				Assert.True(WaitUntil(run, () => BsGameOverScreen.Instance.IsVisible && !BsGameOverScreen.Instance.IsTransitioning(), 2f));
+				Assert.True(run.WaitUntil(() => BsGameOverScreen.Instance.IsVisible && !BsGameOverScreen.Instance.IsTransitioning(), 2f));
 				Assert.Contains("TearDownScene", run.Output);
 				Assert.Equal(BsHUD.HUDState.None, BsHUD.Instance.currentState);
 				run.Run("press BsGameOverScreen/" + button);
-				Assert.True(WaitUntil(run, () => !BsGameOverScreen.Instance.IsVisible, 3f));
-				Assert.True(WaitUntil(run, () => player == null && (button == "QuitButton" ? BsMainMenu.Instance != null : PlayerController.InstanceExists && BsSceneController.Instance.Initialized), 8f));
+				Assert.True(run.WaitUntil(() => !BsGameOverScreen.Instance.IsVisible, 3f));
+				Assert.True(run.WaitUntil(() => player == null && (button == "QuitButton" ? BsMainMenu.Instance != null : PlayerController.InstanceExists && BsSceneController.Instance.Initialized), 8f));
 				Assert.False(UIManager.instance.blockInput);
 				switch (button)
 				{
@@ -527,7 +514,7 @@ namespace Game.Tests
 			GiveTechniques(BsTechniques.ChargedShockwave);
 			for (int i = 0; i < 12 && Enemies(combat).Count > 0; i++)
 			{
-				Assert.True(WaitUntil(run, () => Enemies(combat).All(e => e.curStateName != "spawn") && player.CurrentTechnique == null, 5f), "busy: " + player.CurrentTechnique + " " + player.curStateName + " " + string.Join(",", Enemies(combat).Select(e => e.curStateName)));
+				Assert.True(run.WaitUntil(() => Enemies(combat).All(e => e.curStateName != "spawn") && player.CurrentTechnique == null, 5f), "busy: " + player.CurrentTechnique + " " + player.curStateName + " " + string.Join(",", Enemies(combat).Select(e => e.curStateName)));
 				List<EnemyController> enemies = Enemies(combat);
 				if (enemies.Count == 0)
 				{
@@ -543,7 +530,7 @@ namespace Game.Tests
 				player.UseTechnique(BsTechniques.ChargedShockwave);
 				run.Wait(2.5f);
 			}
-			Assert.True(WaitUntil(run, () => Enemies(combat).Count == 0, 3f), "left: " + string.Join(",", Enemies(combat).Select(e => e.name + " " + e.CurHealth + " " + e.curStateName + " " + e.transform.position)) + " player " + player.transform.position);
+			Assert.True(run.WaitUntil(() => Enemies(combat).Count == 0, 3f), "left: " + string.Join(",", Enemies(combat).Select(e => e.name + " " + e.CurHealth + " " + e.curStateName + " " + e.transform.position)) + " player " + player.transform.position);
 		}
 
 		// The yard's fight won, then the player walks into the trigger that ends the chapter: the
@@ -559,9 +546,9 @@ namespace Game.Tests
 				BSPlayerStats stats = BSPlayerStats.Instance;
 				BsCombatController combat = StartFight(run);
 				Blast(run, combat);
-				Assert.True(WaitUntil(run, () => Enemies(combat).Count == 2, 6f));
+				Assert.True(run.WaitUntil(() => Enemies(combat).Count == 2, 6f));
 				Blast(run, combat);
-				Assert.True(WaitUntil(run, () => BsSceneController.Instance.CurrentController is BsNavigationController, 10f));
+				Assert.True(run.WaitUntil(() => BsSceneController.Instance.CurrentController is BsNavigationController, 10f));
 				int combatPoints = (int)stats.GetMetric(BSPlayerMetric.MetricType.CombatRating).AccumulatedBattleValue;
 				int stylePoints = (int)stats.GetMetric(BSPlayerMetric.MetricType.StyleRating).AccumulatedBattleValue;
 				Assert.True(combatPoints > 0 && stylePoints > 0);
@@ -570,7 +557,7 @@ namespace Game.Tests
 				PlayerController player = PlayerController.Instance;
 
 				player.transform.position = GameObject.Find("NextChapter").transform.position;
-				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI is BsRatingsScreen, 2f));
+				Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI is BsRatingsScreen, 2f));
 				BsRatingsScreen screen = BsRatingsScreen.Instance;
 				BsRatingsPopulateChapter page = screen.GetComponent<BsRatingsPopulateChapter>();
 				Assert.Equal(BsChapters.EP1_CP1, screen.ChapterToShow);
@@ -595,7 +582,7 @@ namespace Game.Tests
 				Assert.False(page.FinishedAnimating);
 				Assert.False(page.btnNext.gameObject.active);
 				Tap(run, screen.SkipButton);
-				Assert.True(WaitUntil(run, () => page.FinishedAnimating, 1f));
+				Assert.True(run.WaitUntil(() => page.FinishedAnimating, 1f));
 				Assert.Equal(combatPoints.ToString("n0"), page.CombatPoints.Text);
 				Assert.Equal(stylePoints.ToString("n0"), page.StylePoints.Text);
 				Assert.Equal(rank.TimePoints.ToString("n0"), page.TimeSpentPoints.Text);
@@ -624,12 +611,12 @@ namespace Game.Tests
 
 				// Next: the second chapter's start screen; its continue loads the chapter.
 				Tap(run, page.btnNext);
-				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI is BsChapterStartScreen, 3f));
-				Assert.True(WaitUntil(run, () => !UIManager.instance.blockInput && SpriteText.AllVisibleTexts().Contains("HAMMER'S PEAK"), 8f));
+				Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI is BsChapterStartScreen, 3f));
+				Assert.True(run.WaitUntil(() => !UIManager.instance.blockInput && SpriteText.AllVisibleTexts().Contains("HAMMER'S PEAK"), 8f));
 				Assert.False(screen.gameObject.active);
 				run.Run("press BsChapterStartScreen/ContinueButton");
-				Assert.True(WaitUntil(run, () => run.Output.Contains("Starting chapter EP1_CP2"), 5f));
-				Assert.True(WaitUntil(run, () => player == null && PlayerController.InstanceExists && BsSceneController.InstanceExists && BsSceneController.Instance.Initialized, 8f));
+				Assert.True(run.WaitUntil(() => run.Output.Contains("Starting chapter EP1_CP2"), 5f));
+				Assert.True(run.WaitUntil(() => player == null && PlayerController.InstanceExists && BsSceneController.InstanceExists && BsSceneController.Instance.Initialized, 8f));
 				Assert.Equal(Chapter.SceneName, Application.loadedLevelName);
 			}
 		}
@@ -683,7 +670,7 @@ namespace Game.Tests
 		{
 			run.Wait(Overlay.MinDisplayTime + 0.1f);
 			Tap(run, Overlay.DismissButton);
-			Assert.True(WaitUntil(run, () => !Overlay.IsVisible, 1f));
+			Assert.True(run.WaitUntil(() => !Overlay.IsVisible, 1f));
 		}
 
 		private static bool Hint(string message)
@@ -712,13 +699,13 @@ namespace Game.Tests
 				PlayerController player = PlayerController.Instance;
 				BsTutorialManager.SerializableState state = stats.TutorialState;
 				player.transform.position = GameObject.Find(Tech.SlashTutorialName + "Trigger").transform.position;
-				Assert.True(WaitUntil(run, () => Showing("OneHand/shootSplash"), 3f));
+				Assert.True(run.WaitUntil(() => Showing("OneHand/shootSplash"), 3f));
 				BsCombatController fight = (BsCombatController)BsSceneController.Instance.CurrentController;
 				Assert.Equal(Tech.SlashTutorialName, fight.name);
 				EnemyController enemy = Enemies(fight).Single();
 				Assert.True(enemy.qteParameters.forceQTE);
 				Dismiss(run);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_HINT_GUN_1h#"), 1f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_HINT_GUN_1h#"), 1f));
 				Assert.False(player.inputHandler.sendSlashInput);
 				Assert.False(player.inputHandler.sendHaymakerInput);
 				Assert.True(player.inputHandler.sendShootInput);
@@ -732,13 +719,13 @@ namespace Game.Tests
 					Rect r = ScreenRect(enemy);
 					run.Script.Stroke(r.center, r.center, 0.1f);
 				}
-				Assert.True(WaitUntil(run, () => Showing("OneHand/slashSplash"), 3f), "shots " + state.ShotAttacksMade);
+				Assert.True(run.WaitUntil(() => Showing("OneHand/slashSplash"), 3f), "shots " + state.ShotAttacksMade);
 				Assert.True(state.ShotAttacksMade >= 5);
 				Assert.True(state.ShootTutorialCompleted);
 				Assert.False(state.SlashTutorialCompleted);
 				Assert.Equal(enemy.MaxHealth, enemy.CurHealth);
 				Dismiss(run);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_HINT_BLADE_1h#"), 1f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_HINT_BLADE_1h#"), 1f));
 				Assert.True(player.inputHandler.sendSlashInput);
 				Assert.False(player.inputHandler.sendShootInput);
 
@@ -750,11 +737,11 @@ namespace Game.Tests
 					Rect r = ScreenRect(enemy);
 					run.Script.Stroke(new Vector2(r.xMin - 20f, r.center.y), new Vector2(r.xMax + 20f, r.center.y), 0.15f);
 				}
-				Assert.True(WaitUntil(run, () => Showing("OneHand/punchSplash"), 3f), "slashes " + state.SlashAttacksMade);
+				Assert.True(run.WaitUntil(() => Showing("OneHand/punchSplash"), 3f), "slashes " + state.SlashAttacksMade);
 				Assert.True(state.SlashAttacksMade >= 8);
 				Assert.True(state.SlashTutorialCompleted);
 				Dismiss(run);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_HINT_PUNCH_1h#"), 1f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_HINT_PUNCH_1h#"), 1f));
 				Assert.True(player.inputHandler.sendHaymakerInput);
 				Assert.False(player.inputHandler.sendSlashInput);
 
@@ -767,15 +754,15 @@ namespace Game.Tests
 					run.Wait(1f);
 					player.transform.position = enemy.transform.position + (player.transform.position - enemy.transform.position).normalized * 1.5f;
 					GameRun.DoubleSwipe(ScreenRect(enemy));
-					if (WaitUntil(run, () => QuickTimeEventController.Instance.isQTEActive || Showing("OneHand/comboSplash"), 2f) && QuickTimeEventController.Instance.isQTEActive)
+					if (run.WaitUntil(() => QuickTimeEventController.Instance.isQTEActive || Showing("OneHand/comboSplash"), 2f) && QuickTimeEventController.Instance.isQTEActive)
 					{
-						Assert.True(WaitUntil(run, () => BsQTEHUD.Instance.State == BsQTEHUD.HudState.ShowingSymbol && BsGUIManager.Instance.CurrentGUI == BsQTEHUD.Instance, 3f));
+						Assert.True(run.WaitUntil(() => BsQTEHUD.Instance.State == BsQTEHUD.HudState.ShowingSymbol && BsGUIManager.Instance.CurrentGUI == BsQTEHUD.Instance, 3f));
 						ScriptRunner.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
-						Assert.True(WaitUntil(run, () => !QuickTimeEventController.Instance.isQTEActive, 10f));
+						Assert.True(run.WaitUntil(() => !QuickTimeEventController.Instance.isQTEActive, 10f));
 						Assert.True(enemy.isAlive);
 					}
 				}
-				Assert.True(WaitUntil(run, () => Showing("OneHand/comboSplash"), 5f), "punches " + state.PunchAttacksMade + " enemy " + enemy.curStateName + " alive " + enemy.isAlive);
+				Assert.True(run.WaitUntil(() => Showing("OneHand/comboSplash"), 5f), "punches " + state.PunchAttacksMade + " enemy " + enemy.curStateName + " alive " + enemy.isAlive);
 				Assert.True(state.PunchAttacksMade >= 2);
 				Assert.True(state.PunchTutorialCompleted);
 				Assert.True(state.ComboTutorialCompleted);
@@ -823,7 +810,7 @@ namespace Game.Tests
 				int gold = stats.Gold;
 
 				Walk(run, Tech.TechniqueStoreTutorialName + "Trigger");
-				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI == menu && menu.CurrentPage == BsPauseMenu.PausePage.Techniques && Hint("#TUT_TECH1#"), 5f));
+				Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI == menu && menu.CurrentPage == BsPauseMenu.PausePage.Techniques && Hint("#TUT_TECH1#"), 5f));
 				Assert.Equal(Tech.TechniqueStoreTutorialName, BsSceneController.Instance.CurrentController.name);
 				Assert.Equal(SyberioLocalizationManager.SLocalizeString("#TECH_BURNINGBLADE#"), menu.txtItemTitle.Text);
 				Assert.All(menu.NavButtons, b => Assert.Equal(b == menu.btnTechniques, b.button.controlIsEnabled));
@@ -832,10 +819,10 @@ namespace Game.Tests
 				Hold(run, menu.btnBuyOneSmall, 1.2f);
 				Assert.Equal(1, stats.getTechniqueConsumable(BsTechniques.BurningBlade));
 				Assert.Equal(gold, stats.Gold);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_GENERIC_BACK#"), 2f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_GENERIC_BACK#"), 2f));
 				Assert.True(menu.btnReturn.button.controlIsEnabled);
 				Tap(run, menu.btnReturn.button);
-				Assert.True(WaitUntil(run, () => BsSceneController.Instance.CurrentController is BsNavigationController && BsSceneController.Instance.CurrentController.name == "Navigation", 3f));
+				Assert.True(run.WaitUntil(() => BsSceneController.Instance.CurrentController is BsNavigationController && BsSceneController.Instance.CurrentController.name == "Navigation", 3f));
 				Assert.False(BsGame.Instance.SuppressSave);
 				Assert.False(menu.FreeSingleCard);
 				Assert.False(BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Techniques2));
@@ -843,14 +830,14 @@ namespace Game.Tests
 				// The fight.
 				stats.ItemInventory[(int)InventoryItem.InventoryItemType.SmallTincture].InventoryCount = 1;
 				Walk(run, Tech.TechniqueTutorialName + "Trigger");
-				Assert.True(WaitUntil(run, () => Hint("#TUT_TECH2#"), 3f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_TECH2#"), 3f));
 				Assert.Equal(Tech.TechniqueTutorialName, BsSceneController.Instance.CurrentController.name);
 				Assert.Equal(stats.MaxSpirit - 0.2f, stats.Spirit, 3);
 				UseFromTray(run, InventoryItem.InventoryItemType.SmallTincture);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_TECH3#"), 2f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_TECH3#"), 2f));
 				Assert.True(Time.timeScale < 0.1f);
 				Tap(run, BsHUD.Instance.playerHUD.cardButton.cardButton);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_TECH4#"), 2f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_TECH4#"), 2f));
 				BsUIInventoryItem card = TrayTile(BsInventory.Instance, BsStoreItemManager.TechItemsDictionary[BsTechniques.BurningBlade]);
 				Tap(run, card.GetComponentInChildren<UIButton>());
 				Assert.IsType<BsTechBurningBlade>(player.CurrentTechnique);
@@ -876,12 +863,12 @@ namespace Game.Tests
 				Walk(run, Tech.ItemTutorialName + "Trigger");
 				Assert.Equal(Tech.ItemTutorialName, BsSceneController.Instance.CurrentController.name);
 				Assert.Equal(stats.MaxHealth - 60f, stats.Health);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_ITEM1#"), 3f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_ITEM1#"), 3f));
 				Assert.False(player.InputEnabled);
 				Assert.True(BsHUD.Instance.ForcePauseVisible);
 
 				Tap(run, BsHUD.Instance.pauseBtn.button);
-				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI == menu && menu.CurrentPage == BsPauseMenu.PausePage.Items && Hint("#TUT_ITEM2#"), 5f));
+				Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI == menu && menu.CurrentPage == BsPauseMenu.PausePage.Items && Hint("#TUT_ITEM2#"), 5f));
 				Assert.All(menu.NavButtons, b => Assert.Equal(b == menu.btnItems, b.button.controlIsEnabled));
 				Assert.False(menu.btnReturn.button.controlIsEnabled);
 				Assert.False(menu.btnUse.controlIsEnabled);
@@ -889,15 +876,15 @@ namespace Game.Tests
 				Hold(run, menu.btnBuyOneSmall, 1.2f);
 				Assert.Equal(1, Count(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(gold, stats.Gold);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_ITEM3#"), 2f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_ITEM3#"), 2f));
 				Assert.True(menu.btnUse.controlIsEnabled);
 				Hold(run, menu.btnUse, 1.2f);
 				Assert.Equal(0, Count(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(stats.MaxHealth - 60f + BsGame.Instance.ItemSettings.SmallRemedyRestoreAmount, stats.Health);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_GENERIC_BACK#"), 2f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_GENERIC_BACK#"), 2f));
 				Assert.False(BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Items));
 				Tap(run, menu.btnReturn.button);
-				Assert.True(WaitUntil(run, () => BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Items), 3f));
+				Assert.True(run.WaitUntil(() => BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Items), 3f));
 				run.Wait(1f);
 				Assert.False(BsPopupMessage.Instance.Visible);
 				Assert.True(player.InputEnabled);
@@ -918,16 +905,16 @@ namespace Game.Tests
 				stats.FullPower = false;
 				int gold = stats.Gold;
 				Walk(run, Tech.UpgradeTutorialName + "Trigger");
-				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI == menu && menu.CurrentPage == BsPauseMenu.PausePage.Upgrades && Hint("#TUT_UPGRADE1#"), 5f));
+				Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI == menu && menu.CurrentPage == BsPauseMenu.PausePage.Upgrades && Hint("#TUT_UPGRADE1#"), 5f));
 				Assert.All(menu.NavButtons, b => Assert.Equal(b == menu.btnUpgrades, b.button.controlIsEnabled));
 				Assert.False(menu.btnReturn.button.controlIsEnabled);
 				Hold(run, menu.btnUpgrade, 1.2f);
 				Assert.Equal(1, stats.GetUpgradeLevel(Upgrade.BladeBladeMaster));
 				Assert.Equal(gold, stats.Gold);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_GENERIC_BACK#"), 2f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_GENERIC_BACK#"), 2f));
 				Assert.False(BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Upgrade));
 				Tap(run, menu.btnReturn.button);
-				Assert.True(WaitUntil(run, () => BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Upgrade), 3f));
+				Assert.True(run.WaitUntil(() => BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Upgrade), 3f));
 				Assert.Equal("Navigation", BsSceneController.Instance.CurrentController.name);
 				Assert.False(menu.FreeSingleUpgrade);
 				Assert.False(BsGame.Instance.SuppressSave);
@@ -945,7 +932,7 @@ namespace Game.Tests
 			{
 				Walk(run, Tech.BackpackTutorialName + "Trigger");
 				Assert.Equal(Tech.BackpackTutorialName, BsSceneController.Instance.CurrentController.name);
-				Assert.True(WaitUntil(run, () => Hint("#TUT_BACKPACK_ICON_HINT#"), 3f));
+				Assert.True(run.WaitUntil(() => Hint("#TUT_BACKPACK_ICON_HINT#"), 3f));
 				Assert.True(BsHUD.Instance.ForcePauseVisible);
 				if (open)
 				{
@@ -957,7 +944,7 @@ namespace Game.Tests
 					run.Wait(4f);
 					Assert.Equal(Tech.BackpackTutorialName, BsSceneController.Instance.CurrentController.name);
 				}
-				Assert.True(WaitUntil(run, () => BsSceneController.Instance.CurrentController.name == "Navigation", 2f));
+				Assert.True(run.WaitUntil(() => BsSceneController.Instance.CurrentController.name == "Navigation", 2f));
 				Assert.False(Hint("#TUT_BACKPACK_ICON_HINT#"));
 				Assert.False(BsHUD.Instance.ForcePauseVisible);
 			}
@@ -985,14 +972,14 @@ namespace Game.Tests
 					Assert.True(sign.active);
 					return;
 				}
-				Assert.True(WaitUntil(run, () => Showing("OneHand/dodgeSplash"), 2f));
+				Assert.True(run.WaitUntil(() => Showing("OneHand/dodgeSplash"), 2f));
 				Assert.True(stats.TutorialState.DodgeTutorialCompleted);
 				Assert.True(SyberioGame.Paused);
 				Tap(run, Overlay.DismissButton);
 				Assert.True(Overlay.IsVisible);
 				Dismiss(run);
-				Assert.True(WaitUntil(run, () => sign.active, 1f));
-				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI is BsNavHUD && !SyberioGame.Paused, 2f));
+				Assert.True(run.WaitUntil(() => sign.active, 1f));
+				Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI is BsNavHUD && !SyberioGame.Paused, 2f));
 			}
 		}
 
@@ -1007,15 +994,15 @@ namespace Game.Tests
 				GameObject sign = GameObject.Find("TutorialSigns").transform.Find(Tech.ControlSelectName + "Sign").gameObject;
 				Assert.False(stats.TwoHandControls);
 				Walk(run, Tech.ControlSelectName + "Trigger");
-				Assert.True(WaitUntil(run, () => Showing("controlSelectSplash"), 2f));
+				Assert.True(run.WaitUntil(() => Showing("controlSelectSplash"), 2f));
 				Assert.True(Overlay.OptionButton1.gameObject.active && Overlay.OptionButton2.gameObject.active);
 				run.Wait(Overlay.MinDisplayTime + 0.1f);
 				Tap(run, Overlay.DismissButton);
 				Assert.True(Overlay.IsVisible);
 				Tap(run, Overlay.OptionButton2);
-				Assert.True(WaitUntil(run, () => !Overlay.IsVisible, 1f));
+				Assert.True(run.WaitUntil(() => !Overlay.IsVisible, 1f));
 				Assert.True(stats.TwoHandControls);
-				Assert.True(WaitUntil(run, () => sign.active, 1f));
+				Assert.True(run.WaitUntil(() => sign.active, 1f));
 				Assert.True(BsTutorialManager.TutorialCompleted(BsTutorialManager.TutorialType.Walk));
 				Assert.False(Overlay.OptionButton1.gameObject.active || Overlay.OptionButton2.gameObject.active);
 			}
@@ -1054,10 +1041,10 @@ namespace Game.Tests
 						Assert.Equal(reminded + 1, stats.TutorialState.TimesBlockReminded);
 					}
 				}
-				Assert.True(WaitUntil(run, () => Showing("OneHand/holdTwoFingersSplash"), 1f));
+				Assert.True(run.WaitUntil(() => Showing("OneHand/holdTwoFingersSplash"), 1f));
 				Assert.Equal(0, player.hitsSustainedWithoutResponse);
 				Dismiss(run);
-				Assert.True(WaitUntil(run, () => BsGUIManager.Instance.CurrentGUI is BsCombatHUD, 2f));
+				Assert.True(run.WaitUntil(() => BsGUIManager.Instance.CurrentGUI is BsCombatHUD, 2f));
 			}
 		}
 
