@@ -38,7 +38,7 @@ namespace Host
 			screen.BottomPanel = Build.Object("BottomPanel", screen.ButtonsPanel.transform);
 			screen.ContinueButton = Build.Child<UIButton>("ContinueButton", screen.BottomPanel.transform);
 			screen.ContinueButton.gameObject.AddComponent<BoxCollider>();
-			Text("Label", screen.ContinueButton.transform, "#CONTINUE#");
+			Text("Label", screen.ContinueButton.transform, "#BUTTON_CONTINUE#");
 			screen.HoldingLeft = Build.Child<PackedSprite>("HoldingLeft", screen.ButtonsPanel.transform);
 			screen.ChapterSelectButton = Scenes.Button("ChapterSelectButton", screen.HoldingLeft.transform);
 			screen.HoldingRight = Build.Child<PackedSprite>("HoldingRight", screen.ButtonsPanel.transform);

@@ -199,7 +199,7 @@ namespace Host
 			screen.MainButtonsPanel = Build.Child<UIPanel>("MainButtons", root.transform);
 			screen.StoreButtonsPanel = Build.Child<UIPanel>("StoreButtons", root.transform);
 			Transform main = screen.MainButtonsPanel.transform;
-			screen.txtContinue = MenuButton("ContinueButton", main, new Vector3(0f, 0.3f, 0f), screen, "OnRetry", "#GAMEOVER_CONTINUE#");
+			screen.txtContinue = MenuButton("ContinueButton", main, new Vector3(0f, 0.3f, 0f), screen, "OnRetry", "#BUTTON_CONTINUE#");
 			screen.txtReplay = MenuButton("ReplayButton", main, new Vector3(0f, 0f, 0f), screen, "OnRestartChapter", "#GAMEOVER_REPLAY#");
 			screen.txtQuit = MenuButton("QuitButton", main, new Vector3(0f, -0.3f, 0f), screen, "OnQuit", "#GAMEOVER_QUIT#");
 			MenuButton("StoreButton", main, new Vector3(0.8f, -0.6f, 0f), screen, "OnStore", "#GAMEOVER_STORE#");

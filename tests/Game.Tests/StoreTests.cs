@@ -532,7 +532,7 @@ namespace Game.Tests
 				Tap(run, menu.btnJournal.button);
 				BsLogsMenu logs = BsLogsMenu.Instance;
 				Assert.Equal(BsLogsMenu.MenuState.HELP, logs.CurrentState);
-				Assert.Contains("#LOGS_HELP#", SpriteText.AllVisibleTexts());
+				Assert.Contains(L("#LOGS_HELP#"), SpriteText.AllVisibleTexts());
 
 				BSPlayerStats.Instance.HighestUnlockedChapter = BsChapters.EP1_CP3;
 				Tap(run, ((UIListItemContainer)logs.LeftScrollList.GetItem(1)).GetComponentInChildren<UIButton3D>());
