@@ -104,11 +104,6 @@ public interface IUIListObject : IUIObject
 public static class EZGUIUtil
 {
 	/// <summary>
-	/// Passes a control's input on: a copy marked as coming from a control goes to the container
-	/// (null: none; a null targetObj is filled with fillTarget when that is given), then the
-	/// original goes to the input delegates.
-	/// </summary>
-	/// <summary>
 	/// A button's state on an input event, told to setState as the number of its state (NORMAL 0,
 	/// OVER 1, ACTIVE 2): pointing at it is OVER (with soundOnOver when it was not OVER already),
 	/// pressing or dragging ACTIVE, a tap or release OVER while a mouse is still on its collider
@@ -159,6 +154,11 @@ public static class EZGUIUtil
 		}
 	}
 
+	/// <summary>
+	/// Passes a control's input on: a copy marked as coming from a control goes to the container
+	/// (null: none; a null targetObj is filled with fillTarget when that is given), then the
+	/// original goes to the input delegates.
+	/// </summary>
 	internal static void PassInput(IUIContainer container, EZInputDelegate inputDelegate, ref POINTER_INFO ptr, IUIObject fillTarget = null)
 	{
 		if (container != null)
