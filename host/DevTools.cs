@@ -81,14 +81,15 @@ namespace Host
 		}
 
 		// A loading screen with its panels, tip sprite and texts, the content client it reads its
-		// tips from (with the quality settings the client reports), and the tester that pages its
-		// tips.
+		// tips from (with the quality settings the client reports), the localisation manager that
+		// shows them in the locale, and the tester that pages its tips.
 		public static void BuildLoadingScreenScene()
 		{
 			Build.Fill(Build.Child<PlatformQualitySettings>("PlatformQualitySettings", null), 2);
 			SyberioCMSClient cms = Build.Child<SyberioCMSClient>("SyberioCMSClient", null);
 			Build.Fill(cms, 2);
 			Cms.Configure(cms);
+			Build.Fill(Build.Child<SyberioLocalizationManager>("SyberioLocalizationManager", null), 2);
 			Camera cam = Build.Child<Camera>("Camera", null);
 			cam.gameObject.tag = "MainCamera";
 			GameObject go = Build.Object("LoadingScreen");

@@ -221,13 +221,13 @@ namespace Host
 
 			// Navigation: one button per page, the return button and the get-gold button.
 			GameObject nav = Obj("Navigation", t);
-			menu.btnAttachments = NavButton("AttachmentsButton", nav.transform, "ATTACHMENTS");
-			menu.btnUpgrades = NavButton("UpgradesButton", nav.transform, "UPGRADES");
-			menu.btnItems = NavButton("ItemsButton", nav.transform, "ITEMS");
-			menu.btnTechniques = NavButton("TechniquesButton", nav.transform, "TECHNIQUES");
-			menu.btnJournal = NavButton("JournalButton", nav.transform, "JOURNAL");
-			menu.btnOptions = NavButton("OptionsButton", nav.transform, "OPTIONS");
-			menu.btnReturn = NavButton("ReturnButton", nav.transform, "RETURN");
+			menu.btnAttachments = NavButton("AttachmentsButton", nav.transform, "#PAUSE_ATTACHMENTS#");
+			menu.btnUpgrades = NavButton("UpgradesButton", nav.transform, "#PAUSE_UPGRADES#");
+			menu.btnItems = NavButton("ItemsButton", nav.transform, "#PAUSE_ITEMS#");
+			menu.btnTechniques = NavButton("TechniquesButton", nav.transform, "#PAUSE_TECHNIQUES#");
+			menu.btnJournal = NavButton("JournalButton", nav.transform, "#PAUSE_JOURNAL#");
+			menu.btnOptions = NavButton("OptionsButton", nav.transform, "#OPTIONS_HEADING#");
+			menu.btnReturn = NavButton("ReturnButton", nav.transform, "#PAUSE_RETURN#");
 			// The page buttons in a row at the top of the screen (the menu slides each to local y
 			// -0.134), the return button under its right end.
 			nav.transform.localPosition = new Vector3(0f, 0.834f, 0f);
@@ -245,13 +245,13 @@ namespace Host
 			menu.buyButtons = Obj("BuyButtons", store);
 			Transform buy = Obj("Row", menu.buyButtons.transform).transform;
 			buy.localPosition = new Vector3(0.85f, 1f, 0f);
-			menu.btnBuyOneSmall = PurchaseButton("BuyOneButton", buy, "BUY", -0.2f);
-			menu.btnBuyInfinite = PurchaseButton("BuyInfiniteButton", buy, "BUY INFINITE", 0.2f);
-			menu.btnBuyOneLarge = PurchaseButton("BuyButton", buy, "BUY", 0f);
-			menu.btnUpgrade = PurchaseButton("UpgradeButton", buy, "UPGRADE", 0f);
-			menu.btnUse = PurchaseButton("UseButton", buy, "USE", 0.2f);
-			menu.btnUnlock = PurchaseButton("UnlockButton", buy, "UNLOCK", 0f);
-			menu.btnEquip = PurchaseButton("EquipButton", buy, "EQUIP", 0f);
+			menu.btnBuyOneSmall = PurchaseButton("BuyOneButton", buy, "#BUTTON_BUY#", -0.2f);
+			menu.btnBuyInfinite = PurchaseButton("BuyInfiniteButton", buy, "#BUTTON_BUY_INFINITE#", 0.2f);
+			menu.btnBuyOneLarge = PurchaseButton("BuyButton", buy, "#BUTTON_BUY#", 0f);
+			menu.btnUpgrade = PurchaseButton("UpgradeButton", buy, "#BUTTON_UPGRADE#", 0f);
+			menu.btnUse = PurchaseButton("UseButton", buy, "#BUTTON_USE#", 0.2f);
+			menu.btnUnlock = PurchaseButton("UnlockButton", buy, "#BUTTON_UNLOCK#", 0f);
+			menu.btnEquip = PurchaseButton("EquipButton", buy, "#BUTTON_EQUIP#", 0f);
 			menu.BtnUpgradeAmountTxt = Text("UpgradeAmount", menu.btnUpgrade.transform);
 			menu.BtnUpgradeUpgradeTxt = Text("UpgradeLabel", menu.btnUpgrade.transform);
 
@@ -385,7 +385,7 @@ namespace Host
 			gold.goButton = Obj("GetGold", gold.ContainingPanel.transform);
 			// Left of the currency counters and the HUD's pause button, on the screen.
 			gold.goButton.transform.localPosition = new Vector3(0.8f, 0.88f, 0f);
-			gold.button = Button3D("GetGoldButton", gold.goButton.transform, "GET GOLD");
+			gold.button = Button3D("GetGoldButton", gold.goButton.transform, "#MESSAGE_BUTTON_GET_GOLD#");
 			gold.button.scriptWithMethodToInvoke = gold;
 			gold.button.methodToInvoke = "OnBuyGoldBtnClick";
 			gold.buttonLabel = gold.button.GetComponentInChildren<SpriteText>();

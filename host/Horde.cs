@@ -202,8 +202,8 @@ namespace Host
 			holder.MetricRoot = Build.Object("MetricRoot", t);
 			holder.Icon = Build.Child<SimpleSprite>("Icon", holder.PerkRoot.transform);
 			holder.LargeIcon = Build.Child<SimpleSprite>("LargeIcon", holder.PerkRoot.transform);
-			holder.Name = Build.Child<SpriteText>("Name", holder.PerkRoot.transform);
-			holder.Description = Build.Child<SpriteText>("Description", holder.PerkRoot.transform);
+			holder.Name = Build.Child<SyberioLocalizedSpriteText>("Name", holder.PerkRoot.transform);
+			holder.Description = Build.Child<SyberioLocalizedSpriteText>("Description", holder.PerkRoot.transform);
 			holder.Cost = Build.Child<SpriteText>("Cost", holder.PerkRoot.transform);
 			holder.MetricName = Build.Child<SpriteText>("MetricName", holder.MetricRoot.transform);
 			holder.MetricValue = Build.Child<SpriteText>("MetricValue", holder.MetricRoot.transform);
@@ -231,7 +231,7 @@ namespace Host
 			HordePerkScreenReward reward = Build.Child<HordePerkScreenReward>(name, parent);
 			Transform t = reward.transform;
 			reward.Icon = Build.Child<SimpleSprite>("Icon", t);
-			reward.Description = Build.Child<SpriteText>("Description", t);
+			reward.Description = Build.Child<SyberioLocalizedSpriteText>("Description", t);
 			reward.Gold = Build.Child<SpriteText>("Gold", t);
 			reward.Score = Build.Child<SpriteText>("Score", t);
 			reward.Fragments = Build.Child<SpriteText>("Fragments", t);

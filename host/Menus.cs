@@ -40,9 +40,9 @@ namespace Host
 			screen.ContinueButton.gameObject.AddComponent<BoxCollider>();
 			Text("Label", screen.ContinueButton.transform, "#BUTTON_CONTINUE#");
 			screen.HoldingLeft = Build.Child<PackedSprite>("HoldingLeft", screen.ButtonsPanel.transform);
-			screen.ChapterSelectButton = Scenes.Button("ChapterSelectButton", screen.HoldingLeft.transform);
+			screen.ChapterSelectButton = Scenes.Button("ChapterSelectButton", screen.HoldingLeft.transform, "#CHAPTERSTART_CHAPTERS#");
 			screen.HoldingRight = Build.Child<PackedSprite>("HoldingRight", screen.ButtonsPanel.transform);
-			screen.StoreButton = Scenes.Button("StoreButton", screen.HoldingRight.transform);
+			screen.StoreButton = Scenes.Button("StoreButton", screen.HoldingRight.transform, "#CHAPTERSTART_STORE#");
 			screen.RatingsScreenRoot = Build.Object("RatingsScreenRoot", root.transform);
 			foreach (SyberioGameObjectRow row in screen.Difficulties)
 			{

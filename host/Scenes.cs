@@ -77,12 +77,13 @@ namespace Host
 			Build.Fill(menu, 1);
 		}
 
-		public static UIButton3D Button(string name, Transform parent)
+		// A button labelled with its name, or with the label given (a #KEY# text shows in the locale).
+		public static UIButton3D Button(string name, Transform parent, string label = null)
 		{
 			UIButton3D button = Build.Child<UIButton3D>(name, parent);
 			button.gameObject.AddComponent<BoxCollider>();
-			SpriteText label = Build.Child<SpriteText>("Label", button.transform);
-			label.Text = name;
+			SpriteText text = Build.Child<SyberioLocalizedSpriteText>("Label", button.transform);
+			text.Text = label ?? name;
 			return button;
 		}
 	}

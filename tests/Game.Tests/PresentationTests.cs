@@ -762,8 +762,10 @@ namespace Game.Tests
 				run.Run("key RightArrow");
 				string third = screen.tipText.Text;
 				run.Run("key LeftArrow");
-				Assert.Equal(screen.tipList[1].Text, second);
-				Assert.Equal(screen.tipList[2].Text, third);
+				// The tips show in the locale, not as their keys.
+				Assert.Equal(SyberioLocalizationManager.SLocalizeString(screen.tipList[1].Text), second);
+				Assert.NotEqual(screen.tipList[1].Text, second);
+				Assert.Equal(SyberioLocalizationManager.SLocalizeString(screen.tipList[2].Text), third);
 				Assert.Equal(second, screen.tipText.Text);
 			}
 		}

@@ -533,6 +533,8 @@ namespace Game.Tests
 						Assert.Equal("fr", SyberioLocalizationManager.Instance.Locale);
 						BsSettingsMenu menu = OpenOptions(run);
 						Assert.True(Shown("Sous-titres"));
+						// The pause menu's own buttons too.
+						Assert.True(Shown("Améliorations"));
 						Assert.Equal(1, menu.tglFr.StateNum);
 						Tap(run, menu.tglEn);
 						Assert.Equal("en", SyberioLocalizationManager.Instance.Locale);
