@@ -63,14 +63,16 @@ namespace Host
 			Transform t = root.transform;
 			Label("Heading", t, "#OPTIONS_HEADING#", 0f, 0.9f);
 
-			menu.sliderMusicVolume = Slider("MusicSlider", t, "#OPTIONS_MUSIC_VOLUME#", 0.7f);
-			menu.sliderSFXVolume = Slider("SfxSlider", t, "#OPTIONS_SFX_VOLUME#", 0.55f);
-			menu.sliderCutsceneVolume = Slider("CutsceneSlider", t, "#OPTIONS_CUTSCENE_VOLUME#", 0.4f);
+			// The sliders and the option rows (a toggle high each, six at most) sit under the pause
+			// menu's page buttons and its RETURN button, which reach down to y 0.425.
+			menu.sliderMusicVolume = Slider("MusicSlider", t, "#OPTIONS_MUSIC_VOLUME#", 0.3f);
+			menu.sliderSFXVolume = Slider("SfxSlider", t, "#OPTIONS_SFX_VOLUME#", 0.15f);
+			menu.sliderCutsceneVolume = Slider("CutsceneSlider", t, "#OPTIONS_CUTSCENE_VOLUME#", 0f);
 
 			menu.scrollOptions = Build.Child<UIScrollList>("OptionsList", t);
 			menu.scrollOptions.orientation = UIScrollList.ORIENTATION.VERTICAL;
-			menu.scrollOptions.viewableArea = new Vector2(4f, 8f);
-			menu.scrollOptions.transform.localPosition = new Vector3(0f, -0.2f, 0f);
+			menu.scrollOptions.viewableArea = new Vector2(4f, 0.6f);
+			menu.scrollOptions.transform.localPosition = new Vector3(0f, -0.4f, 0f);
 			// The rows start under the menu; the menu's Start moves them into the list.
 			menu.contInvert = Row("InvertRow", t, "#OPTIONS_INVERT_Y#", out menu.tglInvert);
 			menu.contNavArrow = Row("NavArrowRow", t, "#OPTIONS_NAV_ARROW#", out menu.tglNav);
@@ -142,6 +144,8 @@ namespace Host
 		{
 			UIStateToggleBtn toggle = Build.Child<UIStateToggleBtn>(name, parent);
 			toggle.transform.localPosition = new Vector3(x, y, 0f);
+			toggle.width = 0.2f;
+			toggle.height = 0.1f;
 			BoxCollider box = toggle.gameObject.AddComponent<BoxCollider>();
 			box.size = new Vector3(0.2f, 0.1f, 0.01f);
 			return toggle;

@@ -501,6 +501,28 @@ namespace Game.Tests
 			});
 		}
 
+		// The sliders lie clear of the pause menu's page buttons and RETURN: a finger dragging each
+		// knob from rest to the middle of its bar sets the volume there, and the page stays open.
+		[Fact]
+		public void J8_AFingerDragsTheVolumeKnobsFromRest()
+		{
+			using (GameRun run = new GameRun())
+			{
+				StartChapter(run);
+				BsSettingsMenu menu = OpenOptions(run);
+				Camera ui = GameObject.FindWithTag("UICamera").GetComponent<Camera>();
+				foreach (UISlider slider in new[] { menu.sliderMusicVolume, menu.sliderSFXVolume })
+				{
+					Vector3 knob = ui.WorldToScreenPoint(slider.GetKnob().transform.position);
+					Vector3 middle = ui.WorldToScreenPoint(slider.transform.position);
+					run.Run(FormattableString.Invariant($"swipe {knob.x} {knob.y} {middle.x} {knob.y} 0.5"), "wait 0.5");
+				}
+				Assert.Equal(BsPauseMenu.PausePage.Options, BsPauseMenu.Instance.CurrentPage);
+				Assert.Equal(0.5f, SyberioAudioManager.Instance.MusicVolume, 1);
+				Assert.Equal(0.5f, SyberioAudioManager.Instance.EffectVolume, 1);
+			}
+		}
+
 		[Fact]
 		public void J8_QuitFromTheMenuAsksThenReturnsToTheMainMenu()
 		{
