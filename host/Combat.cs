@@ -119,8 +119,9 @@ namespace Host
 			Barrier("BarrierNorth", combat.transform, new Vector3(0f, 0f, 10f));
 
 			// Stepping into the yard shows the enemies and starts the fight. The trigger stands beside
-			// the controller, not under it: an inactive controller's children are inactive too.
-			BsTrigger start = Trigger(StartTriggerName, gameplay.transform, EncounterPosition + new Vector3(0f, 0f, -3f), new Vector3(20f, 4f, 4f));
+			// the controller, not under it: an inactive controller's children are inactive too. It spans
+			// the fenced ground between its side fences (x PathX - 7.75..PathX + 7.75), no further.
+			BsTrigger start = Trigger(StartTriggerName, gameplay.transform, EncounterPosition + new Vector3(0f, 0f, -3f), new Vector3(15.5f, 4f, 4f));
 			start.triggerOnce = true;
 			start.gameObject.AddComponent<BsVisibleAndActiveCombatTrigger>().CombatController = combat;
 

@@ -63,6 +63,10 @@ namespace Game.Tests
 			{
 				BSPlayerStats stats = BSPlayerStats.Instance;
 				int gold = stats.Gold;
+				// Just outside the fenced ground's east fence, level with the trigger: no fight.
+				PlayerController.Instance.transform.position = new Vector3(Chapter.PathX + 8.9f, 0f, 34.7f);
+				run.Wait(0.5f);
+				Assert.NotEqual(PlayerControllerMode.Combat, PlayerController.Instance.Mode);
 				BsCombatController combat = StartFight(run);
 
 				Assert.Same(combat, BsSceneController.Instance.CurrentController);
