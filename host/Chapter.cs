@@ -17,9 +17,10 @@
 // The train yard (player starts at (PathX, 0, 0) facing +z; objects by path under "Gameplay"):
 //   Controllers/Navigation (default, active at start), Controllers/GateCutscene (cutscene the yard
 //   switch starts), Controllers/ToSaloon (change-scene controller the saloon door starts).
-//   Triggers/Welcome on the path ahead (z = 6): tech flag, bridge shown, notification, map marker,
-//   checkpoint. The single-behaviour and rule triggers stand apart at x = PathX + 30, the ones
-//   other objects fire at x = PathX - 40 (see BuildTriggers).
+//   Triggers/Welcome on the path ahead (z = 6): the player drained (full power off), tech flag,
+//   bridge shown, notification, map marker, checkpoint. The single-behaviour and rule triggers
+//   stand apart at x = PathX + 30, the ones other objects fire at x = PathX - 40 (see
+//   BuildTriggers).
 //   Interactables/YardSwitch (PathX - 3, z 8), Interactables/SaloonDoor (PathX + 7, z 12),
 //   Interactables/PuzzleStand (PathX - 7, z 18) with Interactables/SlidingPuzzle behind it,
 //   Collectables/Shard1, Shard2 (z 18), SpiritFragment, Remedy, TechniqueCard (PathX + 12..16),
@@ -136,6 +137,7 @@ namespace Host
 			BsTrigger welcome = Trigger("Welcome", triggers, new Vector3(PathX, 0f, 6f), new Vector3(8f, 3f, 1f));
 			welcome.triggerOnce = true;
 			welcome.isCheckpoint = true;
+			welcome.gameObject.AddComponent<BsDarkAndPowerfulTrigger>().FullPower = SyberioUtils.BoolFlagChangeMode.False;
 			welcome.gameObject.AddComponent<BsTechEnableTriggerBehaviour>().EnableTechniques = SyberioUtils.BoolFlagChangeMode.True;
 			welcome.gameObject.AddComponent<BsActivateObjectTriggerBehaviour>().Objects = new GameObject[] { bridge };
 			BsShowNotificationTriggerBehaviour notice = welcome.gameObject.AddComponent<BsShowNotificationTriggerBehaviour>();
