@@ -663,7 +663,8 @@ namespace Host
 		private static GameObject BuildWeapon(BsEquipmentItems type, Transform parent)
 		{
 			GameObject go = Renderer(Build.Object(type.ToString(), parent));
-			Build.Child<MeleeWeaponTrail>("BladeTrail", go.transform);
+			// The trail emits only while a slash switches it on (CMABladeTrail).
+			Build.Child<MeleeWeaponTrail>("BladeTrail", go.transform).Emit = false;
 			Gunblade blade = go.AddComponent<Gunblade>();
 			blade.EquipmentType = type;
 			blade.bladeAttributes = new Gunblade.CombatAttributes();

@@ -23,8 +23,8 @@ namespace Host
 			"muzzleFlashCharged2", "muzzleFlashCharged3", "flameCharge0", "flameCharge1", "flameCharge2", "flameCharge3",
 			"flameChargeLevelPop1", "flameChargeLevelPop2", "flameChargeLevelPop3", "flamingPulse", "hollowPointCast", "runningDust",
 			"hollowPointActive", "regeneration", "Rend", "Health", "staticFistIdle", "staticFistCharge", "staticFistBlock",
-			"staticFistBlockHit", "staticFistHaymakerHit", "feathersExplode", "deathSmoke_0", "deathSmoke_1", "deathSmoke_2",
-			"deathSmokeGreen",
+			"staticFistBlockHit", "staticFistHaymakerHit", "feathersExplode", "molotovExplode", "deathSmoke_0", "deathSmoke_1",
+			"deathSmoke_2", "deathSmokeGreen",
 		};
 
 		// The particle sets that run until stopped (the game starts and stops them); the others are
