@@ -24,13 +24,13 @@ namespace Host
 			Persistent.AddGUI(SubtitleHUDPath, BuildSubtitleHUD);
 		}
 
-		// The navigation HUD: a panel it brings in and dismisses, with the map button under the
-		// HUD's pause button (an EZGUI button whose tap calls the map's ToggleShown: a tap opens
-		// the map, the next closes it).
+		// The navigation HUD: a panel it brings in and dismisses, switched off while dismissed (its
+		// Update sets the HUD's state), with the map button under the HUD's pause button (an EZGUI
+		// button whose tap calls the map's ToggleShown: a tap opens the map, the next closes it).
 		private static GameObject BuildNavHUD()
 		{
 			GameObject root = Build.Object("NavHUD");
-			root.AddComponent<UIPanel>();
+			root.AddComponent<UIPanel>().deactivateAllOnDismiss = true;
 			root.AddComponent<BsNavHUD>();
 			UIButton3D map = Hud.Button<UIButton3D>("MapButton", root.transform, BsMapMenu.Instance, "ToggleShown");
 			Hud.Place(map.gameObject, EZScreenPlacement.HORIZONTAL_ALIGN.SCREEN_RIGHT, EZScreenPlacement.VERTICAL_ALIGN.SCREEN_TOP, -50f, -120f);

@@ -845,6 +845,10 @@ namespace Game.Tests
 				Assert.Equal(player.ComboMeter.ToString(), GameObject.Find("HUD/Combo/Hits/Count").GetComponent<SpriteText>().Text);
 				Assert.True(player.ComboMeter >= 1);
 				Assert.True(hud.playerHUD.isVisibile);
+
+				// Moving about the fight leaves the HUD in its fight state.
+				run.Run("hold 376 40 1.5");
+				Assert.Equal(BsHUD.HUDState.Combat, hud.currentState);
 			}
 		}
 
