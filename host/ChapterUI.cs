@@ -43,13 +43,19 @@ namespace Host
 		{
 			GameObject root = Build.Object("CutsceneHUD");
 			BsCutsceneHUD hud = root.AddComponent<BsCutsceneHUD>();
-			hud.FullScreenButton = Build.Child<UIButton3D>("FullScreenButton", root.transform);
-			hud.FullScreenButton.transform.localPosition = new Vector3(0f, 0f, -9f);
-			BoxCollider box = hud.FullScreenButton.gameObject.AddComponent<BoxCollider>();
-			box.size = new Vector3(4f, 3f, 0.1f);
+			hud.FullScreenButton = FullScreenButton(root.transform, -9f);
 			hud.PausedIcon = Build.Child<PackedSprite>("PausedIcon", root.transform);
 			hud.FFwdingIcon = Build.Child<PackedSprite>("FastForwardIcon", root.transform);
 			return root;
+		}
+
+		// A button over the whole screen at the given depth under its parent.
+		private static UIButton3D FullScreenButton(Transform parent, float z)
+		{
+			UIButton3D button = Build.Child<UIButton3D>("FullScreenButton", parent);
+			button.transform.localPosition = new Vector3(0f, 0f, z);
+			button.gameObject.AddComponent<BoxCollider>().size = new Vector3(4f, 3f, 0.1f);
+			return button;
 		}
 
 		// The subtitle line (localised: cutscenes give #KEY# lines) under its parent panel.
@@ -75,6 +81,9 @@ namespace Host
 			Chapter.SetPrivate(menu, "playerMapIconPrefab", Resources.Load(Chapter.PlayerMarkerPrefab) as GameObject);
 			menu.Map = Build.Child<Syberio2DMap>("Map", root.transform);
 			menu.Map.transform.localPosition = new Vector3(0f, 0f, 2f);
+			// Behind the map, a control over the whole screen: a touch on the open map starts on
+			// the GUI, which the player's input leaves alone; the map pans and zooms from the touches.
+			FullScreenButton(root.transform, 3f);
 			SimpleSprite background = Build.Child<SimpleSprite>("Background", menu.Map.transform);
 			background.width = 3f;
 			background.height = 3f;

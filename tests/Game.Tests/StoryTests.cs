@@ -815,7 +815,7 @@ namespace Game.Tests
 
 				// Opened: the player, the shard still to find and the barrier are marked; the
 				// collected shard is not.
-				BsGUIManager.Instance.ShowGUI(menu);
+				run.Run("press MapButton");
 				Assert.True(Engine.RunUntil(() => menu.IsVisible, 2f, dt), "map not shown; current " + BsGUIManager.Instance.CurrentGUI + " nav transitioning " + BsNavHUD.Instance.IsTransitioning() + " ts " + Time.timeScale);
 				List<string> tracked = Tracked(map);
 				Assert.Contains("William", tracked);
@@ -835,7 +835,9 @@ namespace Game.Tests
 				Vector3 before = map.transform.localPosition;
 				run.Run("swipe " + cx + " " + cy + " " + X(0.7f) + " " + cy + " 0.5");
 				Assert.True(map.transform.localPosition.x - before.x > 0.1f, "pan " + before + " -> " + map.transform.localPosition);
-				BsGUIManager.Instance.HideGUI(menu);
+				// Touches on the open map leave the player where he stands.
+				Assert.True(Vector3.Distance(start, PlayerController.Instance.transform.position) < 0.01f, "player moved to " + PlayerController.Instance.transform.position);
+				run.Run("press MapButton");
 				run.Wait(1f);
 
 				// Walking on clears more fog; what was seen stays clear.
