@@ -466,7 +466,8 @@ namespace Host
 		// ---------------------------------------------------------------- shared parts
 
 		// A scene's common objects: the "Gameplay" root with the scene controller, the collision
-		// manager, the player, the follow camera and the navigation controller (the default one).
+		// manager, the player, the follow camera, the navigation controller (the default one) and
+		// its HUD.
 		private static GameObject BuildSceneBase(string name, bool interior)
 		{
 			Boot.AddPersistentPrefabFactory();
@@ -490,6 +491,7 @@ namespace Host
 			StateController(nav);
 			nav.defaultCamera = cam;
 			scene.defaultController = nav;
+			ChapterUI.BuildNavHUD();
 			return gameplay;
 		}
 

@@ -1,7 +1,7 @@
-// The start's GUIs of the first chapter, as GUI prefabs the GUI manager instantiates: navigation
-// HUD, cutscene HUD (a full-screen button to tap or hold, pause and fast-forward icons), subtitle
-// HUD and map menu (2D map with its fog of war). The gesture handler the barrier traces through is
-// in the persistent prefab.
+// The start's GUIs of the first chapter, as GUI prefabs the GUI manager instantiates: cutscene HUD
+// (a full-screen button to tap or hold, pause and fast-forward icons), subtitle HUD and map menu
+// (2D map with its fog of war); and the navigation HUD each scene with a navigation controller
+// holds. The gesture handler the barrier traces through is in the persistent prefab.
 using System;
 using UnityEngine;
 
@@ -10,29 +10,29 @@ namespace Host
 	public static class ChapterUI
 	{
 		// The GUI objects are named as the pause menu knows them ("NavHUD", "CutsceneHUD").
-		public const string NavHUDPath = "GUI/NavHUD";
 		public const string CutsceneHUDPath = "GUI/CutsceneHUD";
 		public const string SubtitleHUDPath = "GUI/BsSubtitleHUD";
 		public const string MapMenuPath = "GUI/BsMapMenu";
 
 		public static void Register()
 		{
-			// The map is loaded first: the navigation HUD's map button calls it.
 			Persistent.AddGUI(MapMenuPath, BuildMapMenu);
-			Persistent.AddGUI(NavHUDPath, BuildNavHUD);
 			Persistent.AddGUI(CutsceneHUDPath, BuildCutsceneHUD);
 			Persistent.AddGUI(SubtitleHUDPath, BuildSubtitleHUD);
 		}
 
-		// The navigation HUD: a panel it brings in and dismisses, switched off while dismissed (its
-		// Update sets the HUD's state), with the map button under the HUD's pause button (an EZGUI
-		// button whose tap calls the map's ToggleShown: a tap opens the map, the next closes it).
-		private static GameObject BuildNavHUD()
+		// The navigation HUD, a part of the scene: a load replaces it with the next scene's, which
+		// starts dismissed for the navigation controller to show. A panel it brings in and
+		// dismisses, switched off while dismissed (its Update sets the HUD's state), with the map
+		// button under the HUD's pause button (an EZGUI button whose tap calls the persistent map's
+		// ToggleShown, found at the tap: a scene opened first is built before the persistent game).
+		public static GameObject BuildNavHUD()
 		{
 			GameObject root = Build.Object("NavHUD");
 			root.AddComponent<UIPanel>().deactivateAllOnDismiss = true;
 			root.AddComponent<BsNavHUD>();
-			UIButton3D map = Hud.Button<UIButton3D>("MapButton", root.transform, BsMapMenu.Instance, "ToggleShown");
+			UIButton3D map = Hud.Button<UIButton3D>("MapButton", root.transform, null, null);
+			map.AddValueChangedDelegate(button => BsMapMenu.Instance.ToggleShown());
 			Hud.Place(map.gameObject, EZScreenPlacement.HORIZONTAL_ALIGN.SCREEN_RIGHT, EZScreenPlacement.VERTICAL_ALIGN.SCREEN_TOP, -50f, -120f);
 			return root;
 		}

@@ -58,6 +58,7 @@ namespace Host
 			nav.defaultCamera = cam;
 			nav.activeAtStart = true;
 			scene.defaultController = nav;
+			ChapterUI.BuildNavHUD();
 
 			BsShootingGalleryController gallery = boss
 				? Build.Child<BsBossShootingGalleryController>(ControllerName, controllers.transform)

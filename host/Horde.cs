@@ -77,6 +77,7 @@ namespace Host
 			nav.defaultCamera = cam;
 			nav.activeAtStart = true;
 			scene.defaultController = nav;
+			ChapterUI.BuildNavHUD();
 
 			BsHordeCombatController combat = Build.Child<BsHordeCombatController>("HordeCombat", controllers.transform);
 			Chapter.StateController(combat);

@@ -618,6 +618,12 @@ namespace Game.Tests
 				Assert.True(run.WaitUntil(() => run.Output.Contains("Starting chapter EP1_CP2"), 5f));
 				Assert.True(run.WaitUntil(() => player == null && PlayerController.InstanceExists && BsSceneController.InstanceExists && BsSceneController.Instance.Initialized, 8f));
 				Assert.Equal(Chapter.SceneName, Application.loadedLevelName);
+
+				// The new chapter's HUD: its pause button opens the pause menu.
+				run.Wait(1f);
+				Assert.True(UIManager.HostTap(BsHUD.Instance.pauseBtn.button));
+				run.Wait(1f);
+				Assert.IsType<BsPauseMenu>(BsGUIManager.Instance.CurrentGUI);
 			}
 		}
 
