@@ -85,6 +85,8 @@ namespace Host
 			combat.itemDropSettings = new BsCombatController.ItemDropSettings();
 			combat.difficultySettings = new BsCombatController.DifficultySettings[0];
 			combat.EnableEvilMood = true;
+			// Where the quick-time finisher on a dazed boss plays: the arena's middle.
+			combat.qteNode = Build.Object("QTENode", combat.transform);
 			Build.Fill(combat, 0);
 			scene.CombatController = combat;
 

@@ -179,7 +179,7 @@ namespace Game.Tests
 
 		// A haymaker (double swipe) on the dazed enemy walks the player in and starts the finisher,
 		// which asks for a symbol.
-		private static void HaymakerIntoQTE(GameRun run, EnemyController e)
+		internal static void HaymakerIntoQTE(GameRun run, EnemyController e)
 		{
 			GameRun.DoubleSwipe(ScreenRect(e));
 			Assert.True(run.WaitUntil(() => QuickTimeEventController.Instance.isQTEActive, 2f));

@@ -35,8 +35,9 @@ namespace Game.Tests
 
 		// Hits every living enemy of the current wave for more than its health, from the player
 		// (the game's damage path: horde effects, metrics, score), until the wave index moves on or
-		// the perk screen comes up. A dazed horde boss waits for its quick-time finisher (J25);
-		// the combat's skip gives it. Returns the names of the enemies met.
+		// the perk screen comes up. A dazed horde boss waits for its quick-time finisher (J25): a
+		// haymaker on it from close by, then the symbol asked is traced. Returns the names of the
+		// enemies met.
 		private static List<string> FinishWave(GameRun run, BsHordeCombatController combat)
 		{
 			List<string> seen = new List<string>();
@@ -56,7 +57,13 @@ namespace Game.Tests
 					}
 					if (e.curStateName == "dazed")
 					{
-						combat.skipCombat = true;
+						PlayerController p = PlayerController.Instance;
+						p.transform.position = e.transform.position + (p.transform.position - e.transform.position).normalized * 1.5f;
+						p.RotateTo(e.transform.position);
+						run.Wait(0.2f);
+						CombatTests.HaymakerIntoQTE(run, e);
+						ScriptRunner.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
+						Assert.True(run.WaitUntil(() => !e.isAlive, 15f), "the finisher did not end the boss");
 					}
 					else if (e.isAlive && e.curStateName != "spawn")
 					{
