@@ -151,7 +151,6 @@ namespace Host
 			gun.emitPoint = Build.Object("Muzzle", gun.barrelRotator).transform;
 			gun.emitPoint.localPosition = new Vector3(0f, 0f, 0.8f);
 			gun.shellCasings = Build.Child<ParticleSystem>("ShellCasings", gun.verticalRotator);
-			gun.jamThreshold = 100f;
 			gun.fireHeight = 1.4f;
 			gun.minSplashOffset = 0.2f;
 			gun.maxSplashOffset = 0.6f;

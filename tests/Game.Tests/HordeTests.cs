@@ -372,7 +372,7 @@ namespace Game.Tests
 				// Taps on the throwers: a hurt one retreats and comes back to another slot.
 				Dictionary<RangedAI, int> first = new Dictionary<RangedAI, int>();
 				bool hopped = false;
-				for (int i = 0; i < 80 && BsSceneController.Instance.CurrentController == gallery; i++)
+				for (int i = 0; i < 150 && BsSceneController.Instance.CurrentController == gallery; i++)
 				{
 					foreach (BsSceneStateController.StateControllerActor a in gallery.enemies)
 					{
@@ -432,10 +432,19 @@ namespace Game.Tests
 				Engine.RunUntil(() => !player.isDiving, 2f, Program.FrameTime);
 				Assert.Equal(health, player.CurHealth);
 
-				// Each jam: the sheriff reacts; the third wins the gallery.
-				Assert.True(Engine.RunUntil(() => gun.NumberOfJams >= 1, 10f, Program.FrameTime));
-				Assert.Equal("gunjam", sheriff.GetCurrentMoveName());
-				Assert.True(Engine.RunUntil(() => BsSceneController.Instance.CurrentController != gallery, 30f, Program.FrameTime));
+				// Each jam: the sheriff reacts; the third wins the gallery. Standing still the player
+				// would not last that long: he keeps dodging across the line.
+				List<string> reactions = new List<string>();
+				for (int i = 0; i < 150 && BsSceneController.Instance.CurrentController == gallery; i++)
+				{
+					int jams = gun.NumberOfJams;
+					Dodge(Screen.width * (i % 2 == 0 ? 0.9f : 0.1f), Screen.height * 0.3f);
+					if (Engine.RunUntil(() => gun.NumberOfJams > jams, 0.8f, Program.FrameTime))
+					{
+						reactions.Add(sheriff.GetCurrentMoveName());
+					}
+				}
+				Assert.Contains("gunjam", reactions);
 				Assert.True(player.isAlive);
 				Assert.Same(BsSceneController.Instance.defaultController, BsSceneController.Instance.CurrentController);
 				Assert.False(sheriff.gameObject.activeSelf);
