@@ -531,6 +531,9 @@ namespace UnityEngine
 				RunUpdate(false);
 				RunCoroutines(false);
 				RunInvokes();
+				// What Update, coroutines or Invoke made this frame starts before its first physics step
+				// and LateUpdate, as Unity's delayed Start does.
+				RunStarts();
 				RunFixedUpdates();
 				Physics.InternalStep();
 				RunUpdate(true);
