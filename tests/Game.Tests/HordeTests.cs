@@ -35,8 +35,9 @@ namespace Game.Tests
 
 		// Hits every living enemy of the current wave for more than its health, from the player
 		// (the game's damage path: horde effects, metrics, score), until the wave index moves on or
-		// the perk screen comes up. A dazed horde boss waits for its quick-time finisher (J25);
-		// the combat's skip gives it. Returns the names of the enemies met.
+		// the perk screen comes up. A dazed horde boss waits for its quick-time finisher (J25): a
+		// haymaker on it from close by, then the symbol asked is traced. Returns the names of the
+		// enemies met.
 		private static List<string> FinishWave(GameRun run, BsHordeCombatController combat)
 		{
 			List<string> seen = new List<string>();
@@ -56,7 +57,13 @@ namespace Game.Tests
 					}
 					if (e.curStateName == "dazed")
 					{
-						combat.skipCombat = true;
+						PlayerController p = PlayerController.Instance;
+						p.transform.position = e.transform.position + (p.transform.position - e.transform.position).normalized * 1.5f;
+						p.RotateTo(e.transform.position);
+						run.Wait(0.2f);
+						CombatTests.HaymakerIntoQTE(run, e);
+						ScriptRunner.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
+						Assert.True(run.WaitUntil(() => !e.isAlive, 15f), "the finisher did not end the boss");
 					}
 					else if (e.isAlive && e.curStateName != "spawn")
 					{
@@ -365,7 +372,7 @@ namespace Game.Tests
 				// Taps on the throwers: a hurt one retreats and comes back to another slot.
 				Dictionary<RangedAI, int> first = new Dictionary<RangedAI, int>();
 				bool hopped = false;
-				for (int i = 0; i < 80 && BsSceneController.Instance.CurrentController == gallery; i++)
+				for (int i = 0; i < 150 && BsSceneController.Instance.CurrentController == gallery; i++)
 				{
 					foreach (BsSceneStateController.StateControllerActor a in gallery.enemies)
 					{
@@ -425,10 +432,19 @@ namespace Game.Tests
 				Engine.RunUntil(() => !player.isDiving, 2f, Program.FrameTime);
 				Assert.Equal(health, player.CurHealth);
 
-				// Each jam: the sheriff reacts; the third wins the gallery.
-				Assert.True(Engine.RunUntil(() => gun.NumberOfJams >= 1, 10f, Program.FrameTime));
-				Assert.Equal("gunjam", sheriff.GetCurrentMoveName());
-				Assert.True(Engine.RunUntil(() => BsSceneController.Instance.CurrentController != gallery, 30f, Program.FrameTime));
+				// Each jam: the sheriff reacts; the third wins the gallery. Standing still the player
+				// would not last that long: he keeps dodging across the line.
+				List<string> reactions = new List<string>();
+				for (int i = 0; i < 150 && BsSceneController.Instance.CurrentController == gallery; i++)
+				{
+					int jams = gun.NumberOfJams;
+					Dodge(Screen.width * (i % 2 == 0 ? 0.9f : 0.1f), Screen.height * 0.3f);
+					if (Engine.RunUntil(() => gun.NumberOfJams > jams, 0.8f, Program.FrameTime))
+					{
+						reactions.Add(sheriff.GetCurrentMoveName());
+					}
+				}
+				Assert.Contains("gunjam", reactions);
 				Assert.True(player.isAlive);
 				Assert.Same(BsSceneController.Instance.defaultController, BsSceneController.Instance.CurrentController);
 				Assert.False(sheriff.gameObject.activeSelf);
