@@ -100,9 +100,13 @@ namespace Host
 			menu.tglKr = toggles[5];
 			menu.tglEs = toggles[6];
 
-			menu.btnClearData = Button("ClearDataButton", t, "#OPTIONS_CLEAR_DATA#", -0.5f, -0.95f);
-			menu.btnQuit = Button("QuitButton", t, "#OPTIONS_QUIT#", 0f, -0.95f);
-			menu.btnFeedback = Button("FeedbackButton", t, "#OPTIONS_FEEDBACK#", 0.5f, -0.95f);
+			// The bottom row, on the screen under the language toggles. The menu slides the feedback
+			// button to local x -0.216 in its group, which puts it at x 0.5, right of Quit.
+			menu.btnClearData = Button("ClearDataButton", t, "#OPTIONS_CLEAR_DATA#", -0.5f, -0.92f);
+			menu.btnQuit = Button("QuitButton", t, "#OPTIONS_QUIT#", 0f, -0.92f);
+			GameObject feedback = Build.Object("Feedback", t);
+			feedback.transform.localPosition = new Vector3(0.716f, 0f, 0f);
+			menu.btnFeedback = Button("FeedbackButton", feedback.transform, "#OPTIONS_FEEDBACK#", -0.216f, -0.92f);
 			return root;
 		}
 
