@@ -110,13 +110,17 @@ namespace Host
 			Build.Child<AtmosphereController>("Atmosphere", gameplay.transform);
 			Build.Child<BsEvilMoodController>("EvilMood", gameplay.transform);
 
-			// The player starts inside this trigger: it opens the horde start screen once.
+			// The player starts inside this trigger: it opens the horde start screen once, half a
+			// second in, after the load has ended (he is in it from the first frame, while the
+			// loading screen is up; as that goes, the navigation brings its HUD in over the current
+			// GUI).
 			GameObject start = Build.Object("HordeStart", gameplay.transform);
 			BoxCollider box = start.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			box.size = new Vector3(4f, 4f, 4f);
 			BsTrigger trigger = start.AddComponent<BsTrigger>();
 			trigger.triggerOnce = true;
+			trigger.delay = 0.5f;
 			trigger.resetNextScene = true;
 			start.AddComponent<BsHordeTrigger>();
 		}

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Loads scenes and remembers the last one loaded. Lives for the whole run (it is kept across
 /// loads); a load may wait for the game to be ready (e.g. the loading screen to be shown), play
 /// loading music, and load asynchronously when AllowAsyncLoading is set. OnSceneLoaded is raised
-/// once the new scene's objects exist, before their Start.
+/// once the new scene's objects have started, in the frame after the load.
 /// </summary>
 [AddComponentMenu( "Syberio/Helpers/Scene Loader" )]
 public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioSceneLoader>
@@ -43,7 +43,7 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 	private int lastLoadedSceneId = -1;
 
 	/// <summary>
-	/// True from the moment a load is asked for until the new scene has loaded.
+	/// True from the moment a load is asked for until the new scene's objects have started.
 	/// </summary>
 	public bool Loading
 	{
@@ -144,8 +144,8 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 			Application.LoadLevel( sceneName );
 		}
 
-		// The scene is in place by the next frame; OnLevelWasLoaded normally finishes the load
-		// before that, so this only catches a load that sent no such message.
+		// The new scene's objects start in the next frame, while the load still goes on; then it
+		// is finished.
 		yield return null;
 		if ( requestId == loadRequestId && loading )
 		{
@@ -170,17 +170,12 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 		}
 	}
 
+	// A load of this loader's is finished by its coroutine, once the new scene's objects have
+	// started; the scene counts as loaded from now on.
 	private void OnLevelWasLoaded( int level )
 	{
-		if ( loading )
-		{
-			FinishLoad( level, Application.loadedLevelName );
-		}
-		else
-		{
-			lastLoadedSceneId = level;
-			lastLoadedSceneName = Application.loadedLevelName;
-		}
+		lastLoadedSceneId = level;
+		lastLoadedSceneName = Application.loadedLevelName;
 	}
 
 	private void FinishLoad( int sceneId, string sceneName )

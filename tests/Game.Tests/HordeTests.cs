@@ -36,13 +36,15 @@ namespace Game.Tests
 		// Hits every living enemy of the current wave for more than its health, from the player
 		// (the game's damage path: horde effects, metrics, score), until the wave index moves on or
 		// the perk screen comes up. A dazed horde boss waits for its quick-time finisher (J25);
-		// the combat's skip gives it. Returns the names of the enemies met.
+		// the combat's skip gives it; the blue star's tutorial, if the star comes now, is dismissed.
+		// Returns the names of the enemies met.
 		private static List<string> FinishWave(GameRun run, BsHordeCombatController combat)
 		{
 			List<string> seen = new List<string>();
 			int wave = combat.CurrentWave;
 			for (int guard = 0; guard < 200 && combat.CurrentWave == wave && !HordePerkScreen.Instance.IsVisible; guard++)
 			{
+				DismissTutorial(run);
 				foreach (BsSceneStateController.StateControllerActor a in new List<BsSceneStateController.StateControllerActor>(combat.enemies))
 				{
 					EnemyController e = a.ActorController as EnemyController;

@@ -26,6 +26,9 @@ namespace Game.Tests
 				Assert.True(BsMainMenu.InstanceExists);
 				Assert.NotEmpty(BsLoadingScreen.Instance.tipList);
 				Assert.False(BsLoadingScreen.Instance.IsVisible);
+				// The loading screen came up for the boot's load, with the logo the boot asked for.
+				Assert.Contains("Bringing in loading panel", run.Output);
+				Assert.EndsWith("Logo", BsLoadingScreen.Instance.tipSprite.renderer.material.mainTexture.name);
 				Assert.NotNull(BsGame.Instance.GameplaySettings);
 				// A new player's purse as Resources/Settings/gameplaySettings.txt gives it.
 				Assert.Equal(1000, BSPlayerStats.Instance.Gold);
@@ -50,12 +53,14 @@ namespace Game.Tests
 				Assert.False(BsHowToPlay.Instance.IsVisible);
 				AudioSource menuMusic = MusicBank.Instance[Audio.MenuTrack].Source.AudioSource;
 				Assert.True(menuMusic.isPlaying);
+				int before = run.Output.Length;
 				run.Run("press Difficulty0", "wait 0.5");
 				Assert.True(BsHowToPlay.Instance.IsVisible);
 				Assert.Equal(BsDifficulties.Easy, BsHowToPlay.Instance.difficulty);
-				// The loading screen came up (with the logo the boot asked for) while the chapter loaded.
-				Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Chapter1_TrainYard", 8f, Program.FrameTime));
-				Assert.Contains("Bringing in loading panel", run.Output);
+				// The loading screen came up while the chapter loaded; the load ends once the
+				// chapter's objects have started.
+				Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Chapter1_TrainYard" && !SyberioSceneLoader.Instance.Loading, 8f, Program.FrameTime));
+				Assert.Contains("Bringing in loading panel", run.Output.Substring(before));
 				Assert.Equal(BsDifficulties.Easy, BSPlayerStats.Instance.Difficulty);
 				// The menu music played through the load and stopped once it was done.
 				Assert.False(menuMusic.isPlaying);
