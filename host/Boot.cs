@@ -14,14 +14,21 @@ namespace Host
 		// Where the content client looks for its server; the CMS stand-in listens there.
 		public static string CmsServerAddress = "http://127.0.0.1:8765/";
 
+		// Scenes the boot scene's loader opens in place of the main menu: the intro video (a full
+		// build's first scene, which goes on to the main menu) and the loading screen test (it holds
+		// its own content client and loading screen, which the persistent game would double).
+		private static readonly string[] InPlaceOfMainMenu = { "MainMenu", Presentation.IntroScene, DevTools.LoadingScreenScene };
+
 		private static bool registered;
 		// The scene the boot scene opens in place of the main menu (the start's --scene).
 		private static string firstScene;
 
 		// Registers everything, seeds Random, points the persistent data at dataFolder (when given)
-		// and loads the boot scene. Another first scene is started as the boot scene starts the
-		// main menu: its scene loader loads it, and the scene's own factory makes the persistent
-		// prefab.
+		// and loads the boot scene. A scene in place of the main menu is started as the boot scene
+		// starts the main menu: its scene loader loads it, and the scene's own factory makes the
+		// persistent prefab. Any other scene is opened as the game opens one: the main menu makes
+		// the persistent game and, once the player's stats are made from the data files (after the
+		// content sync), the game loads the scene.
 		public static void Start(string scene = BootScene, string dataFolder = null, int seed = 1)
 		{
 			if (dataFolder != null)
@@ -31,8 +38,13 @@ namespace Host
 			}
 			Register();
 			UnityEngine.Random.seed = seed;
-			firstScene = scene == BootScene ? null : scene;
+			firstScene = Array.IndexOf(InPlaceOfMainMenu, scene) >= 0 ? scene : null;
 			Engine.LoadScene(BootScene);
+			if (scene != BootScene && firstScene == null)
+			{
+				Engine.RunUntil(() => BSPlayerStats.InstanceExists && BSPlayerStats.Instance.Initialized, 30f, Program.FrameTime);
+				BsGame.Instance.LoadLevel(scene, true);
+			}
 		}
 
 		// The factory that each of the game's scenes holds; it makes the persistent prefab once.

@@ -292,8 +292,9 @@ namespace Game.Tests
 
 		// ---------------------------------------------------------------- J32 shooting gallery
 
-		// A gallery scene started as the first scene (no game code names it); the player walks into
-		// its trigger at the start, so the gallery is running when this returns.
+		// A gallery scene started with --scene (no game code names it; the game loads it from the
+		// main menu); the player walks into its trigger at the start, so the gallery is running
+		// when this returns.
 		private static BsShootingGalleryController EnterGallery(GameRun run, string scene)
 		{
 			run.Wait(3f);
@@ -326,6 +327,8 @@ namespace Game.Tests
 			using (GameRun run = new GameRun(Gallery.SceneName))
 			{
 				BsShootingGalleryController gallery = EnterGallery(run, Gallery.SceneName);
+				// Opened once the main menu has read the data files: a new player's purse as they give it.
+				Assert.Equal(1000, BSPlayerStats.Instance.Gold);
 				PlayerController player = PlayerController.Instance;
 				CameraController camera = BsSceneController.Instance.CurrentCamera.GetComponent<CameraController>();
 				Assert.Equal(CameraController.CameraStateLabel.Gallery, camera.CurrentCameraState);
