@@ -36,14 +36,15 @@ namespace Game.Tests
 		// Hits every living enemy of the current wave for more than its health, from the player
 		// (the game's damage path: horde effects, metrics, score), until the wave index moves on or
 		// the perk screen comes up. A dazed horde boss waits for its quick-time finisher (J25): a
-		// haymaker on it from close by, then the symbol asked is traced. Returns the names of the
-		// enemies met.
+		// haymaker on it from close by, then the symbol asked is traced; the blue star's tutorial,
+		// if the star comes now, is dismissed. Returns the names of the enemies met.
 		private static List<string> FinishWave(GameRun run, BsHordeCombatController combat)
 		{
 			List<string> seen = new List<string>();
 			int wave = combat.CurrentWave;
 			for (int guard = 0; guard < 200 && combat.CurrentWave == wave && !HordePerkScreen.Instance.IsVisible; guard++)
 			{
+				DismissTutorial(run);
 				foreach (BsSceneStateController.StateControllerActor a in new List<BsSceneStateController.StateControllerActor>(combat.enemies))
 				{
 					EnemyController e = a.ActorController as EnemyController;
@@ -297,8 +298,9 @@ namespace Game.Tests
 
 		// ---------------------------------------------------------------- J32 shooting gallery
 
-		// A gallery scene started as the first scene (no game code names it); the player walks into
-		// its trigger at the start, so the gallery is running when this returns.
+		// A gallery scene started with --scene (no game code names it; the game loads it from the
+		// main menu); the player walks into its trigger at the start, so the gallery is running
+		// when this returns.
 		private static BsShootingGalleryController EnterGallery(GameRun run, string scene)
 		{
 			run.Wait(3f);
@@ -331,6 +333,8 @@ namespace Game.Tests
 			using (GameRun run = new GameRun(Gallery.SceneName))
 			{
 				BsShootingGalleryController gallery = EnterGallery(run, Gallery.SceneName);
+				// Opened once the main menu has read the data files: a new player's purse as they give it.
+				Assert.Equal(1000, BSPlayerStats.Instance.Gold);
 				PlayerController player = PlayerController.Instance;
 				CameraController camera = BsSceneController.Instance.CurrentCamera.GetComponent<CameraController>();
 				Assert.Equal(CameraController.CameraStateLabel.Gallery, camera.CurrentCameraState);
