@@ -329,4 +329,50 @@ public static class EZGUIUtil
 		topLeft = new Vector2(left + s.offset.x, top + s.offset.y);
 		bottomRight = new Vector2(left + w + s.offset.x, top - h + s.offset.y);
 	}
+
+	/// <summary>
+	/// The top-left and bottom-right corners of a text in its own space, from its laid-out size and
+	/// anchor (y up).
+	/// </summary>
+	public static void TextEdges(SpriteText t, out Vector2 topLeft, out Vector2 bottomRight)
+	{
+		float w = t.TotalWidth;
+		float h = t.TotalHeight;
+		float x0;
+		switch (t.anchor)
+		{
+		case SpriteText.Anchor_Pos.Upper_Center:
+		case SpriteText.Anchor_Pos.Middle_Center:
+		case SpriteText.Anchor_Pos.Lower_Center:
+			x0 = -w * 0.5f;
+			break;
+		case SpriteText.Anchor_Pos.Upper_Right:
+		case SpriteText.Anchor_Pos.Middle_Right:
+		case SpriteText.Anchor_Pos.Lower_Right:
+			x0 = -w;
+			break;
+		default:
+			x0 = 0f;
+			break;
+		}
+		float y0;
+		switch (t.anchor)
+		{
+		case SpriteText.Anchor_Pos.Middle_Left:
+		case SpriteText.Anchor_Pos.Middle_Center:
+		case SpriteText.Anchor_Pos.Middle_Right:
+			y0 = h * 0.5f;
+			break;
+		case SpriteText.Anchor_Pos.Lower_Left:
+		case SpriteText.Anchor_Pos.Lower_Center:
+		case SpriteText.Anchor_Pos.Lower_Right:
+			y0 = h;
+			break;
+		default:
+			y0 = 0f;
+			break;
+		}
+		topLeft = new Vector2(x0, y0);
+		bottomRight = new Vector2(x0 + w, y0 - h);
+	}
 }

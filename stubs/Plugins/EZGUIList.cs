@@ -807,48 +807,15 @@ public class UIListItemContainer : EZControlBehaviour, IUIListObject, IUIContain
 		}
 		foreach (SpriteText t in GetComponentsInChildren<SpriteText>())
 		{
-			float w = t.TotalWidth;
-			float h = t.TotalHeight;
-			if (w <= 0f && h <= 0f)
+			if (t.TotalWidth <= 0f && t.TotalHeight <= 0f)
 			{
 				continue;
 			}
-			float x0;
-			switch (t.anchor)
-			{
-			case SpriteText.Anchor_Pos.Upper_Center:
-			case SpriteText.Anchor_Pos.Middle_Center:
-			case SpriteText.Anchor_Pos.Lower_Center:
-				x0 = -w * 0.5f;
-				break;
-			case SpriteText.Anchor_Pos.Upper_Right:
-			case SpriteText.Anchor_Pos.Middle_Right:
-			case SpriteText.Anchor_Pos.Lower_Right:
-				x0 = -w;
-				break;
-			default:
-				x0 = 0f;
-				break;
-			}
-			float y0;
-			switch (t.anchor)
-			{
-			case SpriteText.Anchor_Pos.Middle_Left:
-			case SpriteText.Anchor_Pos.Middle_Center:
-			case SpriteText.Anchor_Pos.Middle_Right:
-				y0 = h * 0.5f;
-				break;
-			case SpriteText.Anchor_Pos.Lower_Left:
-			case SpriteText.Anchor_Pos.Lower_Center:
-			case SpriteText.Anchor_Pos.Lower_Right:
-				y0 = h;
-				break;
-			default:
-				y0 = 0f;
-				break;
-			}
-			take(t.transform.TransformPoint(new Vector3(x0, y0, 0f)));
-			take(t.transform.TransformPoint(new Vector3(x0 + w, y0 - h, 0f)));
+			Vector2 tl;
+			Vector2 br;
+			EZGUIUtil.TextEdges(t, out tl, out br);
+			take(t.transform.TransformPoint(new Vector3(tl.x, tl.y, 0f)));
+			take(t.transform.TransformPoint(new Vector3(br.x, br.y, 0f)));
 		}
 		foreach (BoxCollider b in GetComponentsInChildren<BoxCollider>())
 		{

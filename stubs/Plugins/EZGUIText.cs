@@ -584,15 +584,16 @@ public class SpriteText : MonoBehaviour
 
 	/// <summary>
 	/// For the host's "print the screen": the texts of every showing SpriteText with something to
-	/// read, top of the screen first, then left to right.
+	/// read and some of it in a camera's view, top of the screen first, then left to right.
 	/// </summary>
 	public static List<string> AllVisibleTexts()
 	{
 		List<SpriteText> shown = new List<SpriteText>();
+		Camera[] cameras = Camera.allCameras;
 		foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(SpriteText)))
 		{
 			SpriteText t = o as SpriteText;
-			if (t != null && t.IsShowing && !string.IsNullOrEmpty(t.displayString) && t.displayString.Trim().Length > 0)
+			if (t != null && t.IsShowing && !string.IsNullOrEmpty(t.displayString) && t.displayString.Trim().Length > 0 && t.InView(cameras))
 			{
 				shown.Add(t);
 			}
@@ -610,6 +611,25 @@ public class SpriteText : MonoBehaviour
 			result.Add(t.displayString);
 		}
 		return result;
+	}
+
+	// Whether some of the text lies in the view of a camera that draws its layer: a text slid or
+	// scrolled off the screen is not seen.
+	bool InView(Camera[] cameras)
+	{
+		Vector2 tl;
+		Vector2 br;
+		EZGUIUtil.TextEdges(this, out tl, out br);
+		foreach (Camera c in cameras)
+		{
+			Vector3 a = c.WorldToViewportPoint(transform.TransformPoint(new Vector3(tl.x, tl.y, 0f)));
+			Vector3 b = c.WorldToViewportPoint(transform.TransformPoint(new Vector3(br.x, br.y, 0f)));
+			if ((c.cullingMask & (1 << gameObject.layer)) != 0 && Mathf.Max(a.x, b.x) >= 0f && Mathf.Min(a.x, b.x) <= 1f && Mathf.Max(a.y, b.y) >= 0f && Mathf.Min(a.y, b.y) <= 1f && a.z >= c.nearClipPlane && a.z <= c.farClipPlane)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 
 	Vector3 ScreenOrder()

@@ -139,6 +139,8 @@ namespace Game.Tests
 					Tap(run, menu.btnTechniques.button);
 					Assert.Equal(BsPauseMenu.PausePage.Techniques, menu.CurrentPage);
 					Assert.Equal(Shown(BsStoreItemManager.TechItems), menu.TechniquesList.ScrollList.Count);
+					// The items page's use button is slid off the screen, out of what the screen shows.
+					Assert.DoesNotContain(L("#BUTTON_USE#"), SpriteText.AllVisibleTexts());
 					Tap(run, menu.btnUpgrades.button);
 					Assert.Equal(BsPauseMenu.PausePage.Upgrades, menu.CurrentPage);
 					Assert.Equal(Shown(BsStoreItemManager.UpgradeItems), menu.UpgradesList.ScrollList.Count);
