@@ -12,7 +12,8 @@ namespace Host
 
 		public static void Register()
 		{
-			Persistent.AddGUI(typeof(BsCombatHUD));
+			// Named as the pause menu knows it, to return to the world (a prefab takes its file's name).
+			Persistent.AddGUI("GUI/CombatHUD", () => Persistent.BuildGUI(typeof(BsCombatHUD)));
 			Persistent.AddGUI("GUI/" + typeof(BsQTEHUD).Name, BuildQTEHUD);
 		}
 

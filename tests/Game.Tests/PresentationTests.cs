@@ -851,6 +851,13 @@ namespace Game.Tests
 				// Moving about the fight leaves the HUD in its fight state.
 				run.Run("hold 376 40 1.5");
 				Assert.Equal(BsHUD.HUDState.Combat, hud.currentState);
+
+				// The pause menu's RETURN goes back to the fight through the world's fade.
+				run.Run("press PauseBtn/Button", "wait 2", "press ReturnButton/Button", "frames 1");
+				Assert.True(BsGame.Instance.FadeScript.FadingOut);
+				run.Wait(2f);
+				Assert.IsType<BsCombatHUD>(BsGUIManager.Instance.CurrentGUI);
+				Assert.Equal(BsHUD.HUDState.Combat, hud.currentState);
 			}
 		}
 
