@@ -90,8 +90,12 @@ namespace Host
 			Build.Fill(cms, 2);
 			Cms.Configure(cms);
 			Build.Fill(Build.Child<SyberioLocalizationManager>("SyberioLocalizationManager", null), 2);
+			// The camera sees the loading screen as the GUI camera does (orthographic, around it).
 			Camera cam = Build.Child<Camera>("Camera", null);
 			cam.gameObject.tag = "MainCamera";
+			cam.orthographic = true;
+			cam.orthographicSize = 1f;
+			cam.nearClipPlane = -10f;
 			GameObject go = Build.Object("LoadingScreen");
 			BsLoadingScreen screen = go.AddComponent<BsLoadingScreen>();
 			Build.Fill(screen, 2);
