@@ -123,6 +123,8 @@ namespace Host
 			ctrl.PelvisBone = BSUtil.FindChildTransform(go, "B_Pelvis");
 			GameObject body = Build.Object("Body", go.transform);
 			SkinnedMeshRenderer mesh = body.AddComponent<SkinnedMeshRenderer>();
+			// Its own material: the dissolve's slot 0, which a pooled enemy gets back when reused.
+			mesh.sharedMaterial = new Material(Shader.Find("Diffuse")) { name = kind.Name };
 			// The dissolve the death moves start: the body burns away while smoke rises from the
 			// pelvis.
 			DeathEffectController death = go.AddComponent<DeathEffectController>();

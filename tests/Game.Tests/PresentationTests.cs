@@ -889,6 +889,12 @@ namespace Game.Tests
 				run.Wait(0.5f);
 				Assert.True(body.sharedMaterial.GetFloat("_BurnFactor") > burnt);
 				Assert.InRange(death.GetCurrentDisolveAmount(), 0.1f, 0.9f);
+				// Pooled while still burning (a horde wave's end holds the burn, not the death move) and
+				// spawned again, it burns on in its own material without fault.
+				BsSceneController.Instance.EnemyPool.ReturnToPool(first);
+				Assert.Same(first, BsSceneController.Instance.EnemyPool.GetEnemyInstance(first.name));
+				run.Wait(0.5f);
+				Assert.DoesNotContain("IndexOutOfRangeException", run.Output);
 
 				// Every enemy beaten, the fight ends and the barriers go.
 				for (int round = 0; round < 20 && BsSceneController.Instance.CurrentController == combat; round++)
