@@ -86,8 +86,22 @@ namespace Host
 			combat.itemDropSettings = new BsCombatController.ItemDropSettings();
 			combat.difficultySettings = new BsCombatController.DifficultySettings[0];
 			combat.EnableEvilMood = true;
-			// Where the quick-time finisher on a dazed boss plays: the arena's middle.
+			// Where a quick-time finisher plays when no node below is for the enemy: the arena's middle.
 			combat.qteNode = Build.Object("QTENode", combat.transform);
+			// The arena's own finishers, in each of which the boss burns away (the story's first
+			// barman finisher ends with him on his feet, attacking, before its end kills him): a node
+			// for each on a ring round the middle, the one nearest the player chosen among those for
+			// the boss's kind.
+			string[] finishers = { QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER, QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER2,
+				QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER3, QuickTimeEventController.QTE_SUCCESS_BULLY_ARENA_ENCOUNTER, QuickTimeEventController.QTE_SUCCESS_BULLY_ARENA_ENCOUNTER2 };
+			combat.qteNodes = new QuickTimeEventController.QTENodeSettings[finishers.Length];
+			for (int i = 0; i < finishers.Length; i++)
+			{
+				Transform node = Build.Object("QTENode" + i, combat.transform).transform;
+				node.position = Quaternion.Euler(0f, i * 72f, 0f) * new Vector3(0f, 0f, 5f);
+				combat.qteNodes[i] = new QuickTimeEventController.QTENodeSettings { qteNode = node, prescribedQTE = finishers[i], BossEnemyOnly = true,
+					ValidEnemies = i < 3 ? new[] { EnemyController.EnemyType.Barman, EnemyController.EnemyType.EliteBarman } : new[] { EnemyController.EnemyType.Bully, EnemyController.EnemyType.EliteBully } };
+			}
 			Build.Fill(combat, 0);
 			scene.CombatController = combat;
 

@@ -64,6 +64,8 @@ namespace Game.Tests
 						CombatTests.HaymakerIntoQTE(run, e);
 						ScriptRunner.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
 						Assert.True(run.WaitUntil(() => !e.isAlive, 15f), "the finisher did not end the boss");
+						// An arena finisher: the boss burns away in it.
+						Assert.True(e.GetComponent<DeathEffectController>().GetCurrentDisolveAmount() > 0f);
 					}
 					else if (e.isAlive && e.curStateName != "spawn")
 					{
