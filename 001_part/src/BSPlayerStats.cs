@@ -2193,11 +2193,11 @@ public class BSPlayerStats : SyberioExplicitSingletonComponent<BSPlayerStats>
             {
                 worldState.statsBookmark.upgradesUnlocked[(int)upgrade] = is_owned + 1;
 
-                if (storeInfo.UnlockCostCurrency == BsIAP.Gold)
+                if (!free && storeInfo.UnlockCostCurrency == BsIAP.Gold)
                 {
                     worldState.statsBookmark.gold -= storeInfo.CurrentUnlockCost;
                 }
-                else if (storeInfo.UnlockCostCurrency == BsIAP.SpiritStone)
+                else if (!free && storeInfo.UnlockCostCurrency == BsIAP.SpiritStone)
                 {
                     worldState.statsBookmark.spiritStones -= storeInfo.CurrentUnlockCost;
                 }
@@ -2439,11 +2439,11 @@ public class BSPlayerStats : SyberioExplicitSingletonComponent<BSPlayerStats>
             {
                 worldState.statsBookmark.techniqueInventory[(int)techInfo.Type].Unlocked = true;
                 
-                if (techInfo.UnlockCostCurrency == BsIAP.Gold)
+                if (!free && techInfo.UnlockCostCurrency == BsIAP.Gold)
                 {
                     worldState.statsBookmark.gold -= techInfo.CurrentUnlockCost;
                 }
-                else if (techInfo.UnlockCostCurrency == BsIAP.SpiritStone)
+                else if (!free && techInfo.UnlockCostCurrency == BsIAP.SpiritStone)
                 {
                     worldState.statsBookmark.spiritStones -= techInfo.CurrentUnlockCost;
                 }
@@ -3105,11 +3105,11 @@ public class BSPlayerStats : SyberioExplicitSingletonComponent<BSPlayerStats>
             {
                 worldState.statsBookmark.itemInventory[(int)itemInfo.Type].Unlocked = true;
                 
-                if (itemInfo.UnlockCostCurrency == BsIAP.Gold)
+                if (!free && itemInfo.UnlockCostCurrency == BsIAP.Gold)
                 {
                     worldState.statsBookmark.gold -= itemInfo.CurrentUnlockCost;
                 }
-                else if (itemInfo.UnlockCostCurrency == BsIAP.SpiritStone)
+                else if (!free && itemInfo.UnlockCostCurrency == BsIAP.SpiritStone)
                 {
                     worldState.statsBookmark.spiritStones -= itemInfo.CurrentUnlockCost;
                 }

@@ -416,18 +416,21 @@ namespace Game.Tests
 				BsCombatController combat = StartFight(run);
 				BsGame.Instance.AsyncDiskQueue.WaitForTasks();
 				run.Wait(0.5f);
-				// Since the checkpoint: gold earned, a remedy used.
+				// Since the checkpoint: gold earned, a remedy used, a technique unlocked free (the yard's
+				// unlock trigger).
 				int remedies = Count(InventoryItem.InventoryItemType.SmallRemedy);
 				int gold = stats.Gold;
 				stats.AddGold(500, true, true);
+				GameObject.Find("Unlocks").GetComponent<BsUnlockStoreItemTrigger>().OnTriggerActivated();
 				Assert.True(stats.UseItem(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(remedies - 1, Count(InventoryItem.InventoryItemType.SmallRemedy));
 
-				// Death: the remedy comes back, the gold earned stays.
+				// Death: the remedy comes back, the gold earned stays, the free unlock stays and costs nothing.
 				player.TakeDamage(Enemies(combat)[0].gameObject, 1000f, 3, 0f, "", "", 0f, DamageType.HeavyMelee, false);
 				Assert.True(run.WaitUntil(() => player.curStateName == "dead", 1f));
 				Assert.False(player.isAlive);
 				Assert.Equal(gold + 500, stats.Gold);
+				Assert.True(stats.IsTechniqueUnlocked(BsTechniques.BurningBlade));
 				Assert.Equal(remedies, Count(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(BsHUD.HUDState.HealthFadeOnly, BsHUD.Instance.currentState);
 				Assert.True(UIManager.instance.blockInput);
