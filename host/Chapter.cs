@@ -17,8 +17,9 @@
 // The train yard (player starts at (PathX, 0, 0) facing +z; objects by path under "Gameplay"):
 //   Controllers/Navigation (default, active at start), Controllers/GateCutscene (cutscene the yard
 //   switch starts), Controllers/ToSaloon (change-scene controller the saloon door starts).
-//   Triggers/Welcome on the path ahead (z = 6): the player drained (full power off), tech flag,
-//   bridge shown, notification, map marker, checkpoint. The single-behaviour and rule triggers
+//   Triggers/Drain round the player's start: the player drained (full power off).
+//   Triggers/Welcome on the path ahead (z = 6): tech flag, bridge shown, notification, map
+//   marker, checkpoint. The single-behaviour and rule triggers
 //   stand apart at x = PathX + 30, the ones other objects fire at x = PathX - 40 (see
 //   BuildTriggers).
 //   Interactables/YardSwitch (PathX - 3, z 8), Interactables/SaloonDoor (PathX + 7, z 12),
@@ -129,15 +130,19 @@ namespace Host
 			}
 		}
 
-		// Triggers/Welcome on the path; the others apart at x = PathX + 30, 4 m from each other.
+		// Triggers/Drain round the start, Welcome on the path; the others apart at x = PathX + 30, 4 m from each other.
 		private static void BuildTriggers(GameObject gameplay, GameObject scenery, GameObject bridge)
 		{
 			Transform triggers = gameplay.transform.Find("Triggers");
 
+			// The player's start stands inside Drain, so every path from it drains the player.
+			BsTrigger drain = Trigger("Drain", triggers, new Vector3(PathX, 0f, 0f), new Vector3(4f, 3f, 4f));
+			drain.triggerOnce = true;
+			drain.gameObject.AddComponent<BsDarkAndPowerfulTrigger>().FullPower = SyberioUtils.BoolFlagChangeMode.False;
+
 			BsTrigger welcome = Trigger("Welcome", triggers, new Vector3(PathX, 0f, 6f), new Vector3(8f, 3f, 1f));
 			welcome.triggerOnce = true;
 			welcome.isCheckpoint = true;
-			welcome.gameObject.AddComponent<BsDarkAndPowerfulTrigger>().FullPower = SyberioUtils.BoolFlagChangeMode.False;
 			welcome.gameObject.AddComponent<BsTechEnableTriggerBehaviour>().EnableTechniques = SyberioUtils.BoolFlagChangeMode.True;
 			welcome.gameObject.AddComponent<BsActivateObjectTriggerBehaviour>().Objects = new GameObject[] { bridge };
 			BsShowNotificationTriggerBehaviour notice = welcome.gameObject.AddComponent<BsShowNotificationTriggerBehaviour>();

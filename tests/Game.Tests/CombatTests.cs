@@ -22,6 +22,9 @@ namespace Game.Tests
 			run.Wait(2f);
 			BsGame.Instance.StartGame(true, difficulty, BsChapters.EP1_CP1);
 			run.Wait(3f);
+			// The yard's start drains the new player; the fights here are tested at full power.
+			BSPlayerStats.Instance.FullPower = true;
+			PlayerController.Instance.ResetMoves();
 			return run;
 		}
 

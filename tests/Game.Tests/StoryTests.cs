@@ -139,12 +139,12 @@ namespace Game.Tests
 				stats.TechsEnabled = false;
 				BsTrigger welcome = Trigger("Welcome");
 				Assert.False(GameObject.Find("Scenery").transform.Find("Bridge").gameObject.active);
-				Assert.True(stats.FullPower);
+				// The new player starts inside the drain: full power is off before any step.
+				Assert.False(stats.FullPower);
 
-				// Walk up the path into it: the new player's full power is drained.
+				// Walk up the path into it.
 				run.Run("hold " + X(0.5f) + " " + Y(0.4f) + " 2.5");
 				Assert.True(PlayerController.Instance.transform.position.z > 6f);
-				Assert.False(stats.FullPower);
 				Assert.True(stats.TechsEnabled);
 				Assert.True(Find("Scenery/Bridge").active);
 				Assert.Equal(markers + 1, map.GetComponentsInChildren<UIButton>(true).Length);

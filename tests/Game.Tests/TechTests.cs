@@ -27,6 +27,9 @@ namespace Game.Tests
 			BsGame.Instance.StartGame(true, difficulty, BsChapters.EP1_CP1);
 			run.Wait(3f);
 			Assert.Equal(Chapter.SceneName, Application.loadedLevelName);
+			// The yard's start drains the new player; the fights here are tested at full power.
+			BSPlayerStats.Instance.FullPower = true;
+			PlayerController.Instance.ResetMoves();
 			return run;
 		}
 
