@@ -41,8 +41,8 @@ public class BsNavHUD : BsEZGUI
 		isHUDHidden = false;
 		uiChangeTime = 0f;
 		
-		// Subscribed on every show and removed in OnHide, so show and hide must stay paired or the
-		// handler fires more than once per click.
+		// Subscribed on every show and removed in OnHide (or OnDestroy), so show and hide must stay
+		// paired or the handler fires more than once per click.
 		SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	+= OnPauseBtnClick;
 	}
 	
@@ -172,6 +172,9 @@ public class BsNavHUD : BsEZGUI
 	public void OnDestroy()
 	{
 	    Instance = null;
+		// A scene's HUD goes with its scene while shown; its handler leaves the persistent HUD too.
+		if (SyberioExplicitSingletonComponent<BsHUD>.InstanceExists)
+			SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	-= OnPauseBtnClick;
 	}
 	
 	public void OnPauseBtnClick()
