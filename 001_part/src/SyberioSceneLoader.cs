@@ -90,8 +90,8 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 
 	/// <summary>
 	/// Loads sceneName once canBeginLoad (if given) allows it. useAsync loads asynchronously when
-	/// AllowAsyncLoading also allows it. With playLoadingMusic, the track musicTag (or else
-	/// LoadingMusic) plays while loading.
+	/// AllowAsyncLoading also allows it. With playLoadingMusic, the music playing stops and the
+	/// track musicTag (or else LoadingMusic) plays while loading.
 	/// </summary>
 	public void LoadScene( string sceneName, bool useAsync, bool playLoadingMusic, string musicTag, CanBeginLoadHandler canBeginLoad )
 	{
@@ -157,14 +157,16 @@ public class SyberioSceneLoader : SyberioExplicitSingletonComponent<SyberioScene
 	{
 		string track = string.IsNullOrEmpty( musicTag ) ? LoadingMusic : musicTag;
 		LoadingMusic = null;
-		if ( string.IsNullOrEmpty( track ) || !MusicBank.InstanceExists )
+		if ( !MusicBank.InstanceExists )
 		{
 			return;
 		}
 
-		// Playing a track that already plays keeps it going (a fade-out is turned back up).
+		// The music of the scene being left fades out; only the load's own track plays on through
+		// it (playing a track that fades out turns it back up).
 		MusicBank bank = MusicBank.Instance;
-		if ( bank.HasMusicTrack( track ) )
+		bank.StopAll();
+		if ( !string.IsNullOrEmpty( track ) && bank.HasMusicTrack( track ) )
 		{
 			bank.Play( track );
 		}
