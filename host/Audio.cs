@@ -42,7 +42,7 @@ namespace Host
 			"hitbullet", "hitmeleehard", "hitmeleemedium", "hitmeleesoft", "hitmeleeveryhard", "hitmelestab", "hitscythe",
 			"swingmeleehard", "swingmeleemedium", "swingmeleesoft",
 			// enemies
-			"corruptedspawn", "stepcorrupted", "throwrock", "throwmolotov", "vocalattackcorrupted", "vocalhitcorrupted",
+			"corruptedspawn", "stepcorrupted", "throwrock", "throwmolotov", "molotovbreak", "molotovshot", "vocalattackcorrupted", "vocalhitcorrupted",
 			"vocaldiecorrupted", "vocalgrowlcorrupted",
 			"reapercombo1", "reapercombo2", "reaperfast", "reapergrowl", "reaperhitmedium", "reaperhitmediumfrenzy", "reapermedium1",
 			"reapermedium2", "reaperspecial1", "reaperspecial2", "reaperstrong", "vocalattackbully", "vocalhitbully", "vocaldiebully",
