@@ -182,9 +182,9 @@ namespace Host
 			screen.RightGroupParent = Build.Object("RightGroup", t);
 			screen.NextReward = Reward("NextReward", screen.RightGroupParent.transform, "HordeContinue", screen);
 
-			screen.QuitButton = Scenes.Button("HordeQuitButton", t);
-			screen.KeroseneButton = Scenes.Button("HordeLeaderboard", t);
-			screen.InfoButton = Scenes.Button("HordeHelpButton", t);
+			screen.QuitButton = Scenes.Button("HordeQuitButton", t, "#GAMEOVER_QUIT#");
+			screen.KeroseneButton = Scenes.Button("HordeLeaderboard", t, "#LOGS_TOP_SCORES#");
+			screen.InfoButton = Scenes.Button("HordeHelpButton", t, "#LOGS_BUTTON_HELP#");
 			screen.BribeTopDetail = Build.Child<PackedSprite>("BribeTop", t);
 			screen.BribeBottomDetail = Build.Child<PackedSprite>("BribeBottom", t);
 			screen.BribeAcceptEffect = Build.Object("BribeAccept", t);
@@ -208,13 +208,14 @@ namespace Host
 			hud.stoneText = Build.Child<SpriteText>("Stones", hud.goMainPanel.transform).gameObject.AddComponent<SpriteTextTally>();
 			hud.stoneShardsText = Build.Child<SpriteText>("Shards", hud.goMainPanel.transform).gameObject.AddComponent<SpriteTextTally>();
 			hud.goButton = Build.Object("GetGold", hud.goMainPanel.transform);
-			hud.button = Scenes.Button("HordeGetGold", hud.goButton.transform);
+			hud.button = Scenes.Button("HordeGetGold", hud.goButton.transform, "#MESSAGE_BUTTON_GET_GOLD#");
 			hud.buttonLabel = hud.button.GetComponentInChildren<SpriteText>();
 			hud.goldDecal = Build.Child<PackedSprite>("GoldDecal", hud.goButton.transform);
 			return hud;
 		}
 
-		// One perk / metric holder: its button selects the perk, its toggle shows the rush price.
+		// One perk / metric holder: its button selects the perk, its toggle shows the rush price
+		// (both unlabelled: the perk's name and cost show on the panel).
 		private static HordeScreenInfoHolder InfoHolder(string name, Transform parent, int index)
 		{
 			HordeScreenInfoHolder holder = Build.Child<HordeScreenInfoHolder>(name, parent);
@@ -228,8 +229,8 @@ namespace Host
 			holder.Cost = Build.Child<SpriteText>("Cost", holder.PerkRoot.transform);
 			holder.MetricName = Build.Child<SpriteText>("MetricName", holder.MetricRoot.transform);
 			holder.MetricValue = Build.Child<SpriteText>("MetricValue", holder.MetricRoot.transform);
-			holder.Button = Scenes.Button(name, t);
-			holder.ShardToggle = Scenes.Button(name + "Rush", holder.PerkRoot.transform);
+			holder.Button = Scenes.Button(name, t, "");
+			holder.ShardToggle = Scenes.Button(name + "Rush", holder.PerkRoot.transform, "");
 			holder.ShardImage = Build.Child<PackedSprite>("Shard", holder.ShardToggle.transform);
 			holder.GoldImage = Build.Child<PackedSprite>("Gold", holder.ShardToggle.transform);
 			holder.LevelRingHolder = Build.Child<PackedSprite>("Rings", holder.PerkRoot.transform);
@@ -245,8 +246,9 @@ namespace Host
 			return holder;
 		}
 
-		// A reward panel; its button is named buttonName and, for the continue panel, calls the
-		// screen's OnContinueClick as the button's method to invoke.
+		// A reward panel; its button is named buttonName (unlabelled: the header the screen sets over
+		// its group names it) and, for the continue panel, calls the screen's OnContinueClick as the
+		// button's method to invoke.
 		private static HordePerkScreenReward Reward(string name, Transform parent, string buttonName, HordePerkScreen screen)
 		{
 			HordePerkScreenReward reward = Build.Child<HordePerkScreenReward>(name, parent);
@@ -256,7 +258,7 @@ namespace Host
 			reward.Gold = Build.Child<SpriteText>("Gold", t);
 			reward.Score = Build.Child<SpriteText>("Score", t);
 			reward.Fragments = Build.Child<SpriteText>("Fragments", t);
-			reward.Button = Scenes.Button(buttonName, t);
+			reward.Button = Scenes.Button(buttonName, t, "");
 			if (screen != null)
 			{
 				reward.Button.scriptWithMethodToInvoke = screen;

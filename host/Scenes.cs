@@ -48,30 +48,30 @@ namespace Host
 			menu.socialGroup = Build.Object("SocialGroup", root.transform);
 			// The title shows the play button and the social group (with quit); the start group goes
 			// with the first view, which is the content update's while the content client syncs.
-			menu.playButton = Button("PlayButton", root.transform);
-			menu.storyButton = Button("StoryButton", menu.selectModeGroup.transform);
-			menu.arenaButton = Button("ArenaButton", menu.selectModeGroup.transform);
-			menu.quitButton = Button("QuitButton", menu.socialGroup.transform);
-			menu.startWithChaptersButton = Button("NewGameButton", menu.selectStoryGroup.transform);
-			menu.continueWithChaptersButton = Button("ContinueButton", menu.selectStoryGroup.transform);
-			menu.chapterSelectButton = Button("ChapterSelectButton", menu.selectStoryGroup.transform);
+			menu.playButton = Button("PlayButton", root.transform, "#BUTTON_START#");
+			menu.storyButton = Button("StoryButton", menu.selectModeGroup.transform, "#MAINMENU_STORY#");
+			menu.arenaButton = Button("ArenaButton", menu.selectModeGroup.transform, "#MAINMENU_ARENA#");
+			menu.quitButton = Button("QuitButton", menu.socialGroup.transform, "#GAMEOVER_QUIT#");
+			menu.startWithChaptersButton = Button("NewGameButton", menu.selectStoryGroup.transform, "#MAINMENU_NEW_GAME#");
+			menu.continueWithChaptersButton = Button("ContinueButton", menu.selectStoryGroup.transform, "#BUTTON_CONTINUE#");
+			menu.chapterSelectButton = Button("ChapterSelectButton", menu.selectStoryGroup.transform, "#CHAPTERSTART_CHAPTERS#");
 			menu.backButtons = new UIButton3D[]
 			{
-				Button("BackButton", menu.selectModeGroup.transform),
-				Button("BackButton", menu.selectStoryGroup.transform),
-				Button("BackButton", menu.selectDifficultyGroup.transform),
-				Button("BackButton", menu.selectChapterGroup.transform),
+				Button("BackButton", menu.selectModeGroup.transform, "#BACK#"),
+				Button("BackButton", menu.selectStoryGroup.transform, "#BACK#"),
+				Button("BackButton", menu.selectDifficultyGroup.transform, "#BACK#"),
+				Button("BackButton", menu.selectChapterGroup.transform, "#BACK#"),
 			};
 			menu.difficultyButtons = new UIButton3D[(int)BsDifficulties.Count];
 			for (int i = 0; i < menu.difficultyButtons.Length; i++)
 			{
-				menu.difficultyButtons[i] = Button("Difficulty" + i, menu.selectDifficultyGroup.transform);
+				menu.difficultyButtons[i] = Button("Difficulty" + i, menu.selectDifficultyGroup.transform, "#DIFFICULTY_" + ((BsDifficulties)i).ToString().ToUpperInvariant() + "#");
 			}
 			menu.chapterButtons = new UIButton3D[(int)BsChapters.Count];
 			menu.lockedOverlays = new GameObject[(int)BsChapters.Count];
 			for (int i = 0; i < menu.chapterButtons.Length; i++)
 			{
-				menu.chapterButtons[i] = Button("Chapter" + (i + 1), menu.selectChapterBtnGroup.transform);
+				menu.chapterButtons[i] = Button("Chapter" + (i + 1), menu.selectChapterBtnGroup.transform, "#HEADING_CHAPTER# " + (i + 1));
 				menu.lockedOverlays[i] = Build.Object("Locked" + (i + 1), menu.chapterButtons[i].transform);
 			}
 			Build.Fill(menu, 1);
