@@ -417,6 +417,20 @@ namespace Host
 			return slider;
 		}
 
+		// The panels of a GUI that has several, their dismiss of no length: such a GUI hides them as
+		// it starts (BsGUI.Init), and BsEZGUI.Init makes that first dismiss instant only for one panel.
+		public static UIPanel[] DismissAtOnce(params UIPanel[] panels)
+		{
+			foreach (UIPanel panel in panels)
+			{
+				foreach (AnimParams step in panel.GetTransition("Dismiss Forward").animParams)
+				{
+					step.duration = 0f;
+				}
+			}
+			return panels;
+		}
+
 		// A label of the kind the game's prefabs hold: it shows a #KEY# text in the locale.
 		public static SpriteText Text(string name, Transform parent, string text)
 		{

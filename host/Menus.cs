@@ -29,7 +29,7 @@ namespace Host
 			screen.ButtonsPanel = Build.Object("ButtonsPanel", screen.StartChapRoot.transform);
 			UIPanel top = screen.TopPanel.AddComponent<UIPanel>();
 			UIPanel buttons = screen.ButtonsPanel.AddComponent<UIPanel>();
-			screen.Panels = new UIPanel[] { top, buttons };
+			screen.Panels = Hud.DismissAtOnce(top, buttons);
 			screen.ChapterFade = Build.Child<SimpleSprite>("ChapterFade", screen.TopPanel.transform);
 			screen.TextPanel = Build.Object("TextPanel", screen.TopPanel.transform);
 			screen.ChapterName = Text("ChapterName", screen.TextPanel.transform, "");

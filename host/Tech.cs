@@ -300,7 +300,7 @@ namespace Host
 			page.ScoreCount.loop = true;
 
 			BsRatingsScreen screen = root.AddComponent<BsRatingsScreen>();
-			screen.Panels = new UIPanel[] { background, scores };
+			screen.Panels = Hud.DismissAtOnce(background, scores);
 			screen.SkipButton = Hud.Button<UIButton3D>("SkipButton", t, null, null);
 			screen.SkipButton.GetComponent<BoxCollider>().size = new Vector3(2.8f, 2f, 0.05f);
 			screen.SkipButton.transform.localPosition = new Vector3(0f, 0f, 0.5f);

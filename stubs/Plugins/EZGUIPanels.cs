@@ -173,6 +173,11 @@ public class EZTransitionList
 {
 	public EZTransition[] list;
 
+	// For a copy (a prefab's panel instantiated keeps the transitions set on it).
+	public EZTransitionList()
+	{
+	}
+
 	public EZTransitionList(params EZTransition[] transitions)
 	{
 		list = transitions;
