@@ -91,6 +91,9 @@ namespace Game.Tests
 					HordePerkScreen screen = HordePerkScreen.Instance;
 					Assert.True(screen.IsVisible);
 					Assert.Equal(HordePerkScreen.Mode.Intro, screen.CurrentMode);
+					// The menu's music went with the menu; the arena plays its own.
+					Assert.False(MusicBank.Instance[Audio.MenuTrack].Source.AudioSource.isPlaying);
+					Assert.True(MusicBank.Instance["arenamusic"].Source.AudioSource.isPlaying);
 
 					run.Run("press HordeContinue", "wait 3");
 					BsHordeModeSceneController scene = BsHordeModeSceneController.Instance;

@@ -18,7 +18,12 @@ namespace Game.Tests
 			using (GameRun run = new GameRun())
 			{
 				Assert.Equal(Boot.BootScene, Application.loadedLevelName);
-				run.Wait(2f);
+				// The GUIs hidden as they start (the ratings screen's among them) show nothing over the title.
+				for (int frame = 0; frame < 60; frame++)
+				{
+					run.Run("frames 1");
+					Assert.DoesNotContain("Chapter time", SpriteText.AllVisibleTexts());
+				}
 				Assert.Equal("MainMenu", Application.loadedLevelName);
 				Assert.True(BSPlayerStats.InstanceExists);
 				Assert.True(BsGUIManager.Instance.Ready);
@@ -44,6 +49,8 @@ namespace Game.Tests
 			{
 				run.Run("wait 2", "press PlayButton", "wait 0.5");
 				Assert.True(Visible("StoryButton"));
+				// The buttons show their labels in the locale, not their names.
+				Assert.Contains("Story", SpriteText.AllVisibleTexts());
 				run.Run("press StoryButton", "wait 0.5");
 				Assert.True(Visible("Difficulty0"));
 				run.Run("press BackButton", "wait 0.5");

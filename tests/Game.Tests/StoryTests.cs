@@ -472,6 +472,11 @@ namespace Game.Tests
 				Assert.Equal(outside, PlayerStartPositionManager.Instance.StartPosition);
 				Assert.True(Engine.RunUntil(() => !BsLoadingScreen.Instance.IsVisible, 10f, dt), "loading screen stays");
 				run.Wait(1f);
+				// One tap on the pause button opens the pause menu once: the yard's HUD, gone with
+				// its scene, left no handler on the pause button.
+				int before = run.Output.Length;
+				run.Run("press PauseBtn/Button", "wait 2", "press ReturnButton/Button", "wait 2");
+				Assert.DoesNotContain("is inactive", run.Output.Substring(before));
 
 				// Out again through the saloon's door.
 				Bs3DButtonActivateController exit = Find("Gameplay/Interactables/SaloonExit").GetComponent<Bs3DButtonActivateController>();
