@@ -19,9 +19,8 @@
 //   switch starts), Controllers/ToSaloon (change-scene controller the saloon door starts).
 //   Triggers/Drain round the player's start: the player drained (full power off).
 //   Triggers/Welcome on the path ahead (z = 6): tech flag, bridge shown, notification, map
-//   marker, checkpoint. The single-behaviour and rule triggers
-//   stand apart at x = PathX + 30, the ones other objects fire at x = PathX - 40 (see
-//   BuildTriggers).
+//   marker, checkpoint. The single-behaviour and rule triggers stand apart at x = PathX + 30, the
+//   ones other objects fire at x = PathX - 40 (see BuildTriggers).
 //   Interactables/YardSwitch (PathX - 3, z 8), Interactables/SaloonDoor (PathX + 7, z 12),
 //   Interactables/PuzzleStand (PathX - 7, z 18) with Interactables/SlidingPuzzle behind it,
 //   Collectables/Shard1, Shard2 (z 18), SpiritFragment, Remedy, TechniqueCard (PathX + 12..16),
@@ -130,7 +129,8 @@ namespace Host
 			}
 		}
 
-		// Triggers/Drain round the start, Welcome on the path; the others apart at x = PathX + 30, 4 m from each other.
+		// Triggers/Drain round the start, Welcome on the path; the others apart at x = PathX + 30,
+		// 4 m from each other.
 		private static void BuildTriggers(GameObject gameplay, GameObject scenery, GameObject bridge)
 		{
 			Transform triggers = gameplay.transform.Find("Triggers");
