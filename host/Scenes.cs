@@ -77,13 +77,13 @@ namespace Host
 			Build.Fill(menu, 1);
 		}
 
-		// A button labelled with its name, or with the label given (a #KEY# text shows in the locale).
-		public static UIButton3D Button(string name, Transform parent, string label = null)
+		// A button with the label given (a #KEY# text shows in the locale).
+		public static UIButton3D Button(string name, Transform parent, string label)
 		{
 			UIButton3D button = Build.Child<UIButton3D>(name, parent);
 			button.gameObject.AddComponent<BoxCollider>();
 			SpriteText text = Build.Child<SyberioLocalizedSpriteText>("Label", button.transform);
-			text.Text = label ?? name;
+			text.Text = label;
 			return button;
 		}
 	}

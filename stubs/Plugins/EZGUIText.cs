@@ -620,11 +620,17 @@ public class SpriteText : MonoBehaviour
 		Vector2 tl;
 		Vector2 br;
 		EZGUIUtil.TextEdges(this, out tl, out br);
+		Vector3 topLeft = transform.TransformPoint(new Vector3(tl.x, tl.y, 0f));
+		Vector3 bottomRight = transform.TransformPoint(new Vector3(br.x, br.y, 0f));
 		foreach (Camera c in cameras)
 		{
-			Vector3 a = c.WorldToViewportPoint(transform.TransformPoint(new Vector3(tl.x, tl.y, 0f)));
-			Vector3 b = c.WorldToViewportPoint(transform.TransformPoint(new Vector3(br.x, br.y, 0f)));
-			if ((c.cullingMask & (1 << gameObject.layer)) != 0 && Mathf.Max(a.x, b.x) >= 0f && Mathf.Min(a.x, b.x) <= 1f && Mathf.Max(a.y, b.y) >= 0f && Mathf.Min(a.y, b.y) <= 1f && a.z >= c.nearClipPlane && a.z <= c.farClipPlane)
+			if ((c.cullingMask & (1 << gameObject.layer)) == 0)
+			{
+				continue;
+			}
+			Vector3 a = c.WorldToViewportPoint(topLeft);
+			Vector3 b = c.WorldToViewportPoint(bottomRight);
+			if (Mathf.Max(a.x, b.x) >= 0f && Mathf.Min(a.x, b.x) <= 1f && Mathf.Max(a.y, b.y) >= 0f && Mathf.Min(a.y, b.y) <= 1f && a.z >= c.nearClipPlane && a.z <= c.farClipPlane)
 			{
 				return true;
 			}
