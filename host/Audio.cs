@@ -18,6 +18,11 @@ namespace Host
 
 		public const float MusicLength = 120f;
 
+		// The chapter-end piece plays once (the ratings screen plays it and hands it to the next
+		// load, and nothing stops it after); every other track loops.
+		public const string EndChapterTrack = "endChapterMusic";
+		public const float EndChapterLength = 30f;
+
 		// The sound sets: every name the game's code plays through SoundBank (its own calls, the
 		// combat moves' CMAPlaySound and damage sounds, the defaults of its sound fields), and those
 		// the start's scenes give to sound fields (storm, ambience, collectables, barriers).
@@ -80,9 +85,9 @@ namespace Host
 			GameObject go = Build.Object(name);
 			AudioSource source = go.AddComponent<AudioSource>();
 			AudioClip clip = (AudioClip)Resources.Load("Audio/Music/" + name + "Clip", typeof(AudioClip));
-			clip.length = MusicLength;
+			clip.length = name == EndChapterTrack ? EndChapterLength : MusicLength;
 			source.clip = clip;
-			source.loop = true;
+			source.loop = name != EndChapterTrack;
 			source.playOnAwake = false;
 			SyberioAudioSource syberio = go.AddComponent<SyberioAudioSource>();
 			syberio.Category = SyberioAudioManager.EAudioCategories.Music;

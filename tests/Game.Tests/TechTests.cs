@@ -624,6 +624,10 @@ namespace Game.Tests
 				Assert.True(run.WaitUntil(() => run.Output.Contains("Starting chapter EP1_CP2"), 5f));
 				Assert.True(run.WaitUntil(() => player == null && PlayerController.InstanceExists && BsSceneController.InstanceExists && BsSceneController.Instance.Initialized, 8f));
 				Assert.Equal(Chapter.SceneName, Application.loadedLevelName);
+				// The ratings' chapter-end piece plays once and ends; the chapter's own music plays on.
+				AudioSource endMusic = MusicBank.Instance[Audio.EndChapterTrack].Source.AudioSource;
+				Assert.True(run.WaitUntil(() => !endMusic.isPlaying, Audio.EndChapterLength));
+				Assert.True(MusicBank.Instance["canyonmusic"].Source.AudioSource.isPlaying);
 
 				// The new chapter's HUD: its pause button opens the pause menu.
 				run.Wait(1f);
