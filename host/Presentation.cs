@@ -23,7 +23,8 @@ namespace Host
 			"muzzleFlashCharged2", "muzzleFlashCharged3", "flameCharge0", "flameCharge1", "flameCharge2", "flameCharge3",
 			"flameChargeLevelPop1", "flameChargeLevelPop2", "flameChargeLevelPop3", "flamingPulse", "hollowPointCast", "runningDust",
 			"hollowPointActive", "regeneration", "Rend", "Health", "staticFistIdle", "staticFistCharge", "staticFistBlock",
-			"staticFistBlockHit", "staticFistHaymakerHit", "feathersExplode", "molotovExplode", "deathSmoke_0", "deathSmoke_1",
+			"staticFistBlockHit", "staticFistHaymakerHit", "staticFistHaymakerNonChargedHit", "fireBladeHit", "hollowPointHit",
+			"incendiaryHit", "ForcefieldHit", "feathersExplode", "molotovExplode", "deathSmoke_0", "deathSmoke_1",
 			"deathSmoke_2", "deathSmokeGreen",
 		};
 
@@ -44,6 +45,7 @@ namespace Host
 			"flamingBlade", "chargedBarrier", "incendiaryRoundsActive", "staticRounds", "unrelentingAssaultActive",
 			"UnrelentingAssaultActivate", "staticGroundPound1", "staticGroundPound2", "shockFlashLarge", "shockFlashSmall",
 			"shockFlashTiny", "fireFlashLarge", "fireFlashSmall", "deathFlash", "reaperScytheTauntSparks", "stunStars", "stunStarsGreen",
+			"chargedBarrierLightning",
 		};
 
 		// The effect the developers' effect tester plays.

@@ -326,18 +326,22 @@ namespace Game.Tests
 
 		// J23: through the one-hand input handler a swipe across an enemy slashes it, a tap shoots
 		// it, a held press charges and its release fires the charged shot, a two-finger swipe
-		// throws the haymaker, two fingers held block and a quick two-finger tap dodges.
+		// throws the haymaker (uncharged when drained), two fingers held block and a quick
+		// two-finger tap dodges; each hit's effects are in the effect bank.
 		[Theory]
 		[InlineData(Gesture.Swipe, "attack:R", true)]
 		[InlineData(Gesture.Tap, "attack:T", true)]
 		[InlineData(Gesture.HoldAndRelease, "attack:CSS1", true)]
 		[InlineData(Gesture.DoubleSwipe, "attack:HC", true)]
+		[InlineData(Gesture.DoubleSwipe, "attack:HNC", true, false)]
 		[InlineData(Gesture.TwoFingerHold, "block:block", false)]
 		[InlineData(Gesture.TwoFingerTap, "dive:dive", false)]
-		public void J23_OneHandGesturePlaysItsMove(Gesture gesture, string expected, bool hits)
+		public void J23_OneHandGesturePlaysItsMove(Gesture gesture, string expected, bool hits, bool fullPower = true)
 		{
 			using (GameRun run = StartChapter())
 			{
+				BSPlayerStats.Instance.FullPower = fullPower;
+				PlayerController.Instance.ResetMoves();
 				EnemyController e = FaceAnEnemy(run);
 				float health = e.CurHealth;
 				List<string> seen = new List<string>();
@@ -345,6 +349,7 @@ namespace Game.Tests
 				Watch(run, 1.5f, seen);
 				Assert.Contains(expected, seen);
 				Assert.Equal(hits, e.CurHealth < health);
+				Assert.DoesNotContain("EffectBank: request to play missing", run.Output);
 			}
 		}
 			// Slashes back and forth across the enemy, as fast as the moves' combo windows allow.
