@@ -39,25 +39,26 @@ public partial class PlayerController
 		combatMove.AddAction(0, new CMAMove(new Vector2(0f, -1.5f), 10, CMAMove.MoveReference.TARGET_RELATIVE, false, 0));
 		this.actions.AddMove(combatMove);
 
-		// Finishers: move name, clip, last frame (at or after the enemy's last action) and the
-		// enemy's counter when the gesture fails.
+		// Finishers: move name, clip, last frame (at or after the end of the enemy's side, the 90
+		// frames of its burn-away included where it burns) and the enemy's counter when the
+		// gesture fails.
 		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ENCOUNTER, "QTEBarmanDeath", 275, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ENCOUNTER2, "QTEBarmanOnePunch", 95, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER2);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER, "QTEHM_02", 160, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER2, "QTEHM_01", 95, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER2);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER3, "QTEHM_04", 180, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER3);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ENCOUNTER, "QTEReaperDeath", 110, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ENCOUNTER2, "QTEReaperStomp", 125, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER2);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ENCOUNTER2, "QTEBarmanOnePunch", 145, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER2);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER, "QTEHM_02", 235, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER1);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER2, "QTEHM_01", 185, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER2);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BARMAN_ARENA_ENCOUNTER3, "QTEHM_04", 270, QuickTimeEventController.QTE_FAILURE_BARMAN_ENCOUNTER3);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ENCOUNTER, "QTEReaperDeath", 200, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER1);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ENCOUNTER2, "QTEReaperStomp", 215, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER2);
 		// The reaper's failure moves serve its elite form too (they add the elite trail themselves).
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_ELITE_BULLY_ENCOUNTER, "QTEEliteStab", 185, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ARENA_ENCOUNTER, "QTEHMElite_01", 120, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ARENA_ENCOUNTER2, "QTEHMElite_02", 60, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER2);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER, "QTECorruptedDeath", 55, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER2, "QTECorruptedUpperImpale", 100, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER2);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER3, "QTECorruptedOnePunch", 40, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER4, "QTECorruptedJumpStab", 130, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER2);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER5, "QTECorruptedStabKick", 95, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER1);
-		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_SHERIFF_ENCOUNTER, "QTESheriffDeath", 325, QuickTimeEventController.QTE_FAILURE_SHERIFF_ENCOUNTER);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_ELITE_BULLY_ENCOUNTER, "QTEEliteStab", 275, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER1);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ARENA_ENCOUNTER, "QTEHMElite_01", 185, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER1);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_BULLY_ARENA_ENCOUNTER2, "QTEHMElite_02", 130, QuickTimeEventController.QTE_FAILURE_BULLY_ENCOUNTER2);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER, "QTECorruptedDeath", 145, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER1);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER2, "QTECorruptedUpperImpale", 190, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER2);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER3, "QTECorruptedOnePunch", 125, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER1);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER4, "QTECorruptedJumpStab", 220, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER2);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_CORRUPTED_ENCOUNTER5, "QTECorruptedStabKick", 185, QuickTimeEventController.QTE_FAILURE_CORRUPTED_ENCOUNTER1);
+		this.AddQTESuccessMove(QuickTimeEventController.QTE_SUCCESS_SHERIFF_ENCOUNTER, "QTESheriffDeath", 410, QuickTimeEventController.QTE_FAILURE_SHERIFF_ENCOUNTER);
 
 		// Failure: the finisher was cut short (CMAQTETransition released the enemy in front of the
 		// player), so face the enemy while its counter lands (within its first 14 frames), then

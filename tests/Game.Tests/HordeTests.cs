@@ -65,6 +65,9 @@ namespace Game.Tests
 						CombatTests.HaymakerIntoQTE(run, e);
 						ScriptRunner.Trace(GameRun.ShapePath(BsQTEHUD.Instance.NextShape));
 						Assert.True(run.WaitUntil(() => !e.isAlive, 15f), "the finisher did not end the boss");
+						// Its death (the kill and the boss bonus) comes as the finisher ends, within its wave.
+						Assert.True(run.WaitUntil(() => e.curStateName != "qte", 0.2f));
+						Assert.Equal(wave, combat.CurrentWave);
 						// An arena finisher: the boss burns away in it.
 						Assert.True(e.GetComponent<DeathEffectController>().GetCurrentDisolveAmount() > 0f);
 					}
