@@ -225,7 +225,7 @@ public class AIBarmanAggro : AISAggressive
 		}
 
 		// Check for a target near to trigger a block
-		// Also, reset the last failed block time
+		// A failed block check below restarts the block cooldown
 		if(ai.ctrl.hasTarget && ai.ctrl.curTarget != null)
 		{
 			ActorController target = ai.ctrl.curTarget.GetComponent<ActorController>();
@@ -258,7 +258,6 @@ public class AIBarmanAggro : AISAggressive
 			else
 			{
 				ai.ctrl.wantsToBlock = false;
-				lastBlockFailTime = Time.time;
 			}
 		}
 
