@@ -106,10 +106,11 @@ public class AIBullyAggro : AISAggressive
 		float playerRelativeDeltaZ;
 		// Only counts when the player moves closer and is actively moving; the closer inside
 		// circle distance, the larger the value.
-		if(playerRelativeZ - previousPlayerRelativeZ > 0.00001f && ai.playerCtrl.isMoving)
+		if(previousPlayerRelativeZ - playerRelativeZ > 0.00001f && ai.playerCtrl.isMoving)
 			playerRelativeDeltaZ = Mathf.Max(ai.circleDistance - playerRelativeZ, 0f);
 		else
 			playerRelativeDeltaZ = 0f;
+		previousPlayerRelativeZ = playerRelativeZ;
 		// Halving average: a single step of 0.4 followed by zeros gives 0.2, then 0.1, so the
 		// trigger above 0.1 fades after a couple of frames.
 		averagePlayerRelativeDeltaZ = averagePlayerRelativeDeltaZ * 0.5f + playerRelativeDeltaZ * 0.5f;
