@@ -57,6 +57,7 @@ public class AIRangedAggressive : AISAggressive
 
             int numAttacking = 0;
 
+            if (curCombat != null)
             foreach (BsSceneStateController.StateControllerActor guntsler in curCombat.enemies)
             {
                 EnemyController gutts = (EnemyController) guntsler.ActorController;

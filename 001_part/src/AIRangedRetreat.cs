@@ -28,8 +28,8 @@ public class AIRangedRetreat : AIState
 
         RangedAI rai = (RangedAI)ai;
 
-        // The last enemy left in the combat does not retreat.
-        if (ai.ctrl.currentCombatController.enemies.Count == 1)
+        // The last enemy left in the combat, or one outside any combat, does not retreat.
+        if (ai.ctrl.currentCombatController == null || ai.ctrl.currentCombatController.enemies.Count == 1)
         {
             desiredState = "aggressive";
             return true;
