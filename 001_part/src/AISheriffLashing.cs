@@ -95,9 +95,9 @@ public class AISheriffLashing : AIState
                 break;
 
             case LashingState.Attacking:
-                // The attack is over once the current move is any move other than "attack". A null
-                // move does not count.
-                if (ai.ctrl.actions.curMove != null && ai.ctrl.actions.curMove.moveName != "attack")
+                // The attack is over once there is no current move or it is any move other than
+                // the chosen attack style.
+                if (ai.ctrl.actions.curMove == null || ai.ctrl.actions.curMove.moveName != ai.attackStyle)
                 {
                     state = LashingState.Retreating;
                 }
