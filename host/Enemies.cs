@@ -144,6 +144,8 @@ namespace Host
 				ranged.projectilePrefabName = Molotov;
 				ranged.lurkWhenAggressive = false;
 				ranged.wanderWhenNeutral = false;
+				// It keeps the player as its target from a firing spot across the gallery or arena.
+				ranged.loseTargetRange = 20f;
 			}
 			SheriffAI sheriff = ai as SheriffAI;
 			if (sheriff != null && clips != null)

@@ -32,7 +32,7 @@ public class AIState {
 		EnemyController ctrl = ai.ctrl;
 		
 		// target is the player and it's alive, but we aren't targeting it yet
-		if (ai.playerCtrl.isAlive && ai.playerCtrl.isValidTarget && (!ctrl.hasTarget || ctrl.curTarget != ai.playerCtrl.gameObject)){
+		if (ai.playerCtrl.isAlive && ai.playerCtrl.isValidTarget && (!ctrl.hasTarget || ctrl.curTarget != ai.playerTarget)){
 			// we don't have the player as a target and the player is in range, get one
 			if(ctrl.currentCombatController == null || ctrl.currentCombatController.ActivationTriggered){	
 				// The look cone is checked first; the proximity range below catches the player
@@ -126,7 +126,7 @@ public class AIState {
 			// Chance falls as health rises. Example: MaxHealth 100, min 0.2, max 0.5 gives min 20,
 			// range 50; health 45 gives normalized 0.5 and half the max chance, health 70 or more
 			// gives 0, health 20 or less gives the full max chance.
-			float chance = (normalized < 1) ? ((normalized == 0) ? ai.defensiveStateChangeMaxChance : Mathf.Lerp(0, ai.defensiveStateChangeMaxChance, normalized)) : 0;
+			float chance = (normalized < 1) ? ((normalized == 0) ? ai.defensiveStateChangeMaxChance : Mathf.Lerp(ai.defensiveStateChangeMaxChance, 0, normalized)) : 0;
 	
 			// Staying defensive adds stickiness, so the result can go past 1 and make the switch
 			// to defensive certain.

@@ -360,6 +360,8 @@ namespace Game.Tests
 			{
 				PlayerController p = PlayerController.Instance;
 				EnemyController e = FaceAnEnemy(run);
+				// The enemy stands still (its AI off, so it does not block), so every slash lands.
+				e.CurrentAI.enabled = false;
 				BSPlayerMetric style = BSPlayerStats.Instance.GetMetric(BSPlayerMetric.MetricType.StyleRating);
 				float health = e.CurHealth;
 				List<string> moves = new List<string>();

@@ -732,6 +732,10 @@ namespace Game.Tests
 				for (int i = 0; i < 12 && !Showing("OneHand/slashSplash"); i++)
 				{
 					run.Wait(0.6f);
+					if (Showing("OneHand/slashSplash"))
+					{
+						break;
+					}
 					Rect r = ScreenRect(enemy);
 					run.Script.Stroke(r.center, r.center, 0.1f);
 				}
