@@ -106,10 +106,10 @@ public class ASEnemyDead : ASDead
 			}
 			else if (ctrl.lastDamageSource != null && null != combatController)
 			{
-				// Assumes the damage source has an ActorController; a source without one makes
-				// killerCtrl null here.
+				// A damage source without an ActorController makes killerCtrl null here and
+				// counts nothing.
 				ActorController killerCtrl = ctrl.lastDamageSource.GetComponent<ActorController>();
-				if (killerCtrl.alignment == ActorController.ActorAlignment.ENEMY)
+				if (killerCtrl != null && killerCtrl.alignment == ActorController.ActorAlignment.ENEMY)
 				{
 					SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.CombinedMetrics.IncrementMetric("EnemyKillOtherEnemy");
 				}
