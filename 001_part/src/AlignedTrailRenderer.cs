@@ -49,6 +49,7 @@ public class AlignedTrailRenderer : MonoBehaviour
 	
 	void Start ()
 	{
+		if(o != null) return;
 		lastPosition = transform.position;
 		
 		// The trail object has no parent so the mesh stays in world space while the emitter moves;
@@ -68,8 +69,8 @@ public class AlignedTrailRenderer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs before Start on first enable, so a second trail object is also created by Start;
-	/// OnDisable destroys only the latest one.
+	/// Runs before Start on first enable, so Start does not create a second trail object;
+	/// OnDisable destroys the one created here.
 	/// </summary>
 	void OnEnable()
 	{
