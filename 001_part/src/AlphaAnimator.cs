@@ -40,9 +40,10 @@ public class AlphaAnimator : MonoBehaviour {
 	
 	public void Emit()
 	{
-		// Emit resets alpha but does not turn the renderer back on.
+		// Emit resets alpha and turns the renderer back on.
 		fadeAlpha.a = startAlpha;
 		renderer.material.color = fadeAlpha;
+		renderer.enabled = true;
 		emit = true;
 	}
 }
