@@ -77,7 +77,7 @@ public class AlphaTimer : MonoBehaviour
                 currentAlpha = maxAlpha;
                 doFadeIn = false;
                 doFadeOut = true;
-                // Fade-out waits until this drops below zero, since its test is strict.
+                // Fade-out waits until this reaches zero.
                 delayCounter = fadeOutDelaySeconds;
             }
             if (currentLightIntensity >= maxLightIntensity)
@@ -97,8 +97,8 @@ public class AlphaTimer : MonoBehaviour
                         }
                         else if (t.renderer.material.HasProperty("_Color"))
                         {
-                            // Writes a shared colour whose RGB came from the last child read in
-                            // StartAlphaFade, so every child using _Color gets that one RGB.
+                            // Each child's own colour is read so only its alpha changes.
+                            mainColor = t.renderer.material.GetColor("_Color");
                             mainColor.a = currentAlpha;
                             t.renderer.material.SetColor("_Color", mainColor);
                         }
@@ -111,7 +111,7 @@ public class AlphaTimer : MonoBehaviour
             }
         }
 
-        if (doFadeOut && delayCounter < 0f)
+        if (doFadeOut && delayCounter <= 0f)
         {
             // The zero test reads fadeInSeconds, not fadeOutSeconds; StartAlphaFade keeps both at
             // least 0.01, so the rate branch is the one taken.
@@ -161,6 +161,7 @@ public class AlphaTimer : MonoBehaviour
                         }
                         else if (t.renderer.material.HasProperty("_Color"))
                         {
+                            mainColor = t.renderer.material.GetColor("_Color");
                             mainColor.a = currentAlpha;
                             t.renderer.material.SetColor("_Color", mainColor);
                         }
