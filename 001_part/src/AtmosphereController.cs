@@ -211,7 +211,7 @@ public class AtmosphereController : SyberioExplicitSingletonComponent<Atmosphere
         }
 
         // Fog and flares are written only when something changed; shader globals are written every
-        // frame.
+        // frame while the effect is not disabled.
         if (lastLerpIntensity != lerpIntensity || lastMoodIntensity != moodIntensity || fogDirty == true || basesDirty == true)
         {
             lastLerpIntensity = lerpIntensity;
@@ -243,7 +243,10 @@ public class AtmosphereController : SyberioExplicitSingletonComponent<Atmosphere
             }
         }
 
-        UpdateShaders(modifiedLightingColorBase, modifiedSkyColorBase, lastMoodIntensity);
+        if (effectDisabled == false)
+        {
+            UpdateShaders(modifiedLightingColorBase, modifiedSkyColorBase, lastMoodIntensity);
+        }
     }
 
     public bool IsActive()
