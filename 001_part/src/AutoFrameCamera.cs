@@ -115,13 +115,13 @@ using UnityEngine;
                             float distance = toActor.magnitude;
                             float falloff;
                             // Falloff is 1 up to the start distance and 0 beyond the end distance.
-                            // Between them it is (end - (d - start)) / (end - start), so with
-                            // start 3 and end 6 a distance of 4.5 gives 4.5 / 3 = 1.5, falling to
-                            // 1 at 6 before the cutoff drops it to 0.
+                            // Between them it is (end - d) / (end - start), so with
+                            // start 3 and end 6 a distance of 4.5 gives 1.5 / 3 = 0.5, falling to
+                            // 0 at 6.
                             if ((double) distance <= (double) this.enemyDistanceEndFalloff)
                             {
                                 if ((double) distance >= (double) this.enemyDistanceStartFalloff)
-                                    falloff = (float) (((double) this.enemyDistanceEndFalloff - ((double) distance - (double) this.enemyDistanceStartFalloff)) / ((double) this.enemyDistanceEndFalloff - (double) this.enemyDistanceStartFalloff));
+                                    falloff = (float) (((double) this.enemyDistanceEndFalloff - (double) distance) / ((double) this.enemyDistanceEndFalloff - (double) this.enemyDistanceStartFalloff));
                                 else
                                     falloff = 1f;
                             }
@@ -217,10 +217,10 @@ using UnityEngine;
                 if ((double) totalWeight > 1.0)
                 {
                     // 114.59156 is 2 * 180 / pi, turning the half-angle in radians from
-                    // Acos(minDot) into a full angle in degrees. Unlike the Acos term, the +5 is
-                    // added before the degree factor, so it adds about 573 degrees; the clamp to
+                    // Acos(minDot) into a full angle in degrees. The +5 is
+                    // added after the degree factor, so it adds 5 degrees; the clamp to
                     // minFov..maxFov that follows bounds the result.
-                    vFov = 114.59156f * (Mathf.Acos(minDot) + 5f);
+                    vFov = 114.59156f * Mathf.Acos(minDot) + 5f;
                     Vector3 targetFollowOffset = this.host.transform.InverseTransformPoint(framePos);
                     framePos = this.camera.GetCameraPosition(followOffset, targetFollowOffset, false);
                 }
@@ -240,7 +240,7 @@ using UnityEngine;
                 this.smoothTargetPos = framePos;
                 this.smoothLookPos = lookPos;
             }
-            else
+            else if (Time.deltaTime > 0.0f)
             {
                 // Dividing by deltaTime * 60 gives less smoothing weight on longer frames. At 60
                 // fps and a factor of 4, the new position is (new + 4 * old) / 5, so it moves one
@@ -275,7 +275,7 @@ using UnityEngine;
                         newViewAngle = Mathf.Atan2(toLook2D.x, toLook2D.y) * 57.29578f;
                 }
                 else if ((UnityEngine.Object) controller != (UnityEngine.Object) null && controller.numberOfEnemiesAlive == 1)
-                    newViewAngle = Mathf.Atan2(instance.transform.forward.x, instance.transform.forward.y) * 57.29578f;
+                    newViewAngle = Mathf.Atan2(instance.transform.forward.x, instance.transform.forward.z) * 57.29578f;
                 // The camera swings around only when most of the weighted actors are behind it or
                 // the camera is being pushed up. It does not swing while the player is attacking,
                 // blocking, or within noRotateBlockingActionTimeout of the last attack.
@@ -288,11 +288,11 @@ using UnityEngine;
                         float negativeHit = float.MaxValue;
                         Quaternion sweep = Quaternion.AngleAxis(60f, Vector3.up);
                         Vector3 end = this.camera.GetTargetMovePosition() + sweep * this.toCam;
-                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end, out hitInfo, toCamDistance, (int) SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
+                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end - this.camera.GetTargetMovePosition(), out hitInfo, toCamDistance, (int) SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
                             positiveHit = hitInfo.distance;
                         sweep = Quaternion.AngleAxis(-60f, Vector3.up);
                         end = this.camera.GetTargetMovePosition() + sweep * this.toCam;
-                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end, out hitInfo, toCamDistance, (int) SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
+                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end - this.camera.GetTargetMovePosition(), out hitInfo, toCamDistance, (int) SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
                             negativeHit = hitInfo.distance;
                         // The camera turns 60 degrees toward the side whose ray hit nearer, which
                         // means away from the more open side. If neither ray hits, both distances
@@ -304,7 +304,7 @@ using UnityEngine;
             // A new angle is accepted when it differs from the current angle by more than 30
             // degrees. It is also accepted by the 45-degree test, but that test can only pass when
             // the first one already does.
-            if ((double) Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle) < 30.0 && (double) Mathf.DeltaAngle(newViewAngle, this.currentViewAngle) > 45.0 || (double) Mathf.DeltaAngle(newViewAngle, this.currentViewAngle) > 30.0)
+            if ((double) Mathf.Abs(Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle)) < 30.0 && (double) Mathf.Abs(Mathf.DeltaAngle(newViewAngle, this.currentViewAngle)) > 45.0 || (double) Mathf.Abs(Mathf.DeltaAngle(newViewAngle, this.currentViewAngle)) > 30.0)
             {
                 this.desiredViewAngle = newViewAngle;
                 this.lastRotate = Time.time;
@@ -323,7 +323,7 @@ using UnityEngine;
                 this.desiredViewAngle = (double) Vector3.Dot(perpendicular * toTarget, toCamera) <= 0.0 ? targetAngle - 10f : targetAngle + 10f;
                 this.lastRotate = Time.time;
             }
-            else if ((double) frontBias > 0.0 && (double) Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle) < 25.0 || instance.IsBlocking)
+            else if ((double) frontBias > 0.0 && (double) Mathf.Abs(Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle)) < 25.0 || instance.IsBlocking)
             {
                 // The camera is held at its current angle while it is near the goal with actors in
                 // front of it, or while the player is blocking.
