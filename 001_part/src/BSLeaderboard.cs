@@ -111,6 +111,13 @@ public class BsLeaderboard {
 			return DisplayableLeaderboardName[(int)leaderboardId];
 		
 		// Other ids use the enum name, for example "MaxEP1_CP2ScoreHard".
+		return GetLeaderboardEnumName(leaderboardId);
+	}
+
+	private static string GetLeaderboardEnumName(LeaderboardId leaderboardId)
+	{
+		if (leaderboardId == LeaderboardId.MaxEP1PlaythroughScoreEasy)
+			return "MaxEP1PlaythroughScoreEasy";
 		return leaderboardId.ToString();
 	}
 
@@ -132,14 +139,14 @@ public class BsLeaderboard {
 		// Returns false with no post when the graph manager is missing. The key is the lowercased
 		// enum name.
 		return SyberioExplicitSingletonComponent<GorillaGraphManager>.InstanceExists ? 
-			SyberioExplicitSingletonComponent<GorillaGraphManager>.Instance.PostScoreToLeaderboard(leaderboardId.ToString().ToLower(), sortValue, score, GetLeaderboardFlagFromDifficulty(difficulty)) 
+			SyberioExplicitSingletonComponent<GorillaGraphManager>.Instance.PostScoreToLeaderboard(GetLeaderboardEnumName(leaderboardId).ToLower(), sortValue, score, GetLeaderboardFlagFromDifficulty(difficulty)) 
 			: false;
     }
 
     public static bool PostScore(LeaderboardId leaderboardId, int sortValue, float score, BsDifficulties difficulty = BsDifficulties.Count)
     {
 		return SyberioExplicitSingletonComponent<GorillaGraphManager>.InstanceExists ? 
-			SyberioExplicitSingletonComponent<GorillaGraphManager>.Instance.PostScoreToLeaderboard(leaderboardId.ToString().ToLower(), sortValue, score, GetLeaderboardFlagFromDifficulty(difficulty)) 
+			SyberioExplicitSingletonComponent<GorillaGraphManager>.Instance.PostScoreToLeaderboard(GetLeaderboardEnumName(leaderboardId).ToLower(), sortValue, score, GetLeaderboardFlagFromDifficulty(difficulty)) 
 			: false;
     }
 
