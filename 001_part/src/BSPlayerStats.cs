@@ -1455,6 +1455,11 @@ public class BSPlayerStats : SyberioExplicitSingletonComponent<BSPlayerStats>
                     byte[] key = SyberioUtils.CombineArrays<byte>(SyberioGame.Instance.CameraHash, SyberioGame.Instance.CountersData);
                     
                     worldState = BSUtil.LoadObjectFromFileWithMetaFileSupportingOldEncryption<WorldStateData>(WorldStateSavePath, out ex, key, SyberioUtils.DeviceIdBytes, LastOldKeyWorldStateVersion, WorldStateDataVersionDelegate<WorldStateData>);
+                    if (worldState == null)
+                    {
+                        worldState = new WorldStateData();
+                        worldState.health = MaxHealth;
+                    }
                     worldState.health = Mathf.Max(worldState.health, BsGame.Instance.GameplaySettings.UpgradeSettings.RetryMinHealth);
                     if (HealthChanged != null) { HealthChanged(); }
                     
@@ -2971,7 +2976,7 @@ public class BSPlayerStats : SyberioExplicitSingletonComponent<BSPlayerStats>
         {
             UseCurrency(itemInfo.CostCurrency, itemInfo.Cost);  
             TutorialState.ThingsBought += 1;
-            if( worldState.statsBookmark != null && worldState.statsBookmark.IsValid && itemInfo.CostCurrency == BsIAP.Gold )
+            if( worldState.statsBookmark != null && worldState.statsBookmark.IsValid )
             {
                 if (worldState.statsBookmark.itemInventory[(int)itemInfo.Type].Unlocked)
                 {
