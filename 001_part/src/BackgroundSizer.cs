@@ -60,7 +60,7 @@ public class BackgroundSizer : MonoBehaviour
 			fullScreenHeight.y = fullHeight;
 			
 			// Calc textures to aspect of screens
-			if(fullScreenWidth.x >= Camera.main.aspect * 2.0f)
+			if(fullScreenWidth.y >= fullHeight)
 			{
 				sizeToUse = fullScreenHeight;
 				sizeToUse2 = fullScreenWidth;
