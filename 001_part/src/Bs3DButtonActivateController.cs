@@ -169,7 +169,7 @@ public class Bs3DButtonActivateController : InteractiveObject
 			if (useExitPositionRotation)
 				SpawnRotation = exitPosition.rotation.eulerAngles;
 			else
-				SpawnRotation = new Vector3(0f, Vector3.Angle(Vector3.forward, (exitPosition.position - transform.position).normalized), 0f);
+				SpawnRotation = new Vector3(0f, Mathf.Atan2(exitPosition.position.x - transform.position.x, exitPosition.position.z - transform.position.z) * Mathf.Rad2Deg, 0f);
 			
 			// Interiors keep their own start position; only the LoadedFromInterior flag is set.
 			if (!BsSceneController.Instance.isInterior) {
