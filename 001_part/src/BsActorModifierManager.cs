@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
@@ -155,9 +156,9 @@ public class BsActorModifierManager : SyberioExplicitSingletonComponent<BsActorM
         {
             try
             {
-                // The setting string is parsed with the current culture. On failure Value keeps
+                // The setting string is parsed with the invariant culture. On failure Value keeps
                 // default(TField), and the modifier is still created and applied with it.
-                Value = (TField)Convert.ChangeType(FieldInformation.FieldValue, typeof(TField));
+                Value = (TField)Convert.ChangeType(FieldInformation.FieldValue, typeof(TField), CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -368,7 +369,7 @@ public class BsActorModifierManager : SyberioExplicitSingletonComponent<BsActorM
         {
             List<ActorModifier> actorModifiers = new List<ActorModifier>();
 
-            for (int i = 0; i < Modifiers.Length; i++)
+            for (int i = 0; Modifiers != null && i < Modifiers.Length; i++)
             {
                 Modifier modifier = Modifiers[i];
 

@@ -207,7 +207,7 @@ public class LightmapDataController : MonoBehaviour
 		        coeff = new float[coeffLen];
 		        for(int i=0; i<min; i++)
 		        {
-		            float.TryParse(stringSplit[i], out coeff[i]);
+		            float.TryParse(stringSplit[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out coeff[i]);
 		        }
 		        for(int i=min; i<coeffLen; i++)
 		        {
