@@ -264,6 +264,22 @@ public class BsChapterStartScreen : BsEZGUI, BsGUIManager.UIStateModifier
         }
     }
 
+    private void ShowSelectedDifficulty()
+    {
+        SyberioGameObjectRow diffSet = Difficulties[(int)difficulty];
+        foreach (GameObject diff in diffSet)
+        {
+            diff.SetActiveRecursively(true);
+            foreach (SpriteRoot sprite in diff.GetComponentsInChildren<SpriteRoot>())
+            {
+                sprite.Hide(false);
+                Color col = sprite.Color;
+                col.a = 1.0f;
+                sprite.Color = col;
+            }
+        }
+    }
+
     public void SetCloseCallback(BsRatingsScreen.CloseCallback callback)
     {
         closeCallback = callback;
@@ -608,26 +624,14 @@ public class BsChapterStartScreen : BsEZGUI, BsGUIManager.UIStateModifier
                 }
             }
 
+            ShowSelectedDifficulty();
+
             UIManager.instance.UnlockInput();
         }
         else
         {
-            // SkipToEnd stops all coroutines, this one included. Code after it in this branch
-            // therefore never runs on this path, and isAnimating is cleared inside SkipToEnd
-            // instead.
+            // SkipToEnd snaps to the final layout, the selected difficulty included.
             SkipToEnd();
-            SyberioGameObjectRow diffSet = Difficulties[(int)difficulty];
-            foreach (GameObject diff in diffSet)
-            {
-                diff.SetActiveRecursively(true);
-                foreach (SpriteRoot sprite in diff.GetComponentsInChildren<SpriteRoot>())
-                {
-                    sprite.Hide(false);
-                    Color col = sprite.Color;
-                    col.a = 1.0f;
-                    sprite.Color = col;
-                }
-            }
         }
         isAnimating = false;
     }
@@ -712,6 +716,8 @@ public class BsChapterStartScreen : BsEZGUI, BsGUIManager.UIStateModifier
             HoldingPos.x = 0.68f;
             HoldingRight.transform.localPosition = HoldingPos;
         }
+
+        ShowSelectedDifficulty();
 
         isAnimating = false;
     }
