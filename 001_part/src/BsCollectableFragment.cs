@@ -17,7 +17,7 @@ public class BsCollectableFragment : BsCollectableItemBase {
     /// <summary>
     /// Starting Y pos we are deemed to bob along
     /// </summary>
-    private float StartY = -1;
+    private float StartY = float.NaN;
     /// <summary>
     /// Axis of rotation we move relative to
     /// </summary>
@@ -40,7 +40,7 @@ public class BsCollectableFragment : BsCollectableItemBase {
         base.Update();
         // Unlike the tech star, this bobs in world space, and its base height is taken from the
         // first Update.
-        if (StartY < 0) StartY = transform.position.y;
+        if (float.IsNaN(StartY)) StartY = transform.position.y;
         rotateAxis = Quaternion.AngleAxis(RotateSpeed * Time.deltaTime, metaRotateAxis) * rotateAxis;
         transform.RotateAround(rotateAxis, RotateSpeed * Mathf.Deg2Rad * Time.deltaTime);
 

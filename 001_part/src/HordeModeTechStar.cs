@@ -41,7 +41,7 @@ public class HordeModeTechStar : MonoBehaviour {
     /// <summary>
     /// Starting Y pos we are deemed to bob along
     /// </summary>
-    private float StartY = -1;
+    private float StartY = float.NaN;
 
     /// <summary>
     /// Current amount of attraction we feel towards a player
@@ -98,9 +98,8 @@ public class HordeModeTechStar : MonoBehaviour {
 	void Update() {
         if (Parent != null) {
             if (!Detached) {
-                // StartY below 0 means the base height is not yet recorded. A real local y below 0
-                // would be re-read every frame, so no bob would accumulate on it.
-                if (StartY < 0) StartY = transform.localPosition.y;
+                // NaN means the base height is not yet recorded; it is read once, whatever its sign.
+                if (float.IsNaN(StartY)) StartY = transform.localPosition.y;
         	    // The rotation axis itself turns around a second random axis, so the spin keeps
         	    // changing direction.
         	    rotateAxis = Quaternion.AngleAxis(RotateSpeed * Time.deltaTime, metaRotateAxis) * rotateAxis;
@@ -175,9 +174,9 @@ public class HordeModeTechStar : MonoBehaviour {
         RootTransform.localPosition = Vector3.zero;
         RootTransform.localRotation = Quaternion.identity;
         transform.localPosition = new Vector3(0, actor.BlueStarOffset, 0);
-        // Resetting to -1 makes Update record a new bob base height after the new local position
+        // Resetting to NaN makes Update record a new bob base height after the new local position
         // is set.
-        StartY = -1; //Recalculate our bob at all times when re-attached
+        StartY = float.NaN; //Recalculate our bob at all times when re-attached
 
         SyberioExplicitSingletonComponent<EffectBank>.Instance.EmitParticles("pickupSpawn", transform.position, Quaternion.identity);
         SoundBank.Play("starSpawn");
