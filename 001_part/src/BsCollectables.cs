@@ -70,10 +70,10 @@ public abstract class BsCollectableItemBase : InteractiveObject {
 		}
 
 		// Do idle particles when drawing
-		if (!String.IsNullOrEmpty(IdleParticlesName)) {
+		if (!String.IsNullOrEmpty(IdleParticlesName) && SyberioExplicitSingletonComponent<EffectBank>.InstanceExists) {
 			// In range and not drawing, draw particles
 			if ( inRange && !DrawingParticles ) {
-				// EffectBank existence is not checked here, unlike in Start and Interact.
+				// EffectBank existence is checked above, as in Start and Interact.
 				SyberioExplicitSingletonComponent<EffectBank>.Instance.StartEmitParticles(IdleParticlesName, this.transform);
 				DrawingParticles = true;
 			}
@@ -209,9 +209,9 @@ public class BsCollectableShard : BsCollectableItemBase {
 	private Vector3 metaRotateAxis;
 	private float BobAmount = 0.0f;
 	/// <summary>
-	/// A negative value means not yet captured; Update reads the scene position on the first frame.
+	/// NaN means not yet captured; Update reads the scene position on the first frame.
 	/// </summary>
-	private float StartY = -1.0f;
+	private float StartY = float.NaN;
 	
 	protected override void Start () {
 		base.Start();
@@ -227,9 +227,8 @@ public class BsCollectableShard : BsCollectableItemBase {
 
 		// set the initial y.  
 		// Do it here, cause we want to make sure the position is correct in the scene before checking the value
-		if ( StartY < 0.0f ) {
-			// A shard placed below y = 0 keeps a negative StartY and is captured again every
-			// frame.
+		if ( float.IsNaN(StartY) ) {
+			// Captured once, whatever the sign of the scene height.
 			StartY = this.transform.position.y;
 		}
 
