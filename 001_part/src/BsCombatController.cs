@@ -911,7 +911,10 @@ public class BsCombatController : BsSceneStateController
 	{
 		base.ResetAllActors();
 		player.Set = false;
-		boss.Set = false;
+		if (null != boss)
+		{
+			boss.Set = false;
+		}
 		if (null != enemies)
 		{
 			for (Int32 i = 0; i < enemies.Count; ++i)
