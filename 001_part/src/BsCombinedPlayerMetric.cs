@@ -140,7 +140,7 @@ public class BsCombinedPlayerMetric
 	{
 		// Going through the setter also resets subMetricLength to 0 until the saved data replaces
 		// it.
-		SubMetrics = null;
+		SubMetrics = new BSPlayerMetric[0];
         // Deserialize SerializableData directly
        serializableData = reader.Deserialize<SerializableData>();
 
@@ -367,7 +367,7 @@ public class BsCombinedPlayerMetric
 				int challengeIndex = 0;
 				for ( ; challengeIndex < upgrade.ChallengeInfo.Length; challengeIndex++ )
 				{
-					if ( upgrade.ChallengeInfo[ challengeIndex ].MetricKey == metricKey )
+					if ( upgrade.ChallengeInfo[ challengeIndex ] != null && upgrade.ChallengeInfo[ challengeIndex ].MetricKey == metricKey )
 					{
 						challengeIndex += 1;	//we want to know the index of this challenge + 1
 						break;
