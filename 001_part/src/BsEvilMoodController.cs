@@ -178,6 +178,10 @@ public class BsEvilMoodController : SyberioExplicitSingletonComponent<BsEvilMood
             }
             // Reuses Start with a negated time so evil falls from its current value toward zero.
             Start(-decayTime, Evil, maxEvil, method);
+            if (decayTime == 0)
+            {
+                decayDelta = -99999f;
+            }
         }
 
         public float Update()
