@@ -33,9 +33,9 @@ public class BsFadeInOutTriggerBehavior : BsTriggerBehavior
 		}
 		else // FadeIn == false
 		{				
-		  	// Both the fade in and the fade out branch run only when the screen is already faded
+		  	// The fade out branch runs only when the screen is not already faded
 		  	// out.
-		  	if ( thisBsGame.FadeScript.FadedOut == true)
+		  	if ( thisBsGame.FadeScript.FadedOut == false)
 		  	{
 					if( NextFrame == true)
 					{

@@ -198,9 +198,7 @@ namespace Game.Tests
 					Assert.False(BsGame.Instance.FadeScript.FadedOut, fade + " left the screen black");
 					Stand(run, clear);
 				}
-				// Fade out next frame (also only on a faded-out screen): the fade to black starts again.
-				BsGame.Instance.InstantBlack();
-				run.Run("frames 2");
+				// Fade out next frame (only on a screen not faded out): the fade to black starts.
 				Stand(run, at("FadeOutNextFrame"));
 				Assert.True(BsGame.Instance.FadeScript.FadingOut && BsGame.Instance.FadeScript.CurrentAlpha < 1f);
 				Stand(run, clear);
