@@ -284,6 +284,7 @@ public class BsGUIManager : SyberioExplicitSingletonComponent<BsGUIManager>
         {
             Log("Attempting to show current gui");
             CurrentGUI.Show();
+            showCurrent = false;
         }
         else
         {
@@ -333,6 +334,7 @@ public class BsGUIManager : SyberioExplicitSingletonComponent<BsGUIManager>
             }
             
             CurrentGUI = null;
+            showCurrent = false;
         }
         
         
