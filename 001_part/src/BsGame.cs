@@ -869,7 +869,7 @@ public class BsGame : SyberioGame
 			}
 		}
 		// Triggers are reset only for a new game; a continued game keeps its saved trigger state.
-		this.LoadLevel(instance.CurrentScene, true, true, !newGame, true);
+		this.LoadLevel(instance.CurrentScene, true, true, newGame, true);
 	}
 
 	public void StartHorde()
@@ -1120,7 +1120,7 @@ public class BsGame : SyberioGame
 			this.LoadSettings();
 		}
 		// Reports true when the player's gold exceeds the configured ReasonableGold limit.
-		return SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.Gold > this.gameplaySettings.MiscSettings.ReasonableGold;
+		return SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.Gold > this.GameplaySettings.MiscSettings.ReasonableGold;
 	}
 
 	public void AskForRating(object[] eventParams = null, string[] linkParams = null)
