@@ -66,9 +66,9 @@ public class BsEarnedGoldSettings
 	/// </summary>
 	public int GetChapterCompletionBonusGold( ChapterScoreRankInfo scoreRankInfo )
 	{
-		// The default array has one entry. In that case the top-rank branch below reads index -1
-		// and throws, so at least two entries are needed.
-		if ( ChapterCompletionBonusGold.Length < 1 )
+		// The default array has one entry; the top-rank branch below reads the entry under the
+		// top one, so fewer than two entries give no bonus.
+		if ( ChapterCompletionBonusGold.Length < 2 )
 			return 0;
 
 		var upperRankIndex = Mathf.Clamp( scoreRankInfo.OverallRank, 0, ChapterCompletionBonusGold.Length - 1 );
