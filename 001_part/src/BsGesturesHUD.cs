@@ -118,7 +118,7 @@ public abstract class BsGesturesHUDBase : BsGUI
             FadeProgress = Mathf.Clamp01(FadeProgress + delta * FadeDirection);
             MaterialAlpha = 1 - FadeProgress;
             // Clamp01 returns exactly 0 or 1 at the ends, so these equality tests are reliable.
-            if (FadeProgress == 1 || FadeProgress == 0)
+            if ((FadeDirection > 0 && FadeProgress == 1) || (FadeDirection < 0 && FadeProgress == 0))
             {
                 // Only a finished fade-out hides the HUD. A finished fade-in just stops the fade.
                 if (FadeProgress == 1)
