@@ -90,8 +90,8 @@ public class BsGUI : MonoBehaviour
 		visible = true;
 		
 		GameObject guiCameraObject	= GameObject.FindWithTag("UICamera");
-		// Throws if no object is tagged UICamera.
-		Camera guiCamera			= guiCameraObject.GetComponent<Camera>();
+		// Null if no object is tagged UICamera; SetCamera then changes nothing.
+		Camera guiCamera			= guiCameraObject != null ? guiCameraObject.GetComponent<Camera>() : null;
 
 		SetCamera(this.gameObject, guiCamera);
 

@@ -114,9 +114,10 @@ public class BsHUD : SyberioExplicitSingletonComponent<BsHUD>
 
     void SetupCamera()
     {
-        // FindWithTag gives null when nothing has the tag, and GetComponent is then called on
-        // null, so the null check below does not cover that case.
-        Camera CorrectUICam = GameObject.FindWithTag("UICamera").GetComponent<Camera>();
+        // FindWithTag gives null when nothing has the tag, and the camera then stays null,
+        // so the null check below covers that case.
+        GameObject uiCamObj = GameObject.FindWithTag("UICamera");
+        Camera CorrectUICam = uiCamObj != null ? uiCamObj.GetComponent<Camera>() : null;
         if(CorrectUICam != null)
         {
             //Update the render cameras on all hud elements

@@ -38,7 +38,8 @@ public class BsHowToPlay : BsEZGUI
         // Camera setup runs before base.Start so sprites and placements use the UI camera.
         shouldLogAnalytics = true;
         
-        Camera cam = GameObject.FindWithTag("UICamera").GetComponent<Camera>();
+        GameObject uiCamObj = GameObject.FindWithTag("UICamera");
+        Camera cam = uiCamObj != null ? uiCamObj.GetComponent<Camera>() : null;
     
         if(cam != null)
         {   

@@ -204,8 +204,8 @@ public class BsLogsMenu : BsEZGUI
   {
     ShouldPause = true;
 
-    // Throws if no object has the UICamera tag, before the null check.
-    Camera renderCamera = GameObject.FindWithTag("UICamera").GetComponent<Camera>();
+    GameObject uiCamObj = GameObject.FindWithTag("UICamera");
+    Camera renderCamera = uiCamObj != null ? uiCamObj.GetComponent<Camera>() : null;
     if(renderCamera != null)
     {
       foreach(SpriteBase sprite in GetComponentsInChildren<SpriteBase>())

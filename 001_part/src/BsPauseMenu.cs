@@ -323,7 +323,8 @@ public class BsPauseMenu : BsEZGUI, BsGUIManager.UIStateModifier
     ShouldPause = true;
 
     // Set camera
-    Camera cam = GameObject.FindWithTag("UICamera").GetComponent<Camera>();
+    GameObject uiCamObj = GameObject.FindWithTag("UICamera");
+    Camera cam = uiCamObj != null ? uiCamObj.GetComponent<Camera>() : null;
     if (cam != null)
     {
       SpriteBase[] spriteBase = this.GetComponentsInChildren<SpriteBase>();

@@ -441,9 +441,8 @@ public class BsSettingsMenu : BsEZGUI
 		
 		//make sure all the children (EZPlacements and SlidSprites) are rendering from the UICamera
 		GameObject uiCameraObj = GameObject.FindWithTag("UICamera");
-		// FindWithTag returns null if no object has the UICamera tag, and then GetComponent throws
-		// before the null check below.
-		Camera uiCamera = uiCameraObj.GetComponent<Camera>();
+		// FindWithTag returns null if no object has the UICamera tag; the camera then stays null.
+		Camera uiCamera = uiCameraObj != null ? uiCameraObj.GetComponent<Camera>() : null;
 		
 		if(null != uiCamera)
 		{
