@@ -129,6 +129,7 @@ public class BsHUDBuyGold : MonoBehaviour {
         // visible just refreshes the text.
         if (currState != State.VISIBLE)
         {
+            StopAllCoroutines();
             StartCoroutine(TransShow());
         }
 
