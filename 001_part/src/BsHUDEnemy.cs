@@ -28,7 +28,7 @@ public class BsHUDEnemy : MonoBehaviour
 	BsCombatController CombatController;
 	
 	//Is the enemy HUD showing?
-	bool isVisible = true;
+	bool isVisible = false;
 	public float targetResetTimer = 5f;
 	
 	readonly TweenArgsParent scaleToClamps = new TweenArgsParent() {name = ANIM_SHOW, scale = Vector3.one, islocal = true, ignoretimescale = true, time = 0.3f};
@@ -75,8 +75,9 @@ public class BsHUDEnemy : MonoBehaviour
                 //Watch for enemy change
                 if (PlayerController.InstanceExists)
                 {
-                    // The handler is added on every combat state change and removed only on
-                    // leaving combat, so two combat states in a row add it twice.
+                    // The handler is removed before being added, so two combat states in a row
+                    // still leave it subscribed only once.
+                    PlayerController.Instance.EnemyChanged -= EnemyChanged;
                     PlayerController.Instance.EnemyChanged += EnemyChanged;
                 }
 				

@@ -107,8 +107,9 @@ public class BsHUDPlayer : MonoBehaviour
             // Lo-Low health button.
 			if (null != lowHealthButton)
 			{
-				// Pairs with RemoveInputDelegate in OnStateChangedHide. Two Show calls without a
-				// Hide between them may register the handler twice.
+				// Pairs with RemoveInputDelegate in OnStateChangedHide. It is removed first, so two
+				// Show calls without a Hide between them still register it once.
+				lowHealthButton.RemoveInputDelegate(OnLowHealthPressed);
 				lowHealthButton.AddInputDelegate(OnLowHealthPressed);
 			}
             

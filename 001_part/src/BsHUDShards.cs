@@ -38,7 +38,9 @@ public class BsHUDShards : MonoBehaviour
         canShow = true;
         if (BSPlayerStats.InstanceExists)
         {
-            // Events subscribe only while shown, so the counter is not updated while hidden.
+            // Events subscribe only while shown, so the counter is not updated while hidden. The
+            // handler is removed first, so a second Show still subscribes it once.
+            BSPlayerStats.Instance.OnShardsOwnedChanged -= OnShardsOwnedChanged;
             BSPlayerStats.Instance.OnShardsOwnedChanged += OnShardsOwnedChanged;
             int newCount = BSPlayerStats.Instance.GetUnusedShardsCount();
             // Zero shards keeps the display hidden, but the subscription stays so a later gain can
