@@ -24,8 +24,8 @@ public class BsHUDPauseBtn : MonoBehaviour
 	
 	/// <summary>
 	/// Setting the same state again does nothing. While the button is hidden the icon is switched
-	/// at once. While a switch animation runs, only the field changes; TransSwitchState rereads it
-	/// when it finishes.
+	/// at once. While a switch or show animation runs, only the field changes; TransSwitchState and
+	/// TransShowFromHidden reread it when they finish.
 	/// </summary>
 	public ButtonState currBtnState
 	{
@@ -157,6 +157,9 @@ public class BsHUDPauseBtn : MonoBehaviour
 		{
 			iTween.StopByName(ANIM_BUTTON);
 			StopAllCoroutines();
+			isTransitioning = false;
+			ResetGraphics();
+			SetPauseButtonGraphic(_currBtnState);
 		}
 		
 		// These are the shown-layout clamp positions. TransShowFromHidden tweens the clamps to the
@@ -230,6 +233,8 @@ public class BsHUDPauseBtn : MonoBehaviour
 		{
 			iTween.StopByName(ANIM_BUTTON);
 			StopAllCoroutines();
+			isTransitioning = false;
+			ResetGraphics();
 		}
 		
 		// These are the hidden-layout positions and the 0.75 scale. The hide tweens end here and
@@ -274,13 +279,14 @@ public class BsHUDPauseBtn : MonoBehaviour
 		// even if it is already showing.
 		HideFastForwardImmediate();
 		
-		StartCoroutine(FFShowAnim());
+		StartCoroutine("FFShowAnim");
 	}
 	
 	public void HideFastForward()
 	{
 		DisableFFInteraction();
 		
+		StopCoroutine("FFShowAnim");
 		StartCoroutine(FFHideAnim());
 	}
 	
@@ -325,7 +331,7 @@ public class BsHUDPauseBtn : MonoBehaviour
 	{
 		// This does nothing when fast-forward is already hidden, so calling HideFastForward twice
 		// is harmless.
-		if (isFastForwardVisible)
+		if (isFastForwardVisible || ffParent.active)
 		{
 			ffButton.StopAllCoroutines();
 			
@@ -621,5 +627,6 @@ public class BsHUDPauseBtn : MonoBehaviour
 		isTransitioning = false;
 		
 		ShowPauseImmediate();	
+		SetPauseButtonGraphic(_currBtnState);
 	}
 }
