@@ -287,9 +287,12 @@ public class BsHUDPlayerHealth : MonoBehaviour
 			}
 			else
 			{
-				// Only the first fade object is hidden here; setHealthFadeAlpha also turns off
-				// lowHealthFade2.
+				// Both fade objects are hidden here, as setHealthFadeAlpha also does.
 				lowHealthFade.active = false;
+				if (null != lowHealthFade2)
+				{
+					lowHealthFade2.active = false;
+				}
 			}
 		}
 	}
