@@ -275,6 +275,10 @@ public class BsHordeCombatController : BsCombatController
 	
 		List<HordeWaveSettings> settings = null;
 	
+		if( AllowableWaves == null ) {
+			return;
+		}
+	
 		if( CurrentWave < AllowableWaves.Count ) {
 			settings = AllowableWaves[CurrentWave];
 		} else {
