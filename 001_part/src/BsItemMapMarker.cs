@@ -40,6 +40,9 @@ public class BsItemMapMarker : MonoBehaviour {
 						shouldDisplayMarker = !SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.IsBarrierCompleted(BarrierId);
 					}
 				}
+				else {
+					shouldDisplayMarker = true;
+				}
 			}
 			return shouldDisplayMarker;
 		}
