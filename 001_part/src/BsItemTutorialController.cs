@@ -93,8 +93,8 @@ public class BsItemTutorialController : BsNavigationController
                 
                 if(pauseMenu.btnGetGold3DButton != null)
                 {
-                    // The gold button is left disabled here, as it is while the tutorial runs.
-                    pauseMenu.btnGetGold3DButton.controlIsEnabled = false;
+                    // The gold button was disabled while the tutorial ran, so it is enabled again here.
+                    pauseMenu.btnGetGold3DButton.controlIsEnabled = true;
                 }
             }
 
@@ -347,6 +347,7 @@ public class BsItemTutorialController : BsNavigationController
 						    BsTutorialManager.SetTutorialCompleted(BsTutorialManager.TutorialType.Items);
 					    }
 					    state = UpgradeTutState.Done;
+					    EndTutorial();
 				    }
 				
 				    break;
@@ -381,6 +382,10 @@ public class BsItemTutorialController : BsNavigationController
 			// the tutorial ends right after the purchase.
 			if(BsPauseMenu.InstanceExists && BsPauseMenu.Instance.CloseOnUseItem)
 			{
+				if(BSPlayerStats.InstanceExists)
+				{
+					BsTutorialManager.SetTutorialCompleted(BsTutorialManager.TutorialType.Items);
+				}
 				state = UpgradeTutState.Done;
 				EndTutorial();
 			}
