@@ -44,7 +44,7 @@ public class BsLeaderboardRow : MonoBehaviour
 		set
 		{
 			// Clamped so a value past the end still picks the last button; a negative value
-			// matches no index, so every button stays active.
+			// matches no index, so every button is deactivated.
 			int toActivate = Math.Min(DifficultyButtons.Length-1, value);
 
 			for(int i=0; i<DifficultyButtons.Length; i++)
@@ -52,7 +52,7 @@ public class BsLeaderboardRow : MonoBehaviour
 				GameObject diffButton = DifficultyButtons[i];
 
 				if(null != diffButton)
-					diffButton.SetActiveRecursively(i!=toActivate);
+					diffButton.SetActiveRecursively(i==toActivate);
 			}
 		}
 	}
