@@ -38,6 +38,7 @@ public class BsLogsLeaderboards : BsLogsPage
   /// it or the page stops refreshing.
   /// </summary>
   private bool updatingRecords = false;
+  private BsLeaderboard.LeaderboardId requestedLeaderboardId;
   /// <summary>
   /// Set only when this page asked for boards, so LeaderboardsReceivedDelegate can ignore results
   /// it did not request.
@@ -187,7 +188,7 @@ public class BsLogsLeaderboards : BsLogsPage
   /// </summary>
   private IEnumerator GetTestDataCoroutine()
   {
-    yield return StartCoroutine(SyberioUtils.WaitForRealtimeSeconds(TestDelay));
+    yield return GorillaGraphManager.Instance.StartCoroutine(SyberioUtils.WaitForRealtimeSeconds(TestDelay));
 
     List<LeaderboardScore> data = new List<LeaderboardScore>(testData);
     data.Sort(TestRandomComparer);
@@ -211,6 +212,7 @@ public class BsLogsLeaderboards : BsLogsPage
     }
 
     updatingRecords = true;
+    requestedLeaderboardId = currentLeaderboardId;
 
     // pop up dialog that says we're updating scores
     // cancelling before completion calls a callback to MessageBoxButtonDelegate
@@ -319,7 +321,7 @@ public class BsLogsLeaderboards : BsLogsPage
     {
       // If the user switched away, the scores are dropped instead of being shown on the wrong
       // board.
-      if(currentLeaderboardButtonData != null)
+      if(currentLeaderboardButtonData != null && currentLeaderboardButtonData.LeaderboardId == requestedLeaderboardId)
       {
         // Cached per board so reselecting it fills rows at once before the new fetch returns.
         currentLeaderboardButtonData.Scores = scores;
