@@ -191,11 +191,11 @@ public class BsMapMenu : BsEZGUI
 			this.MapDirty = false;
 		}
 
-		if(SyberioExplicitSingletonComponent<BsSceneController>.InstanceExists)
+		if(SyberioExplicitSingletonComponent<BsSceneController>.InstanceExists && null != this.PlayerMarker)
 		{
 			BsSceneController sc = SyberioExplicitSingletonComponent<BsSceneController>.Instance;
-			// This dereferences PlayerMarker, which is only created above when a player and an
-			// icon prefab exist.
+			// PlayerMarker is only created above when a player and an icon prefab exist; without
+			// one this block is skipped.
 			if(sc.isInterior && null != sc.sceneMapSettings)
 			{
 				// Inside an interior the marker is pinned to the scene's configured map coordinate
