@@ -1093,9 +1093,9 @@ public class BsMessageDialog : BsEZGUI, BsGUIManager.UIStateModifier
         {
             gameObject.active = true;
             StartCoroutine(playHideAnim(0.2f));
-            // Uses a delay equal to the hide animation's own wait, so the dialog is hidden before
-            // the fade finishes. No callback runs.
-            StartCoroutine(HideOnDelay(0.2f, null));
+            // Uses the same delay as the button paths, so the dialog hides only after the fade
+            // finishes. No callback runs.
+            StartCoroutine(HideOnDelay(0.5f, null));
         }
     }
 
