@@ -197,13 +197,15 @@ public class BsPopupMessage : BsGUI
 	
 	public void ShowWithDelay(float Delay, string Message, Vector2 ScreenPos, ArrowDirection Arrow = ArrowDirection.None, bool Bounce = false)
 	{
-		// Runs on the game object so the delay survives this object being deactivated. ShowMessage
-		// has no check that would skip a delayed show after the popup is hidden.
+		// Runs on the game object so the delay survives this object being deactivated. A
+		// HideMessage during the delay clears DelayedShowing, so the show is skipped.
 		BsGame.Instance.StartCoroutine(ShowAfterDelay(Delay, Message, ScreenPos, Arrow, Bounce));
 	}
 	
 	public void HideMessage( bool Instant = false )
 	{
+		DelayedShowing = false;
+		
 		if( !Visible || Hiding )
 			return;
 		
