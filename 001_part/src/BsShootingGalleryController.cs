@@ -243,6 +243,10 @@ public class BsShootingGalleryController : BsCombatController {
 	{
 		for (int i = 0; i < inUseSettings.namesOfEnemiesToSpawn.Length; i++)
 		{
+			if (RemainingSlots.Count == 0)
+			{
+				break;
+			}
 			EnemyController enemySpawned = SpawnEnemy(
 				inUseSettings.namesOfEnemiesToSpawn[i],
 				spawnPointsOnActivate[GetRandomSlotIndex()].position,
