@@ -373,9 +373,8 @@ public class BsSlidingPuzzle : BsPuzzle
                 else
                 {
                     LinkedListNode<PuzzleState> alreadyInOpen = openList.First;
-                    // Compares the list node with the state, not its Value, so boards are never
-                    // matched here.
-                    while (alreadyInOpen != null && !alreadyInOpen.Equals(Neighbour))
+                    // Compares each node's board with the neighbour's board through IEquatable.
+                    while (alreadyInOpen != null && !((System.IEquatable<PuzzleState>)alreadyInOpen.Value).Equals(Neighbour))
                     {
                         alreadyInOpen = alreadyInOpen.Next;
                     }
