@@ -61,8 +61,11 @@ public class BsTechUnrelentingAssault : BsTechnique
         base.OnStart();
         CreateMove();
 
-        // Unlike other emits this one does not check that the bank exists.
-        SyberioExplicitSingletonComponent<EffectBank>.Instance.EmitCustom("UnrelentingAssaultActivate", player.transform, Vector3.zero, Quaternion.identity);
+        // Like other emits this one checks that the bank exists.
+        if (EffectBank.InstanceExists)
+        {
+            SyberioExplicitSingletonComponent<EffectBank>.Instance.EmitCustom("UnrelentingAssaultActivate", player.transform, Vector3.zero, Quaternion.identity);
+        }
 
         return "techcastunrelenting";
     }
