@@ -112,10 +112,11 @@ public class BsTrigger : BsItemStateController
            || ( (this.notInChapter != BsChapters.Count) && (this.notInChapter == SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.CurrentChapter)) )
            return false;
 	
-		// With a delay, this returns true at once and each call starts another coroutine. Calling
-		// it twice can fire the behaviours twice.
+		// With a delay, this returns true at once and each call starts a coroutine. A trigger-once
+		// trigger fires from the first only; the later ones find it disabled.
 		if (delay > 0.0F)
 		{
+            triedToTrigger = false;
 			StartCoroutine(DelayedFire(delay));
 		}
 		else
@@ -143,6 +144,10 @@ public class BsTrigger : BsItemStateController
         {
             yield return new WaitForEndOfFrame();
         }
+
+        // A trigger-once trigger already fired by an earlier delayed call is disabled by now.
+        if (triggerOnce && this.TriggerState == TriggerState.Disabled)
+            yield break;
 
         FireBehaviours();
     }
