@@ -155,6 +155,7 @@ public class BsUICreditsList : MonoBehaviour
         }
 
         // Every start rewinds to the top and clears any pending resume.
+        iTween.StopByName(ANIM_SCROLL);
         scrollList.ScrollPosition = 0;
         resumeRolling = false;
         iTween.ValueTo(gameObject,
