@@ -30,10 +30,8 @@ public class AnimationBlendState : System.IComparable<AnimationBlendState>
 	
 	public int CompareTo(AnimationBlendState other)
 	{
-		float weightDiff = weight - other.weight;
-		// Never returns 0, so equal weights still sort in some order; sorting ascending puts the
-		// lightest state first.
-		return weightDiff > 0 ? 1 : -1;
+		// Sorting ascending puts the lightest state first.
+		return weight.CompareTo(other.weight);
 	}
 	
 	public string anim = "";

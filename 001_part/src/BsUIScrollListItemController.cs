@@ -184,15 +184,12 @@ public class BsUIScrollListItemController : MonoBehaviour, IComparable<BsUIScrol
     public int  CompareTo(BsUIScrollListItemController other)
     {
         if (!gameObject.active)
-            return 1;
+            return (other != null && !other.gameObject.active) ? 0 : 1;
 
         if (other == null || !other.gameObject.active)
             return -1;
 
-        if (this.CenterOffset < other.CenterOffset)
-            return -1;
-
-        return 1;
+        return this.CenterOffset.CompareTo(other.CenterOffset);
     }
 }
 
