@@ -476,7 +476,7 @@ public class BullyAI : EnemyAI
 
 		//jump
 		move.AddAction(8, new CMASetDamageCancel(false));
-		// LIGHT while airborne, so any hit can react the enemy out of the leap.
+		// LIGHT from take-off; hits can react the enemy only once damage cancel returns at frame 105.
 		move.AddAction(8, new CMASetMinDamageReactLevel((int)DamageReactLevel.LIGHT));
 		move.AddAction(11, new CMASetTurnSpeed(0.0f));
 		move.AddAction(12, new CMAMove(new Vector2(0.0f, -2.25f), 9, CMAMove.MoveReference.TARGET_RELATIVE, false, 0));
@@ -500,8 +500,8 @@ public class BullyAI : EnemyAI
 		move.AddAction(81, new CMAPlaySound("reaperfast"));
 		move.AddAction(87, new CMAMove(new Vector2(0.0f, 1.5f), 18, CMAMove.MoveReference.SELF, false, 0));
 		move.AddAction(103, new CMAPlaySound("stepcorrupted"));
-		// Damage cancel is turned off at frame 105 without being turned back on within this move.
-		move.AddAction(105, new CMASetDamageCancel(false));
+		// Damage cancel, turned off at frame 8, is turned back on at frame 105.
+		move.AddAction(105, new CMASetDamageCancel());
 		move.AddAction(105, new CMAResetRangedAttackCounter());
 
 		//swing
