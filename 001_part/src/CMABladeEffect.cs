@@ -53,10 +53,10 @@ public class CMABladeEffect : CombatMoveAction {
 		
 		var effectBank = EffectBank.InstanceExists ? EffectBank.Instance : null;
 		if (effectBank) {
-			return effectBank.TrailIsEmitting(name);
+			return !effectBank.TrailIsEmitting(name);
 		}
 		
-		return false;
+		return true;
 	}
 
 	override public void End (ActorController ctrl, bool naturalEnd) {
