@@ -43,7 +43,8 @@ public class CMAChangeCameraFOV : CombatMoveAction
         // The bell curve goes out to the new field of view and back again, as it does when t
         // reaches 1.
         float inter = t.BellCurveInterpolate();
-        cameraToChange.fov = Mathf.Lerp(oldFov, newFov, inter);
+        if (cameraToChange != null)
+            cameraToChange.fov = Mathf.Lerp(oldFov, newFov, inter);
 
         return finished;
     }
