@@ -16,7 +16,8 @@ public class CMAPrepSubtitles : CombatMoveAction
 		if(BsSubtitleHUD.InstanceExists)
 			BsSubtitleHUD.Instance.StartShowSubtitiles();
 		
-		return base.Start (ctrl);
+		base.Start (ctrl);
+		return duration;
 	}
 	
 	public override bool Update (ActorController ctrl, float t)
