@@ -33,10 +33,11 @@ public class CMASetMusicVolModifier : CombatMoveAction
     public override void OnMoveEnded( ActorController ctrl, bool naturalEnd )
     {
         base.OnMoveEnded( ctrl, naturalEnd );
-        // Only the music multiplier is reset; the effect damp stays as set.
+        // Both the music and the effect multipliers are reset.
         if (resetAfter && SyberioExplicitSingletonComponent<SyberioAudioManager>.InstanceExists)
         {
             SyberioExplicitSingletonComponent<SyberioAudioManager>.Instance.MusicDampMultiplier = 1.0f;
+            SyberioExplicitSingletonComponent<SyberioAudioManager>.Instance.EffectDampMultiplier = 1.0f;
         }
     }
 
