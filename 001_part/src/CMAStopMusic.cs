@@ -30,7 +30,7 @@ public class CMAStopMusic : CombatMoveAction
     public override void OnMoveEnded( ActorController ctrl, bool naturalEnd )
     {
         base.OnMoveEnded( ctrl, naturalEnd );
-        if (resetAfter)
+        if (resetAfter && SyberioExplicitSingletonComponent<MusicBank>.InstanceExists && SyberioExplicitSingletonComponent<BsSceneController>.InstanceExists && SyberioExplicitSingletonComponent<BsSceneController>.Instance.CurrentController != null)
         {
             SyberioExplicitSingletonComponent<MusicBank>.Instance.Play( SyberioExplicitSingletonComponent<BsSceneController>.Instance.CurrentController.BackgroundMusic );
         }
