@@ -252,6 +252,8 @@ public class CombatCameraFollowTarget : ICameraState
 					// We were looking around enough to count for a tutorial.
 					BSPlayerStats.Instance.TutorialState.LookAroundCount++;
 				}
+
+				host.accumulatedLookAroundAmount = 0f;
 			}
 			else
 			{
@@ -260,7 +262,6 @@ public class CombatCameraFollowTarget : ICameraState
 				isFreeLooking = true; // brute force help make the free spinning work
 			}
 
-			host.accumulatedLookAroundAmount = 0f;
 			host.lookingAround = false;
 		}
 
@@ -316,7 +317,7 @@ public class CombatCameraFollowTarget : ICameraState
 					// distance so it does not jump.
 					orbitDistance = forward.magnitude;
 				}
-				else
+				else if (Time.deltaTime > 0.0f)
 				{
 					float smoothPercent = smoothChangeProgress >= 0 ? 1.0f - smoothChangeProgress : 0.0f;
 					float smoothTarget = newTargetPos.magnitude;
