@@ -238,7 +238,9 @@ public class CombatCameraState : ICameraState
 
 	private class PCPStart : PotentialCameraPosition
 	{
-		public PCPStart(CombatCameraState CombatCameraState): base(CombatCameraState) {}
+		private readonly float DefaultFoV;
+
+		public PCPStart(CombatCameraState CombatCameraState): base(CombatCameraState) { DefaultFoV = FoV; }
 
 		public override float InherentWeight
 		{
@@ -282,6 +284,8 @@ public class CombatCameraState : ICameraState
 				Vector3 LookTransform = CamOrig + Delta.normalized*3f;
 
 				LookPos = LookTransform - hostTransform.position;
+
+				FoV = DefaultFoV;
 			}
 		}
 
@@ -461,9 +465,8 @@ public class CombatCameraState : ICameraState
 			// primary focus, which puts the view on the opposite side of the pair.
 			Quaternion Rot = Quaternion.AngleAxis(180f, Vector3.up);
 			CamPos = Rot*(CamPos + hostTransform.position - TargetCenter);
-			// CamPos here is already rotated, so the look point is derived from the rotated camera
-			// offset.
-			LookPos = Rot*(CamPos + hostTransform.position - TargetCenter);
+			// The look point is mirrored the same way from its own offset.
+			LookPos = Rot*(LookPos + hostTransform.position - TargetCenter);
 			CamPos = CamPos + TargetCenter - hostTransform.position;	//Note that both of these are no longer world space but relative to the host
 			LookPos = LookPos + TargetCenter - hostTransform.position;
 		}
@@ -494,10 +497,10 @@ public class CombatCameraState : ICameraState
 			Vector3 ToPrimary = (LookAtPos - GetHostFocus()).normalized;
 			// The sideways direction is the horizontal perpendicular of the host-to-look
 			// direction, keeping its y. The camera goes SideCamOffset.z along it, and its height
-			// is then overwritten with SideCamOffset.y as an absolute world height.
+			// is then set to SideCamOffset.y above the host.
 			Vector3 SidewaysDir = RightSide ? new Vector3(ToPrimary.z, ToPrimary.y, -ToPrimary.x) : new Vector3(-ToPrimary.z, ToPrimary.y, ToPrimary.x);
 			Vector3 DesiredCamPos = LookAtPos + SidewaysDir*CamOffset.z;
-			DesiredCamPos.y = CamOffset.y;
+			DesiredCamPos.y = combatCameraState.host.transform.position.y + CamOffset.y;
 
 
 			Transform hostTransform = combatCameraState.host.transform;
@@ -1289,17 +1292,17 @@ public class CombatCameraState : ICameraState
 		derived = OverShoulderPool.Get();
 		if (derived != null)
 		{
+			((PCPOverShoulder)derived).RightSide = false;
 			derived.Reset();
 			potentialPositions.Add (derived);
-			((PCPOverShoulder)derived).RightSide = false;
 		}
 
 		derived = OverShoulderPool.Get();
 		if (derived != null)
 		{
+			((PCPOverShoulder)derived).RightSide = true;
 			derived.Reset();
 			potentialPositions.Add (derived);
-			((PCPOverShoulder)derived).RightSide = true;
 		}
 		
 		if (focalPoints >= 1)
@@ -1712,7 +1715,7 @@ public class CombatCameraState : ICameraState
 			if (targetZValue < MinNear)
 			{
 				//Buffer should be 1 or greater, or else cam will slingshot from behind host
-				float pen = ((Mathf.Clamp (targetZValue, MaxNear, MinNear) - 1f) / (MinNear - MaxNear)) * Weights.NearCameraPenalty;
+				float pen = ((MinNear - Mathf.Clamp (targetZValue, MaxNear, MinNear)) / (MinNear - MaxNear)) * Weights.NearCameraPenalty;
 				//If this is the host, we need to heavily penalize this, otherwise we can get slingshot off to the side
 				if (isPlayer)
 					pen *= 1.4f;
