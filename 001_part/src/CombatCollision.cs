@@ -785,8 +785,8 @@ public class CombatCollision : SyberioExplicitSingletonComponent<CombatCollision
 				Vector2 correctedNormal = collisionNormal.normalized;
 				// Records opposing planes at the contact so later pushes on either actor cannot
 				// move back into the other.
-				actor.actorConstraints.Add(new BSCollisionConstraint(actorPosition, -correctedNormal, 0));
-				otherActor.actorConstraints.Add(new BSCollisionConstraint(actorPosition, correctedNormal, 0));
+				actor.actorConstraints.Add(new BSCollisionConstraint(actorPosition, correctedNormal, 0));
+				otherActor.actorConstraints.Add(new BSCollisionConstraint(actorPosition, -correctedNormal, 0));
 			}
 			
 			// Removes the reverse link so the pair is not resolved again when the other actor's
