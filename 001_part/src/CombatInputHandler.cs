@@ -159,7 +159,7 @@ public abstract class CombatInputHandler : MonoBehaviour
 			OffscreenEnemyLeftAttacking = isImminent;
 			EnemyLeft = temp;
 		}
-		else
+		else if (screenPosition.x > 0.0f)
 		{
 			if (!OffscreenEnemyRight || (!OffscreenEnemyRightAttacking && isImminent))
 			{
@@ -185,8 +185,8 @@ public abstract class CombatInputHandler : MonoBehaviour
 		Vector2 playerPos = ctrl.transform.position.To2D();
 		float sqrNearTargetDistance = nearTargetDistance * nearTargetDistance;
 		Camera mainCam = SyberioExplicitSingletonComponent<BsSceneController>.InstanceExists ? SyberioExplicitSingletonComponent<BsSceneController>.Instance.CurrentCamera : null;
-		// Throws when no scene camera exists, even though the null check below allows one.
-		Vector3 mainCamForward = mainCam.transform.forward;
+		// Only used when a scene camera exists; the null check below skips the off-screen test otherwise.
+		Vector3 mainCamForward = null != mainCam ? mainCam.transform.forward : Vector3.forward;
 		
 		if (bestGuessTarget != null && !bestGuessTarget.IsValidTarget) {
 			bestGuessTarget = null;
