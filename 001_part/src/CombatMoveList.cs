@@ -148,7 +148,7 @@ public class CombatMoveList
 			// this move would have allowed it.
 			float cancelTime	= curMove.GetNextAttackCancelTime(ctrl);
 			if(cancelTime > 0) 
-				 ctrl.attackUnlockTime = Mathf.Max(PlayerController.Instance.attackUnlockTime,Time.time + cancelTime);
+				 ctrl.attackUnlockTime = Mathf.Max(ctrl.attackUnlockTime,Time.time + cancelTime);
 			// Update combo restrictions
 			curMove.UpdateMoveUnlockTimes(ctrl);
 		}
