@@ -84,6 +84,8 @@ public class DeathEffectController : MonoBehaviour {
 	float shadowScale = 1.0f;
 	Vector3[] originalScale;
 
+	Material[] baseDeathMaterials = null;
+
 	bool alternateDeathSmoke = false;
 
 	bool tempBlobShadow = false;
@@ -139,6 +141,19 @@ public class DeathEffectController : MonoBehaviour {
 		}
 	}
 	
+	void OnDestroy() {
+		if (baseDeathMaterials != null)
+		{
+			for (int i=0; i<baseDeathMaterials.Length; i++)
+			{
+				if (deathMaterialEffect.deathMaterials[i] != baseDeathMaterials[i])
+				{
+					Destroy(deathMaterialEffect.deathMaterials[i]);
+				}
+			}
+		}
+	}
+
 	public float GetDuration()
 	{
 		// Time to burn fully, plus the particle fade. Example: 1.0 / 0.5 + 1.6 = 3.6 seconds.
@@ -187,14 +202,22 @@ public class DeathEffectController : MonoBehaviour {
 		
 		if(deathMaterialEffect.deathMaterials != null && deathMaterialEffect.meshes != null)
 		{
+			if (baseDeathMaterials == null)
+			{
+				baseDeathMaterials = (Material[])deathMaterialEffect.deathMaterials.Clone();
+			}
 			for (int i=0; i<deathMaterialEffect.deathMaterials.Length; i++)
 			{
-				if (deathMaterialEffect.deathMaterials[i] != null)
+				if (baseDeathMaterials[i] != null)
 				{
 					// Each death copies its materials so the burn value set on one unit does not
 					// change others sharing the asset.
-					deathMaterialEffect.deathMaterials[i] = new Material(deathMaterialEffect.deathMaterials[i]);
-					deathMaterialEffect.deathMaterials[i].name = deathMaterialEffect.deathMaterials[i].name + "_" + this.name;
+					if (deathMaterialEffect.deathMaterials[i] != baseDeathMaterials[i])
+					{
+						Destroy(deathMaterialEffect.deathMaterials[i]);
+					}
+					deathMaterialEffect.deathMaterials[i] = new Material(baseDeathMaterials[i]);
+					deathMaterialEffect.deathMaterials[i].name = baseDeathMaterials[i].name + "_" + this.name;
 				}
 			}
 			
