@@ -196,6 +196,16 @@ public class DemonBarrierController : InteractiveObject
             }
         }
 
+        if (ShardCopies != null)
+        {
+            foreach (DemonBarrierShard copy in ShardCopies)
+            {
+                if (copy != null)
+                {
+                    Destroy(copy.gameObject);
+                }
+            }
+        }
         BarrierShards = new DemonBarrierShard[numShards];
         ShardCopies = new DemonBarrierShard[numShards];
         GameObject ActivePhase1Object = BarrierTypeObjects[TargetSymbol];
@@ -206,9 +216,13 @@ public class DemonBarrierController : InteractiveObject
             Transform ShardTransform = BSUtil.FindChildTransform(ActivePhase1Object, ShardName);
             if (ShardTransform != null)
             {
-                // The shard script is added here, not in the prefab, so a second Reactivate call
-                // adds another component.
-                BarrierShards[i] = ShardTransform.gameObject.AddComponent<DemonBarrierShard>();                
+                // The shard script is added here, not in the prefab; a second Reactivate call
+                // reuses the component already there.
+                BarrierShards[i] = ShardTransform.gameObject.GetComponent<DemonBarrierShard>();
+                if (BarrierShards[i] == null)
+                {
+                    BarrierShards[i] = ShardTransform.gameObject.AddComponent<DemonBarrierShard>();
+                }
             }
             else
             {
@@ -348,7 +362,7 @@ public class DemonBarrierController : InteractiveObject
                     {
                         if (ShardCopies[i] != null)
                         {
-                            Destroy(ShardCopies[i]);
+                            Destroy(ShardCopies[i].gameObject);
                         }
                     }
 
@@ -444,8 +458,8 @@ public class DemonBarrierController : InteractiveObject
         }
 
         // The barrier assembles only when collected plus placed covers every shard. Overlapping
-        // bits count twice.
-        if (ShardsUsed + PlacedShardsCount >= numShards)
+        // bits count once.
+        if (ShardsUsed >= numShards || SyberioBitSet.CountSetBits(ShardsCollected | serializableBarrierSettings.PlacedShards) >= numShards)
         {
             if (InteractTrigger != null)
             {
