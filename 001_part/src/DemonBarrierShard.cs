@@ -112,7 +112,7 @@ public class DemonBarrierShard : MonoBehaviour
         AnimatePosition.Do(gameObject, EZAnimation.ANIM_MODE.To, offsetPos, EZAnimation.easeOutSine, Duration, TimeDelay + 0.25f, null, null);
         AnimateRotation.Do(gameObject, EZAnimation.ANIM_MODE.To, StartRot.eulerAngles, EZAnimation.easeOutSine, 0.6f, TimeDelay, null, null);
         // Starts 1.25 s after TimeDelay, right as the 0.75 s approach (delayed 0.25 s) ends.
-        AnimatePosition.Do(gameObject, EZAnimation.ANIM_MODE.By, offsetPos, StartPos, EZAnimation.easeOutSine, 0.25f, TimeDelay + 1.25f, EmitParticles, null);
+        AnimatePosition.Do(gameObject, EZAnimation.ANIM_MODE.FromTo, offsetPos, StartPos, EZAnimation.easeOutSine, 0.25f, TimeDelay + 1.25f, EmitParticles, null);
     }
 
     public void MoveOutside(Transform newParent, Vector3 newPos, bool Instant)
