@@ -311,8 +311,8 @@ public class EffectSetParticles : EffectSet
 	}
 
 	/// <summary>
-	/// Entries left null, because the effect was missing or had no parent, are skipped, so that
-	/// effect keeps its current parent.
+	/// Each effect present is returned to its recorded parent, which is null when it had no
+	/// parent.
 	/// </summary>
 	public void RestoreParents()
 	{
@@ -320,7 +320,7 @@ public class EffectSetParticles : EffectSet
 		{
 			if( Emitters[i] )
 			{
-				if( previousParents != null && previousParents[i] != null )
+				if( previousParents != null )
 				{
 					Emitters[i].transform.parent = previousParents[i];
 				}
@@ -331,7 +331,7 @@ public class EffectSetParticles : EffectSet
 		{
 			if( Systems[i] )
 			{
-				if( previousParents != null && previousParents[i+Emitters.Length] != null )
+				if( previousParents != null )
 				{
 					Systems[i].transform.parent = previousParents[i+Emitters.Length];
 				}
@@ -389,13 +389,18 @@ public class EffectSetTrail : EffectSet
 	/// </summary>
 	private Transform previousParent = null;
 
+	private Transform attachedParent = null;
+
 	public bool Emit(Vector3 position, float duration)
 	{
         for (int i=0; i<TrailRenderers.Length; i++)
 		{
 			if (TrailRenderers[i])
 			{
-                previousParent = TrailRenderers[i].transform.parent;
+                if (attachedParent == null || TrailRenderers[i].transform.parent != attachedParent)
+                {
+                    previousParent = TrailRenderers[i].transform.parent;
+                }
                 
 				TrailRenderers[i].transform.position = position;
 				TrailRenderers[i].Emit(duration);
@@ -415,13 +420,18 @@ public class EffectSetTrail : EffectSet
 				// than taken from parent.
 				TrailRenderers[i].transform.localRotation = Quaternion.identity;
                 
-                previousParent = TrailRenderers[i].transform.parent;
+                if (attachedParent == null || TrailRenderers[i].transform.parent != attachedParent)
+                {
+                    previousParent = TrailRenderers[i].transform.parent;
+                }
 
 				TrailRenderers[i].transform.parent = parent;
 				TrailRenderers[i].transform.localPosition = position;
 				TrailRenderers[i].Emit(duration);
 			}
 		}
+		
+		attachedParent = parent;
 		
 		return true;
 	}
