@@ -205,9 +205,10 @@ public class EnemyPool
         {
             if (null == enemyPrefab) return null;
 
-            // GetComponent reads only the root object, unlike the fallback in the constructor.
-            EnemyController go = (GameObject.Instantiate(enemyPrefab) as GameObject).GetComponent<EnemyController>();
-            go.transform.parent = objectParent.transform;
+            // The controller may sit on a child object, matching the fallback in the constructor.
+            GameObject enemyInstance = GameObject.Instantiate(enemyPrefab) as GameObject;
+            EnemyController go = enemyInstance.GetComponentInChildren<EnemyController>();
+            enemyInstance.transform.parent = objectParent.transform;
 
             go.name = EnemyName;
 
@@ -417,8 +418,9 @@ public class EnemyPool
         {
             if (null == projectilePrefab) return null;
 
-            Projectile projectile = ((GameObject.Instantiate(projectilePrefab) as GameObject).GetComponent<Projectile>());
-            projectile.transform.parent = objectParent.transform;
+            GameObject projectileInstance = GameObject.Instantiate(projectilePrefab) as GameObject;
+            Projectile projectile = projectileInstance.GetComponentInChildren<Projectile>();
+            projectileInstance.transform.parent = objectParent.transform;
 
             projectile.name = ProjectileName;
 
