@@ -173,7 +173,7 @@ public class LightmapDataController : MonoBehaviour
 
 		// get the string from the file
 		string fileStr;
-		string path = Application.dataPath;
+		string path = "file://" + Application.dataPath + "/StreamingAssets";
 		
 		#if UNITY_IPHONE
 		path = "file://" + Application.dataPath + "/Raw";
@@ -187,6 +187,11 @@ public class LightmapDataController : MonoBehaviour
 		while(www.isDone == false)
 		{
 			System.Threading.Thread.Sleep(1);
+		}
+		
+		if(string.IsNullOrEmpty(www.error) == false)
+		{
+			return null;
 		}
 		
 		fileStr = www.text;
