@@ -19,6 +19,7 @@ public class MaterialSwapper : MonoBehaviour
 				if(gameObjects[i] != null)
 				{
 					ProcessTransform(gameObjects[i].transform);
+					AddMaterialSwap(gameObjects[i]);
 				}
 			}
 		}
@@ -27,7 +28,7 @@ public class MaterialSwapper : MonoBehaviour
 	// We need to loop through all children to get all the renderers correct
 	void ProcessTransform(Transform parentTrans)
 	{
-		// Only children are processed; the listed objects' own renderers are never swapped.
+		// Only children are processed here; the listed objects themselves are added in Awake.
 		for(int i = 0; i < parentTrans.childCount; i++)
 		{
 			Transform trans = parentTrans.GetChild(i);
