@@ -325,7 +325,7 @@ public class MusicBank: SyberioExplicitSingletonComponent<MusicBank>{
 	{
 		if (musicTrack == null) return;
 
-		if (musicTrackHash.ContainsKey(musicTrack.trackName))
+		if (musicTrackHash.ContainsKey(musicTrack.trackName) && musicTrackHash[musicTrack.trackName] == musicTrack)
 		{
 			musicTrackHash.Remove( musicTrack.trackName );
 		}
