@@ -239,7 +239,9 @@ public class NotificationBar : SyberioExplicitSingletonComponent<NotificationBar
         else
         {
             NotificationItem nItem = null;
-            // Throws if queue is null, which it stays until the first message is queued.
+            // queue stays null until the first message is queued.
+            if (queue == null)
+                return;
             foreach (NotificationItem ni in queue)
             {
                 if (ni.messageId == messageId)
@@ -570,14 +572,14 @@ public class NotificationBar : SyberioExplicitSingletonComponent<NotificationBar
                     iTween.FadeTo(icon.gameObject, iTween.Hash("name", ANIM_NAME, "alpha", 0f, "time", defaultAnimTime, "ignoretimescale", true, "easing", TweenArgs.EaseType.easeInBack));
 
                     // Flash item icon.
-                    FlashFade fadeIcon = SyberioExplicitSingletonComponent<BsHUD>.Instance.playerHUD.itemButton.itemGraphic.GetComponent<FlashFade>();
+                    FlashFade fadeIcon = SyberioExplicitSingletonComponent<BsHUD>.Instance.playerHUD.itemButton != null ? SyberioExplicitSingletonComponent<BsHUD>.Instance.playerHUD.itemButton.itemGraphic.GetComponent<FlashFade>() : null;
                     if (null != fadeIcon)
                     {
                         fadeIcon.PlayFade();
                         fadeIcon.transform.localScale = new Vector3(1.4f, 1.4f, 1.4f);
                         iTween.ScaleTo(fadeIcon.gameObject, iTween.Hash("name", ANIM_NAME, "scale", Vector3.one, "time", 1f, "ignoretimescale", true, "easing", TweenArgs.EaseType.easeOutQuad));
                     }
-                    FlashFade fadeHighlight = SyberioExplicitSingletonComponent<BsHUD>.Instance.playerHUD.itemButton.buttonPressAnimator.GetComponent<FlashFade>();
+                    FlashFade fadeHighlight = SyberioExplicitSingletonComponent<BsHUD>.Instance.playerHUD.itemButton != null ? SyberioExplicitSingletonComponent<BsHUD>.Instance.playerHUD.itemButton.buttonPressAnimator.GetComponent<FlashFade>() : null;
 
                     // Then flash blue highlight when we think the item should have reached the backpack.
                     yield return StartCoroutine(SyberioUtils.WaitForRealtimeSeconds(defaultAnimTime));
