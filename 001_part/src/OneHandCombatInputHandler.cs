@@ -1422,10 +1422,9 @@ public class OneHandCombatInputHandler : TouchCombatInputHander {
 				// slightly prefer things in front of us
 				float forwardDot = Vector3.Dot( checkLine, forward );
 				if ( forwardDot > 0f ) {
-					// Multiplies by the unnormalised dot product. For targets straight ahead more
-					// than a unit away, the factor goes negative, which makes them strongly
-					// preferred.
-					testDist *= 0.5f + ( 1f-forwardDot ) * 0.5f;
+					// Scales by the cosine of the angle to the target, so targets straight ahead
+					// count at half their squared distance.
+					testDist *= 0.5f + ( 1f-forwardDot / checkLine.magnitude ) * 0.5f;
 				}
 
 				// Auto-targeting considers every projection in range, whether on screen or not.
@@ -1449,7 +1448,7 @@ public class OneHandCombatInputHandler : TouchCombatInputHander {
 			// slightly prefer things in front of us
 			float forwardDot = Vector3.Dot( checkLine, forward );
 			if ( forwardDot > 0f ) {
-				testDist *= 0.5f + ( 1f-forwardDot ) * 0.5f;
+				testDist *= 0.5f + ( 1f-forwardDot / checkLine.magnitude ) * 0.5f;
 			}
 
 			if ( ( testDist > loseTargetDist * loseTargetDist ) &&

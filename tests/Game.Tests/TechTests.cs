@@ -143,6 +143,9 @@ namespace Game.Tests
 				Enemies(combat).ForEach(e => e.CurrentAI.enabled = false);
 				GiveTechniques(Enumerable.Range(0, (int)BsTechniques.Count).Select(i => (BsTechniques)i).ToArray());
 				GameObject dummy = Enemies(combat)[0].gameObject;
+				// The player faces the first from within his auto-targeting reach.
+				player.transform.position = dummy.transform.position + (player.transform.position - dummy.transform.position).normalized * 2f;
+				player.RotateTo(dummy.transform.position);
 
 				foreach (BsTechniques type in Enumerable.Range(0, (int)BsTechniques.Count).Select(i => (BsTechniques)i))
 				{
