@@ -808,6 +808,12 @@ public class PlatformQualitySettings : SyberioExplicitSingletonComponent<Platfor
 		LODBias = LODBias_Default;
 		OffscreenRTScale = OffscreenRTScale_Default;
 		
+#if UNITY_EDITOR
+		if ( EditorGPU != GPUType.Unknown )
+		{
+			Gpu = EditorGPU;
+		}
+#endif
 		TiledRenderer = true;	// all iOS/Android powervr style chipsets are TR
 		
 		/****************************************************************/
@@ -1018,12 +1024,6 @@ public class PlatformQualitySettings : SyberioExplicitSingletonComponent<Platfor
 		{
 			Screen.SetResolution(width, height, true);
 		}
-#if UNITY_EDITOR
-		if ( EditorGPU != GPUType.Unknown )
-		{
-			Gpu = EditorGPU;
-		}
-#endif
 		if ( IsTegra )
 		{
 			TiledRenderer = false;
