@@ -247,16 +247,15 @@ public partial class PlayerController : ActorController, IFollowCameraHost
 					if (dmgLevel > 3)
 					{
 						// Zero while the enemy is above half health, rising linearly to 1 at zero
-						// health. At 25% health: (0.75 * 2) - 1 = 0.5, so dmg becomes 2.5 + dmg *
-						// 0.6. At full health this sets dmg to 0, replacing rather than adding to
-						// the earlier value.
+						// health. At 25% health: (0.75 * 2) - 1 = 0.5, so dmg gains 2.5 + dmg *
+						// 0.6. At full health no bonus is added and the earlier value is kept.
 						float targetHealthAmt = Mathf.Max(0f, (1f - enemy.CurHealth / enemy.MaxHealth) * 2f - 1f);
-						dmg = 5f * targetHealthAmt + dmg * 1.2f * targetHealthAmt;
+						dmg += 5f * targetHealthAmt + dmg * 1.2f * targetHealthAmt;
 					}
 				}
 				if (SyberioExplicitSingletonComponent<BSPlayerStats>.Instance.HasEquipment(BsEquipmentItems.Bucksaw))
 				{
-					if (null != lastAttackTarget && target != lastAttackTarget.gameObject)
+					if (null != lastAttackTarget && target.gameObject != lastAttackTarget.gameObject)
 					{
 						dmg += 3f + dmg * 0.1f;
 					}
