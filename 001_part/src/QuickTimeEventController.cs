@@ -181,6 +181,7 @@ public class QuickTimeEventController : SyberioExplicitSingletonComponent<QuickT
 
         if (HasAllFinished())
         {
+            ResetFlags();
             OnAllActorsRegistered();
         }
     }
