@@ -43,7 +43,8 @@ public class ShaderWarmupManager : SyberioExplicitSingletonComponent<ShaderWarmu
 					for(int i = 0; i < globalWarmupGroups.Length; i++)
 					{
 						if(globalWarmupGroups[i] != null && globalWarmupGroups[i].shaderList != null)
-							curShader = globalWarmupGroups[i].shaderList[0];
+							for(int j = 0; curShader == null && j < globalWarmupGroups[i].shaderList.Length; j++)
+								curShader = globalWarmupGroups[i].shaderList[j];
 					}
 				}
 				if(curShader == null && localWarmupGroups != null)
@@ -51,7 +52,8 @@ public class ShaderWarmupManager : SyberioExplicitSingletonComponent<ShaderWarmu
 					for(int i = 0; i < localWarmupGroups.Length; i++)
 					{
 						if(localWarmupGroups[i] != null && localWarmupGroups[i].shaderList != null)
-							curShader = localWarmupGroups[i].shaderList[0];
+							for(int j = 0; curShader == null && j < localWarmupGroups[i].shaderList.Length; j++)
+								curShader = localWarmupGroups[i].shaderList[j];
 					}
 				}
 				if(curShader != null)
@@ -144,7 +146,7 @@ public class ShaderWarmupManager : SyberioExplicitSingletonComponent<ShaderWarmu
 						}
 					}
 
-					if(mcl.keywordsCycled != null)
+					if(mcl.keywordsCycled != null && mcl.keywordsCycled.Length > 0)
 					{
 						// disable all to cycle true properly
 						for(int k = 0; k < mcl.keywordsCycled.Length; k++)
