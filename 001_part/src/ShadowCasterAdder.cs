@@ -124,18 +124,17 @@ public class ShadowCasterAdder : MonoBehaviour
 					if(shadowCreator.casters[x] == null)
 						continue;
 					
-					// IgnoreCaster is called for every non-null caster on every outer pass, not
-					// only for matching ones.
-					shadowCreator.IgnoreCaster(shadowCreator.casters[x].renderer, x);
+					// IgnoreCaster is called only for casters matching this object's meshes.
 					
 					if(Meshes[i] == shadowCreator.casters[x])
 					{
+						shadowCreator.IgnoreCaster(shadowCreator.casters[x].renderer, x);
 						numCasters--;
-						// Shifts later casters down over the removed one; casterVisible is only
-						// resized, not shifted.
+						// Shifts later casters and their visibility flags down over the removed one.
 						for(int q = x; q < numCasters; q++)
 						{
 							shadowCreator.casters[q] = shadowCreator.casters[q+1];
+							shadowCreator.casterVisible[q] = shadowCreator.casterVisible[q+1];
 						}
 					}
 				}
