@@ -1064,10 +1064,10 @@ public class SheriffAI : EnemyAI {
 			
 			rage += Corrupted1.lastDamageAmount * corruptedDamageRageFactor;
 			
-			// The extra factor applies when the player is at or beyond
-			// corruptedAttackResponseRange from the sheriff. With the defaults, a 10-damage hit
-			// from outside 3 units adds 10*0.4 + 10*5 = 54 rage.
-			if ((ctrl.transform.position - playerCtrl.transform.position).sqrMagnitude >= corruptedAttackResponseRange * corruptedAttackResponseRange)
+			// The extra factor applies when the player is within
+			// corruptedAttackResponseRange of the sheriff. With the defaults, a 10-damage hit
+			// from inside 3 units adds 10*0.4 + 10*5 = 54 rage.
+			if ((ctrl.transform.position - playerCtrl.transform.position).sqrMagnitude < corruptedAttackResponseRange * corruptedAttackResponseRange)
 			{
 				rage += Corrupted1.lastDamageAmount * corruptedNearDamageRageFactor;
 			}
@@ -1078,7 +1078,7 @@ public class SheriffAI : EnemyAI {
 			
 			rage += Corrupted2.lastDamageAmount * corruptedDamageRageFactor;
 			
-			if ((ctrl.transform.position - playerCtrl.transform.position).sqrMagnitude >= corruptedAttackResponseRange * corruptedAttackResponseRange)
+			if ((ctrl.transform.position - playerCtrl.transform.position).sqrMagnitude < corruptedAttackResponseRange * corruptedAttackResponseRange)
 			{
 				rage += Corrupted2.lastDamageAmount * corruptedNearDamageRageFactor;
 			}
