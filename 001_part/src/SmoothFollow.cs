@@ -65,7 +65,7 @@ public class SmoothFollow : MonoBehaviour {
 			return;
 
 		// current distance
-		float wantedDistance = (transform.position - target.position).magnitude;
+		float wantedDistance = Vector3.Scale(transform.position - target.position, new Vector3(1.0f, 0.0f, 1.0f)).magnitude;
 
 		// move towards the wanted distance only if enabled
 		if (enableMove) {
@@ -157,7 +157,7 @@ public class SmoothFollow : MonoBehaviour {
 			if (null != fovWarpCamera) {
 				// Widens the view as the camera drops back: with 45..60 and distance 10 of max 20,
 				// the FOV is 52.5. When enableMove is off, wantedDistance is the raw present
-				// distance.
+				// ground-plane distance.
 				fovWarpCamera.fieldOfView = Mathf.Lerp(fovDefaultValue, fovMaxValue, Mathf.Clamp01(wantedDistance / distanceMax));
 			}
 		}
