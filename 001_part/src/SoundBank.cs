@@ -382,15 +382,16 @@ public class SoundBank : MonoBehaviour
 			bool skipLast = lastEntryUsed > 0 && lastEntryUsed < entries.Length && !allowRepeat && entries.Length > 0;
 			
 			int total = totalProbability;
-			// The integer Range excludes the max, so roll lies in [0, total).
-			int roll = Random.Range(0, total);
 			
 			if (skipLast)
 			{
-				// The skipped entry's weight comes off the roll, and its index is stepped over in
+				// The skipped entry's weight comes off the total, and its index is stepped over in
 				// the walk below.
-				roll -= entries[lastEntryUsed].Weight;
+				total -= entries[lastEntryUsed].Weight;
 			}
+			
+			// The integer Range excludes the max, so roll lies in [0, total).
+			int roll = Random.Range(0, total);
 			
 			int index = 0;
 			if (skipLast && index == lastEntryUsed)
@@ -399,7 +400,7 @@ public class SoundBank : MonoBehaviour
 			}
 			
 			// Weights are subtracted until the roll falls inside an entry.
-			while (index < entries.Length && roll >= entries[index].Weight)
+			while (index < entries.Length && ((skipLast && index == lastEntryUsed) || roll >= entries[index].Weight))
 			{
 				if (skipLast && index == lastEntryUsed)
 				{
