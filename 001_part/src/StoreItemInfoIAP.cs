@@ -76,6 +76,9 @@ public class StoreItemInfoIAP : StoreItemInfo {
 	public override string DisplayableDescription {
 		// The currency values fill the description's numbered placeholders, e.g. "{0} gold" with
 		// values [500] reads "500 gold".
-		get { return string.Format(base.DisplayableDescription, GameCurrencyValues); }
+		get {
+			object[] args = GameCurrencyValues == null ? new object[] { null } : Array.ConvertAll<int, object>(GameCurrencyValues, v => v);
+			return string.Format(base.DisplayableDescription, args);
+		}
 	}
 }
