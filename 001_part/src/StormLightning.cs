@@ -38,7 +38,7 @@ public class StormLightning
 
     public void Disable()
     {
-        if (SyberioExplicitSingletonComponent<AtmosphereController>.InstanceExists)
+        if (state != FlashState.Uninitialized && SyberioExplicitSingletonComponent<AtmosphereController>.InstanceExists)
         {
             SyberioExplicitSingletonComponent<AtmosphereController>.Instance.ShadowMuting = baseMuting;
             SyberioExplicitSingletonComponent<AtmosphereController>.Instance.ColorScale = baseColorScale;
@@ -125,7 +125,7 @@ public class StormLightning
             }
         }
 
-        if (affectAtmosphere)
+        if (affectAtmosphere && state != FlashState.Uninitialized)
         {
             // The flash is scaled by intensity, so at intensity 0 the base muting and colour scale
             // come back.
