@@ -25,7 +25,7 @@ public class StormRain
 				if (emitter == null)
 					continue;
 
-				if (stormIntensity < minIntensity)
+				if (stormIntensity <= 0 || stormIntensity < minIntensity)
 				{
 					emitter.emit = false;
 				}
@@ -126,7 +126,7 @@ public class StormRain
 			if (string.IsNullOrEmpty(soundSet))
 				return;
 			float volume;
-			if (stormIntensity < minStormIntensity)
+			if (stormIntensity <= 0 || stormIntensity < minStormIntensity)
 			{
 				volume = 0;
 			}

@@ -203,7 +203,7 @@ public class WetGroundSwap
 				ActivateReflections(false);
 			else if (!on)
 			{
-				if (stormIntensity >= minStormIntensity)
+				if (stormIntensity > 0 && stormIntensity >= minStormIntensity)
 					ActivateReflections(true);
 			}
 			else if (stormIntensity < minStormIntensity)
