@@ -182,7 +182,16 @@ public class Syberio2DMap : MonoBehaviour
 	{
 		get
 		{
-			return WorldToMapMatrix.inverse;
+			// Same steps as WorldToMapMatrix, but world height is kept so the matrix can be inverted.
+			return (Matrix4x4.TRS(Vector3.zero,
+								Quaternion.AngleAxis(90, Vector3.left),
+						  new Vector3(Scale, 1, Scale))
+			   * Matrix4x4.TRS(Vector3.zero,
+							   Quaternion.AngleAxis(rotation, Vector3.up),
+							   Vector3.one)
+			   * Matrix4x4.TRS(-(SyberioUnityExtensions.To3D(Origin)),
+							   Quaternion.identity,
+							   Vector3.one)).inverse;
 		}
 	}
 
@@ -539,7 +548,7 @@ public class Syberio2DMap : MonoBehaviour
 		{
 			// A negative limit allows scrolling only as far as the zoomed sprite overhangs. At
 			// scale 2 and width 500 the limit is 250, and at scale 1 it is 0.
-			limit = (transform.localScale.x - 1) * backgroundSprite.width * 0.5f;
+			limit = (transform.localScale.x - 1) * BackgroundSprite.width * 0.5f;
 		}
 		x = Mathf.Clamp (x, -limit, limit);
 		float y = scrollAmount.y;
@@ -549,7 +558,7 @@ public class Syberio2DMap : MonoBehaviour
 			limit = ScrollLimits.y;
 		} else
 		{
-			limit = (transform.localScale.y - 1) * backgroundSprite.height * 0.5f;
+			limit = (transform.localScale.y - 1) * BackgroundSprite.height * 0.5f;
 		}
 		y = Mathf.Clamp (y, -limit, limit);
 
@@ -701,7 +710,7 @@ public class Syberio2DMap : MonoBehaviour
 		} else
 		{
 			// When inactive, zoom and position snap back to their defaults every call.
-			transform.localScale = new Vector3 (MinZoomScale, MinZoomScale);
+			transform.localScale = new Vector3 (MinZoomScale, MinZoomScale, 1);
 			transform.localPosition = DefaultPosition;
 		}
 
