@@ -708,6 +708,12 @@ public class SyberioCMSClient : SyberioExplicitSingletonComponent<SyberioCMSClie
 					}
 				} // CurrentState != State.Error
 			} // null != packageListBytes && packageListBytes.Length > 0
+			else
+			{
+				LastError = "Empty response fetching package list";
+				Debug.LogWarning(LastError);
+				CurrentState = State.Error;
+			}
 		} // if !PostDiagnostic
 
     }
