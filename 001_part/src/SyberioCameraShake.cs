@@ -73,7 +73,8 @@ public class SyberioCameraShake : MonoBehaviour
 		transform.position = cameraWithEffect.transform.position;
 		cameraWithEffect.transform.position += dif;
 		
-		startRotation = transform.localEulerAngles;
+		if (!isHit)
+			startRotation = transform.localEulerAngles;
 		hitTime = HitTime;
 		hitMagnitude = HitMagnitude;
 		wobbleCycles = WobblesNumber;
