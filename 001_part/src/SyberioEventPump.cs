@@ -166,6 +166,10 @@ public class SyberioEventPump : SyberioExplicitSingletonComponent<SyberioEventPu
                 // while it runs.
                 for (int i = evtEntry.ActionLinks.Count - 1; i >= 0; --i)
                 {
+                    if (i >= evtEntry.ActionLinks.Count)
+                    {
+                        continue;
+                    }
                     // Every linked action is assumed to be registered; UnregisterAction removes
                     // its links for this reason, or the lookup would throw.
                     this.actions[evtEntry.ActionLinks[i].ActionId](eventParams, evtEntry.ActionLinks[i].Params);
