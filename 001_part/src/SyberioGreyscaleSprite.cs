@@ -20,7 +20,8 @@ public class SyberioGreyscaleSprite : MonoBehaviour
             {
                 // The original shader is saved only when a greyscale shader is found, so restoring
                 // uses a known value.
-                defaultShader = mat.shader;
+                if (!isGrey)
+                    defaultShader = mat.shader;
                 mat.shader = shaderToUse;
 			    isGrey = true;
             }
