@@ -45,6 +45,7 @@ public class SyberioHiResScreenShots : MonoBehaviour
 		takeHiResShot |= Input.GetKeyDown(key);
 		if (takeHiResShot) {
 			RenderTexture scaleRt = null;
+			Texture2D ss = null;
 			RenderTexture oldRenderTexture = sourceCamera.targetTexture;
 			
 			try {
@@ -52,7 +53,7 @@ public class SyberioHiResScreenShots : MonoBehaviour
 				scaleRt.Create();
 				sourceCamera.targetTexture = scaleRt;
 
-				Texture2D ss = new Texture2D(resWidth,resHeight, TextureFormat.RGB24, false );
+				ss = new Texture2D(resWidth,resHeight, TextureFormat.RGB24, false );
 				sourceCamera.Render();
 				// ReadPixels reads from the active render texture, so this must be set after
 				// Render and before reading.
@@ -74,6 +75,9 @@ public class SyberioHiResScreenShots : MonoBehaviour
 				if (null != scaleRt) {
 					RenderTexture.active = null;
 					Destroy(scaleRt);
+				}
+				if (null != ss) {
+					Destroy(ss);
 				}
 			}
 			
