@@ -471,7 +471,7 @@ public class SyberioLocalizationManager : SyberioExplicitSingletonComponent<Sybe
                 return new System.Globalization.CultureInfo("sk-SK");
 
             case SystemLanguage.Slovenian:
-                return new System.Globalization.CultureInfo("sl-SL");
+                return new System.Globalization.CultureInfo("sl-SI");
 
             case SystemLanguage.Spanish:
                 return new System.Globalization.CultureInfo("es-ES");
