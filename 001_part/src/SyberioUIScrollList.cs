@@ -11,11 +11,11 @@ public class SyberioUIScrollList : UIScrollList {
     }
 
     /// <summary>
-    /// Recomputes the centred item only after scrollPos has moved by SnapThreshold (0.01) since the
-    /// last recomputation.
+    /// Recomputes the centred item when none is set yet, or after scrollPos has moved by SnapThreshold
+    /// (0.01) since the last recomputation.
     /// </summary>
     public void UpdateMiddelItem() {
-        if (Mathf.Abs(scrollPos - prevScrollPos) >= SnapThreshold) {
+        if (MiddelItem == null || Mathf.Abs(scrollPos - prevScrollPos) >= SnapThreshold) {
             prevScrollPos = scrollPos;
             CalcMiddelItem();
         }
