@@ -248,8 +248,12 @@ public class TouchLookByVel : MonoBehaviour {
 				
 				// Dividing by deltaTime turns pixel deltas into per-second rates, so sensitivity
 				// does not depend on frame rate.
-				deltaPos.x = (deltaPos.x * sensitivityX) / Time.deltaTime;
-				deltaPos.y = (deltaPos.y * sensitivityY) / Time.deltaTime;
+				if(Time.deltaTime > 0.0f) {
+					deltaPos.x = (deltaPos.x * sensitivityX) / Time.deltaTime;
+					deltaPos.y = (deltaPos.y * sensitivityY) / Time.deltaTime;
+				} else {
+					deltaPos = Vector2.zero;
+				}
 				
 				if(invertX)
 					deltaPos.x = -deltaPos.x;
