@@ -357,6 +357,7 @@ public class TwoHandCombatInputHandler : TouchCombatInputHander
 							} else {
 								// Finger left the shoot area while held: fire the held shot.
 								ctrl.AttackTarget(holdTarget, Vector2.zero, "release");
+								holdTarget = null;
 							}
 						}
 					}
