@@ -643,6 +643,27 @@ namespace Game.Tests
 			}
 		}
 
+		// With one of the two missing shards, the player taps the barrier (the shard flies in), then
+		// taps it again: it stays shut, no symbol is asked for.
+		[Fact]
+		public void J19_ABarrierMissingAShardStaysShutHoweverOftenItIsTapped()
+		{
+			using (GameRun run = StartChapter())
+			{
+				float dt = Host.Program.FrameTime;
+				DemonBarrierController barrier = Find("Gameplay/DemonBarrier").GetComponent<DemonBarrierController>();
+				Stand(run, Find("Gameplay/Collectables").transform.Find("Shard1").position);
+				Stand(run, new Vector3(Chapter.PathX, 0f, 14f));
+				run.Wait(2f);
+				TapAt(run, barrier.transform.position + new Vector3(-2.8f, 0.3f, 0f));
+				Assert.True(Engine.RunUntil(() => barrier.serializableBarrierSettings.PlacedShards == 5, 8f, dt), "shard not placed");
+				run.Wait(barrier.ShowBarrierTime + 1f);
+				TapAt(run, barrier.transform.position + new Vector3(2.5f, 1f, 0f));
+				Assert.False(Engine.RunUntil(() => BSGestureHandler.Instance.Showing, 8f, dt), "trace asked for with a shard missing");
+				Assert.Equal(DemonBarrierController.BarrierStates.Active, barrier.BarrierState);
+			}
+		}
+
 		// The board as cells (y * 3 + x) holding each tile's home index, -1 for the gap.
 		private static int[] Board(BsSlidingPuzzle puzzle)
 		{
