@@ -407,6 +407,24 @@ namespace Game.Tests
 			}
 		}
 
+		// An enemy standing straight ahead far beyond reach is not the player's target; once the
+		// player stands within reach of it, it is.
+		[Fact]
+		public void J23_AnEnemyAheadIsTargetedOnlyWithinReach()
+		{
+			using (GameRun run = StartChapter())
+			{
+				PlayerController p = PlayerController.Instance;
+				EnemyController e = FaceAnEnemy(run, 9f);
+				Alive(Encounter()).ForEach(a => a.CurrentAI.enabled = false);
+				run.Wait(0.3f);
+				Assert.Null(p.curTarget);
+				p.transform.position = e.transform.position + (p.transform.position - e.transform.position).normalized * 2f;
+				run.Wait(0.2f);
+				Assert.Same(e.TargetableInstance, p.curTarget);
+			}
+		}
+
 		// Enemy blows cost health and streak; under 60 health the camera's sound is muffled.
 		[Fact]
 		public void J23_EnemyHitsCostHealthAndStreakAndLowHealthMufflesTheSound()
