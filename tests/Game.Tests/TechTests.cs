@@ -872,7 +872,8 @@ namespace Game.Tests
 
 		// The item tutorial: health is lowered, the player held still with a hint at the pause
 		// button; the store opens at the items, all but buying locked, the first item free; a hint
-		// at its use button, then at the way back; leaving the store ends it and sets its flag.
+		// at its use button, then at the way back; leaving the store ends it (the game's navigation
+		// again, the gold button unlocked, saving back on) and sets its flag.
 		[Fact]
 		public void J31_TheItemTutorialWalksThroughBuyingAndUsingAnItem()
 		{
@@ -912,6 +913,9 @@ namespace Game.Tests
 				Assert.False(BsPopupMessage.Instance.Visible);
 				Assert.True(player.InputEnabled);
 				Assert.False(SyberioGame.Paused);
+				Assert.True(menu.btnGetGold3DButton.controlIsEnabled);
+				Assert.False(BsGame.Instance.SuppressSave);
+				Assert.Equal("Navigation", BsSceneController.Instance.CurrentController.name);
 			}
 		}
 
