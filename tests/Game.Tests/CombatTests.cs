@@ -3,6 +3,7 @@
 // player's input handlers, the gesture handler and the quick-time events.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Host;
@@ -657,44 +658,56 @@ namespace Game.Tests
 		}
 			// Elite modifiers from Settings/actorModifiers: those whose filter takes the enemy's type
 		// (or every type) are offered; applying one changes its fields and name, and the pool's
-		// reset puts them back.
-		[Fact]
-		public void J26_EliteModifiersFromTheSettingsChangeTheEnemysValues()
+		// reset puts them back. The values read are the same whatever the device's language (German
+		// writes decimals with a comma).
+		[Theory]
+		[InlineData("en-US")]
+		[InlineData("de-DE")]
+		public void J26_EliteModifiersFromTheSettingsChangeTheEnemysValues(string language)
 		{
-			using (GameRun run = StartChapter())
+			CultureInfo device = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo(language);
+			try
 			{
-				PlayerController p = PlayerController.Instance;
-				EnemyController e = Alive(StartFight(run))[0];
-				if (e.ActiveActorModifier != null)
+				using (GameRun run = StartChapter())
 				{
-					e.ActiveActorModifier.Restore();
+					PlayerController p = PlayerController.Instance;
+					EnemyController e = Alive(StartFight(run))[0];
+					if (e.ActiveActorModifier != null)
+					{
+						e.ActiveActorModifier.Restore();
+					}
+					int weights = 0;
+					List<BsActorModifierManager.ActorModifier> offered = BsActorModifierManager.Instance.GetModifiersForEnemy(e, ref weights);
+					Assert.Equal(new[] { "Hulking", "Swift", null, "Relentless" }, offered.Select(m => m.Modifier.NamePrefix));
+					Assert.Equal(30, weights);
+					EnemyAI ai = e.CurrentAI;
+					int retaliate = ai.aggressiveRetaliateAttackThreshold;
+					float run0 = e.runSpeed;
+
+					e.SetActorModifier(offered[0]);
+					Assert.Equal(120f, e.MaxHealth);
+					Assert.Equal(120f, e.CurHealth);
+					Assert.Equal(12.5f, e.ApplyDamageDealtModifiers(10f, p.gameObject, DamageType.LightMelee));
+					Assert.Contains("Hulking", e.ActorName);
+
+					// Another replaces it (no stacking): a faster walker with the AI's own fields changed.
+					e.SetActorModifier(offered[1]);
+					Assert.Equal(60f, e.MaxHealth);
+					Assert.Equal(run0 + 1.5f, e.runSpeed);
+					e.SetActorModifier(offered[3]);
+					Assert.Equal(run0, e.runSpeed);
+					Assert.Equal(retaliate - 3, ai.aggressiveRetaliateAttackThreshold);
+
+					Kill(run, new[] { e });
+					Assert.True(run.WaitUntil(() => !e.gameObject.active, 10f));
+					Assert.Null(e.ActiveActorModifier);
+					Assert.Equal(retaliate, ai.aggressiveRetaliateAttackThreshold);
 				}
-				int weights = 0;
-				List<BsActorModifierManager.ActorModifier> offered = BsActorModifierManager.Instance.GetModifiersForEnemy(e, ref weights);
-				Assert.Equal(new[] { "Hulking", "Swift", null, "Relentless" }, offered.Select(m => m.Modifier.NamePrefix));
-				Assert.Equal(30, weights);
-				EnemyAI ai = e.CurrentAI;
-				int retaliate = ai.aggressiveRetaliateAttackThreshold;
-				float run0 = e.runSpeed;
-
-				e.SetActorModifier(offered[0]);
-				Assert.Equal(120f, e.MaxHealth);
-				Assert.Equal(120f, e.CurHealth);
-				Assert.Equal(12.5f, e.ApplyDamageDealtModifiers(10f, p.gameObject, DamageType.LightMelee));
-				Assert.Contains("Hulking", e.ActorName);
-
-				// Another replaces it (no stacking): a faster walker with the AI's own fields changed.
-				e.SetActorModifier(offered[1]);
-				Assert.Equal(60f, e.MaxHealth);
-				Assert.Equal(run0 + 1.5f, e.runSpeed);
-				e.SetActorModifier(offered[3]);
-				Assert.Equal(run0, e.runSpeed);
-				Assert.Equal(retaliate - 3, ai.aggressiveRetaliateAttackThreshold);
-
-				Kill(run, new[] { e });
-				Assert.True(run.WaitUntil(() => !e.gameObject.active, 10f));
-				Assert.Null(e.ActiveActorModifier);
-				Assert.Equal(retaliate, ai.aggressiveRetaliateAttackThreshold);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = device;
 			}
 		}
 
