@@ -255,7 +255,7 @@ namespace Game.Tests
 			return count;
 		}
 
-		// Entering twice (walking out between), entering once and waiting out the delay, or firing
+		// Entering twice (walking out between; before the delay ends, then waiting it out), or firing
 		// from code in chapter one: how many times the trigger's behaviours ran.
 		[Theory]
 		[InlineData("Once", 1)]
@@ -280,6 +280,8 @@ namespace Game.Tests
 				}
 				else if (name == "Delayed")
 				{
+					Stand(run, inside);
+					Stand(run, outside);
 					Stand(run, inside);
 					Assert.Equal(0, Dropped(trigger));
 					run.Wait(1f);
