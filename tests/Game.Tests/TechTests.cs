@@ -408,8 +408,9 @@ namespace Game.Tests
 		// ------------------------------------------------------------ J29 death and retry
 
 		// The fight's start is a checkpoint. The player dies in it: the items he used since come
-		// back (the gold he earned stays), the HUD fades to his health alone, and the retry reloads
-		// the scene from the checkpoint with the fight on again and at least the retry health.
+		// back (the gold he earned stays, an item he bought stays bought and its spirit stones
+		// spent), the HUD fades to his health alone, and the retry reloads the scene from the
+		// checkpoint with the fight on again and at least the retry health.
 		[Fact]
 		public void J29_DeathRollsBackToTheCheckpointAndTheRetryReloadsWithTheRetryHealth()
 		{
@@ -419,6 +420,8 @@ namespace Game.Tests
 				PlayerController player = PlayerController.Instance;
 				stats.Health = 10f;
 				stats.ItemInventory[(int)InventoryItem.InventoryItemType.SmallRemedy].InventoryCount = 2;
+				stats.UnlockItem(InventoryItem.InventoryItemType.MajorElixer, true, false, false);
+				stats.SpiritStones = 5;
 				BsCombatController combat = StartFight(run);
 				BsGame.Instance.AsyncDiskQueue.WaitForTasks();
 				run.Wait(0.5f);
@@ -430,14 +433,24 @@ namespace Game.Tests
 				GameObject.Find("Unlocks").GetComponent<BsUnlockStoreItemTrigger>().OnTriggerActivated();
 				Assert.True(stats.UseItem(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(remedies - 1, Count(InventoryItem.InventoryItemType.SmallRemedy));
+				// An elixir bought in the store for two spirit stones.
+				BsPauseMenu menu = BsPauseMenu.Instance;
+				menu.ShowPageAndItem(BsPauseMenu.PausePage.Items, BsStoreItemManager.InventoryItemsDictionary[InventoryItem.InventoryItemType.MajorElixer]);
+				run.Wait(2f);
+				Hold(run, menu.btnBuyOneSmall, 1.2f);
+				Tap(run, menu.btnReturn.button);
+				Assert.True(run.WaitUntil(() => !SyberioGame.Paused, 3f));
 
-				// Death: the remedy comes back, the gold earned stays, the free unlock stays and costs nothing.
+				// Death: the remedy comes back, the gold earned stays, the free unlock stays and costs
+				// nothing, the elixir stays bought and paid for.
 				player.TakeDamage(Enemies(combat)[0].gameObject, 1000f, 3, 0f, "", "", 0f, DamageType.HeavyMelee, false);
 				Assert.True(run.WaitUntil(() => player.curStateName == "dead", 1f));
 				Assert.False(player.isAlive);
 				Assert.Equal(gold + 500, stats.Gold);
 				Assert.True(stats.IsTechniqueUnlocked(BsTechniques.BurningBlade));
 				Assert.Equal(remedies, Count(InventoryItem.InventoryItemType.SmallRemedy));
+				Assert.Equal(1, Count(InventoryItem.InventoryItemType.MajorElixer));
+				Assert.Equal(3, stats.SpiritStones);
 				Assert.Equal(BsHUD.HUDState.HealthFadeOnly, BsHUD.Instance.currentState);
 				Assert.True(UIManager.instance.blockInput);
 
