@@ -219,6 +219,9 @@ namespace Game.Tests
 				DazeOne(run, combat);
 				Assert.True(e.awardFragmentOnQTESuccess);
 				HaymakerIntoQTE(run, e);
+				// The symbol to trace shows on the HUD, with its timer.
+				Assert.True(BsQTEHUD.Instance.Symbols[(int)BsQTEHUD.Instance.NextShape].gameObject.activeInHierarchy);
+				Assert.True(BsQTEHUD.Instance.Timer.gameObject.activeInHierarchy);
 
 				Draw(Stroke.Forward, BsQTEHUD.Instance.NextShape);
 				Assert.True(run.WaitUntil(() => !QuickTimeEventController.Instance.isQTEActive, 15f));
