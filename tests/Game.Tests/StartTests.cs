@@ -12,6 +12,16 @@ namespace Game.Tests
 			return Controls.Find(name) != null;
 		}
 
+		// Of the chapter start screen's difficulty rows, only the chosen one's shows.
+		private static void ShowsDifficulty(string chosen)
+		{
+			foreach (string difficulty in new[] { "EASY", "MEDIUM", "HARD", "INSANE" })
+			{
+				bool shown = SpriteText.AllVisibleTexts().Contains(difficulty);
+				Assert.True(shown == (difficulty == chosen), difficulty + (shown ? " shown" : " not shown"));
+			}
+		}
+
 		[Fact]
 		public void J1_BootLoadsTheMainMenuWithThePersistentGame()
 		{
@@ -99,6 +109,9 @@ namespace Game.Tests
 					Assert.True(Visible("StoryButton"));
 					run.Run("press StoryButton", "wait 0.5", "press ContinueButton", "wait 0.5");
 					Assert.True(BsChapterStartScreen.Instance.IsVisible);
+					// A tap skips its animation; the difficulty shows all the same.
+					run.Run("tap " + Screen.width / 2 + " " + Screen.height / 2, "wait 0.5");
+					ShowsDifficulty("EASY");
 					run.Run("wait 5", "press BsChapterStartScreen/ContinueButton", "wait 4");
 					Assert.Equal("Chapter1_TrainYard", Application.loadedLevelName);
 				}
@@ -112,6 +125,10 @@ namespace Game.Tests
 					Assert.False(Visible("Chapter2"));
 					run.Run("press BackButton", "wait 1");
 					Assert.True(Visible("Difficulty0"));
+					// A new game there: the chapter start screen ends showing the chosen difficulty.
+					run.Run("press Difficulty0", "wait 1", "press Chapter1", "wait 6");
+					Assert.True(BsChapterStartScreen.Instance.IsVisible);
+					ShowsDifficulty("EASY");
 				}
 			}
 			finally
