@@ -198,9 +198,7 @@ namespace Game.Tests
 					Assert.False(BsGame.Instance.FadeScript.FadedOut, fade + " left the screen black");
 					Stand(run, clear);
 				}
-				// Fade out next frame (also only on a faded-out screen): the fade to black starts again.
-				BsGame.Instance.InstantBlack();
-				run.Run("frames 2");
+				// Fade out next frame (only on a screen not faded out): the fade to black starts.
 				Stand(run, at("FadeOutNextFrame"));
 				Assert.True(BsGame.Instance.FadeScript.FadingOut && BsGame.Instance.FadeScript.CurrentAlpha < 1f);
 				Stand(run, clear);
@@ -257,7 +255,7 @@ namespace Game.Tests
 			return count;
 		}
 
-		// Entering twice (walking out between), entering once and waiting out the delay, or firing
+		// Entering twice (walking out between; before the delay ends, then waiting it out), or firing
 		// from code in chapter one: how many times the trigger's behaviours ran.
 		[Theory]
 		[InlineData("Once", 1)]
@@ -282,6 +280,8 @@ namespace Game.Tests
 				}
 				else if (name == "Delayed")
 				{
+					Stand(run, inside);
+					Stand(run, outside);
 					Stand(run, inside);
 					Assert.Equal(0, Dropped(trigger));
 					run.Wait(1f);
@@ -642,6 +642,27 @@ namespace Game.Tests
 				{
 					Directory.Delete(data, true);
 				}
+			}
+		}
+
+		// With one of the two missing shards, the player taps the barrier (the shard flies in), then
+		// taps it again: it stays shut, no symbol is asked for.
+		[Fact]
+		public void J19_ABarrierMissingAShardStaysShutHoweverOftenItIsTapped()
+		{
+			using (GameRun run = StartChapter())
+			{
+				float dt = Host.Program.FrameTime;
+				DemonBarrierController barrier = Find("Gameplay/DemonBarrier").GetComponent<DemonBarrierController>();
+				Stand(run, Find("Gameplay/Collectables").transform.Find("Shard1").position);
+				Stand(run, new Vector3(Chapter.PathX, 0f, 14f));
+				run.Wait(2f);
+				TapAt(run, barrier.transform.position + new Vector3(-2.8f, 0.3f, 0f));
+				Assert.True(Engine.RunUntil(() => barrier.serializableBarrierSettings.PlacedShards == 5, 8f, dt), "shard not placed");
+				run.Wait(barrier.ShowBarrierTime + 1f);
+				TapAt(run, barrier.transform.position + new Vector3(2.5f, 1f, 0f));
+				Assert.False(Engine.RunUntil(() => BSGestureHandler.Instance.Showing, 8f, dt), "trace asked for with a shard missing");
+				Assert.Equal(DemonBarrierController.BarrierStates.Active, barrier.BarrierState);
 			}
 		}
 

@@ -143,6 +143,9 @@ namespace Game.Tests
 				Enemies(combat).ForEach(e => e.CurrentAI.enabled = false);
 				GiveTechniques(Enumerable.Range(0, (int)BsTechniques.Count).Select(i => (BsTechniques)i).ToArray());
 				GameObject dummy = Enemies(combat)[0].gameObject;
+				// The player faces the first from within his auto-targeting reach.
+				player.transform.position = dummy.transform.position + (player.transform.position - dummy.transform.position).normalized * 2f;
+				player.RotateTo(dummy.transform.position);
 
 				foreach (BsTechniques type in Enumerable.Range(0, (int)BsTechniques.Count).Select(i => (BsTechniques)i))
 				{
@@ -405,8 +408,9 @@ namespace Game.Tests
 		// ------------------------------------------------------------ J29 death and retry
 
 		// The fight's start is a checkpoint. The player dies in it: the items he used since come
-		// back (the gold he earned stays), the HUD fades to his health alone, and the retry reloads
-		// the scene from the checkpoint with the fight on again and at least the retry health.
+		// back (the gold he earned stays, an item he bought stays bought and its spirit stones
+		// spent), the HUD fades to his health alone, and the retry reloads the scene from the
+		// checkpoint with the fight on again and at least the retry health.
 		[Fact]
 		public void J29_DeathRollsBackToTheCheckpointAndTheRetryReloadsWithTheRetryHealth()
 		{
@@ -416,6 +420,8 @@ namespace Game.Tests
 				PlayerController player = PlayerController.Instance;
 				stats.Health = 10f;
 				stats.ItemInventory[(int)InventoryItem.InventoryItemType.SmallRemedy].InventoryCount = 2;
+				stats.UnlockItem(InventoryItem.InventoryItemType.MajorElixer, true, false, false);
+				stats.SpiritStones = 5;
 				BsCombatController combat = StartFight(run);
 				BsGame.Instance.AsyncDiskQueue.WaitForTasks();
 				run.Wait(0.5f);
@@ -427,14 +433,24 @@ namespace Game.Tests
 				GameObject.Find("Unlocks").GetComponent<BsUnlockStoreItemTrigger>().OnTriggerActivated();
 				Assert.True(stats.UseItem(InventoryItem.InventoryItemType.SmallRemedy));
 				Assert.Equal(remedies - 1, Count(InventoryItem.InventoryItemType.SmallRemedy));
+				// An elixir bought in the store for two spirit stones.
+				BsPauseMenu menu = BsPauseMenu.Instance;
+				menu.ShowPageAndItem(BsPauseMenu.PausePage.Items, BsStoreItemManager.InventoryItemsDictionary[InventoryItem.InventoryItemType.MajorElixer]);
+				run.Wait(2f);
+				Hold(run, menu.btnBuyOneSmall, 1.2f);
+				Tap(run, menu.btnReturn.button);
+				Assert.True(run.WaitUntil(() => !SyberioGame.Paused, 3f));
 
-				// Death: the remedy comes back, the gold earned stays, the free unlock stays and costs nothing.
+				// Death: the remedy comes back, the gold earned stays, the free unlock stays and costs
+				// nothing, the elixir stays bought and paid for.
 				player.TakeDamage(Enemies(combat)[0].gameObject, 1000f, 3, 0f, "", "", 0f, DamageType.HeavyMelee, false);
 				Assert.True(run.WaitUntil(() => player.curStateName == "dead", 1f));
 				Assert.False(player.isAlive);
 				Assert.Equal(gold + 500, stats.Gold);
 				Assert.True(stats.IsTechniqueUnlocked(BsTechniques.BurningBlade));
 				Assert.Equal(remedies, Count(InventoryItem.InventoryItemType.SmallRemedy));
+				Assert.Equal(1, Count(InventoryItem.InventoryItemType.MajorElixer));
+				Assert.Equal(3, stats.SpiritStones);
 				Assert.Equal(BsHUD.HUDState.HealthFadeOnly, BsHUD.Instance.currentState);
 				Assert.True(UIManager.instance.blockInput);
 
@@ -732,6 +748,10 @@ namespace Game.Tests
 				for (int i = 0; i < 12 && !Showing("OneHand/slashSplash"); i++)
 				{
 					run.Wait(0.6f);
+					if (Showing("OneHand/slashSplash"))
+					{
+						break;
+					}
 					Rect r = ScreenRect(enemy);
 					run.Script.Stroke(r.center, r.center, 0.1f);
 				}
@@ -865,7 +885,8 @@ namespace Game.Tests
 
 		// The item tutorial: health is lowered, the player held still with a hint at the pause
 		// button; the store opens at the items, all but buying locked, the first item free; a hint
-		// at its use button, then at the way back; leaving the store ends it and sets its flag.
+		// at its use button, then at the way back; leaving the store ends it (the game's navigation
+		// again, the gold button unlocked, saving back on) and sets its flag.
 		[Fact]
 		public void J31_TheItemTutorialWalksThroughBuyingAndUsingAnItem()
 		{
@@ -905,6 +926,9 @@ namespace Game.Tests
 				Assert.False(BsPopupMessage.Instance.Visible);
 				Assert.True(player.InputEnabled);
 				Assert.False(SyberioGame.Paused);
+				Assert.True(menu.btnGetGold3DButton.controlIsEnabled);
+				Assert.False(BsGame.Instance.SuppressSave);
+				Assert.Equal("Navigation", BsSceneController.Instance.CurrentController.name);
 			}
 		}
 
