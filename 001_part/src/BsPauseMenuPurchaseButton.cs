@@ -91,12 +91,12 @@ public class BsPauseMenuPurchaseButton : UIButton
 			}
 			// Without a hold-to-purchase indicator a release counts as a purchase; with one,
 			// EndPress decides whether the hold completed.
-			bool flag = true;
+			bool purchaseConfirmed = true;
 			if (BsPauseMenu.InstanceExists && BsPauseMenu.Instance.holdToPurchase != null)
 			{
-				flag = BsPauseMenu.Instance.holdToPurchase.EndPress();
+				purchaseConfirmed = BsPauseMenu.Instance.holdToPurchase.EndPress();
 			}
-			if (flag && ptr.evt == this.whenToInvoke)
+			if (purchaseConfirmed && ptr.evt == this.whenToInvoke)
 			{
 				if (this.soundOnClick != null)
 				{
@@ -164,13 +164,11 @@ public class BsPauseMenuPurchaseButton : UIButton
 					{
 						this.defaultTextColours = new Color[this.SubTexts.Length];
 					}
-					int num = 0;
 					for (int i = 0; i < this.SubRenderers.Length; i++)
 					{
-						Material material2 = this.SubRenderers[i].material;
-						this.subMaterialDefaultShaders[num] = material2.shader;
-						material2.shader = shaderCopy;
-						num++;
+						Material subMaterial = this.SubRenderers[i].material;
+						this.subMaterialDefaultShaders[i] = subMaterial.shader;
+						subMaterial.shader = shaderCopy;
 					}
 					for (int j = 0; j < this.SubTexts.Length; j++)
 					{
@@ -182,14 +180,10 @@ public class BsPauseMenuPurchaseButton : UIButton
 		}
 		else if (this.isGrey)
 		{
-			Material material3 = base.renderer.material;
-			material3.shader = this.defaultShader;
-			int num2 = 0;
+			base.renderer.material.shader = this.defaultShader;
 			for (int k = 0; k < this.SubRenderers.Length; k++)
 			{
-				Material material4 = this.SubRenderers[k].material;
-				material4.shader = this.subMaterialDefaultShaders[num2];
-				num2++;
+				this.SubRenderers[k].material.shader = this.subMaterialDefaultShaders[k];
 			}
 			for (int l = 0; l < this.SubTexts.Length; l++)
 			{

@@ -179,10 +179,10 @@ public partial class PlayerController : ActorController, IFollowCameraHost
 				// attacker. dmgLevel 2 gives zoomAmount 3, a shake magnitude of 1.75 and a kick of
 				// 15.
 				Vector3 kickPos = transform.InverseTransformPoint(source.transform.position) * -1f;
-				Vector2 vector = new Vector2(kickPos.x, kickPos.z).normalized;
+				Vector2 kick = new Vector2(kickPos.x, kickPos.z).normalized;
 				float zoomAmount = 1f + dmgLevel;
-				vector *= zoomAmount * 5f;
-				camcontroller.Shake(1f + zoomAmount / 4f, 0.05f, vector, 0.5f);
+				kick *= zoomAmount * 5f;
+				camcontroller.Shake(1f + zoomAmount / 4f, 0.05f, kick, 0.5f);
 				if (calcedDamage > 1E-05f)
 				{
 					if (!isBlockable || !IsBlocking)
@@ -193,8 +193,7 @@ public partial class PlayerController : ActorController, IFollowCameraHost
 							Color red = Color.red;
 							// Heavier hits give a stronger and longer red flash: level 2 yields
 							// alpha 0.225 over 1.7 seconds.
-							float num = 0.15f + zoomAmount * 0.025f;
-							red.a = num;
+							red.a = 0.15f + zoomAmount * 0.025f;
 							fader.StartFade(1.4f + zoomAmount * 0.1f, red);
 						}
 					}
