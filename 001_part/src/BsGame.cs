@@ -527,23 +527,23 @@ public class BsGame : SyberioGame
 	/// </summary>
 	public void SetButtonsDefaultClickSound(UIButton[] buttons = null, UIStateToggleBtn[] toggleButtons = null, UIButton3D[] parentButtons = null)
 	{
-		AudioListener[] array = (AudioListener[])Resources.FindObjectsOfTypeAll(typeof(AudioListener));
-		if (array == null || array.Length <= 0)
+		AudioListener[] listeners = (AudioListener[])Resources.FindObjectsOfTypeAll(typeof(AudioListener));
+		if (listeners == null || listeners.Length <= 0)
 		{
 			return;
 		}
-		if (array != null)
+		if (listeners != null)
 		{
-			bool flag = false;
-			foreach (AudioListener audioListener in array)
+			bool anyListenerActive = false;
+			foreach (AudioListener audioListener in listeners)
 			{
 				if (audioListener.gameObject != null && audioListener.gameObject.active)
 				{
-					flag = true;
+					anyListenerActive = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!anyListenerActive)
 			{
 				return;
 			}
@@ -685,11 +685,11 @@ public class BsGame : SyberioGame
 	/// <summary>
 	/// Advances only when nextChapter is later than the current chapter; otherwise it just loads
 	/// the level. When the ratings screen is shown, the load is deferred to its close callback and
-	/// flag stops the immediate load, so the chapter is never loaded twice.
+	/// loadNow stops the immediate load, so the chapter is never loaded twice.
 	/// </summary>
 	public void EndChapter(string nextLevelName, BsChapters nextChapter, bool playLoadingMusic, bool resetTriggers, BsSceneStateController controller, bool backupState)
 	{
-		bool flag = true;
+		bool loadNow = true;
 		BSPlayerStats instance = SyberioExplicitSingletonComponent<BSPlayerStats>.Instance;
 		// Previous chapter and difficulty are captured before EndChapter and CurrentChapter change
 		// them, so the events and analytics below report the chapter just finished.
@@ -747,12 +747,12 @@ public class BsGame : SyberioGame
 			{
 				BsRatingsScreen.Instance.ChapterToShow = currentChapter;
 				SyberioExplicitSingletonComponent<BsGUIManager>.Instance.ShowGUI(BsRatingsScreen.Instance, true, true);
-				flag = false;
-				BsGame.ChapterLoadCallback obj = BsGame.ChapterLoadCallback.Create(nextChapter, nextLevelName, playLoadingMusic, resetTriggers, controller);
-				BsRatingsScreen.Instance.SetCloseCallback(new BsRatingsScreen.CloseCallback(obj.OnLoadChapter));
+				loadNow = false;
+				BsGame.ChapterLoadCallback chapterLoad = BsGame.ChapterLoadCallback.Create(nextChapter, nextLevelName, playLoadingMusic, resetTriggers, controller);
+				BsRatingsScreen.Instance.SetCloseCallback(new BsRatingsScreen.CloseCallback(chapterLoad.OnLoadChapter));
 			}
 		}
-		if (flag)
+		if (loadNow)
 		{
 			this.LoadChapter(nextChapter, nextLevelName, playLoadingMusic, resetTriggers, true, controller);
 		}
@@ -765,7 +765,7 @@ public class BsGame : SyberioGame
 	/// </summary>
 	public void EndGame()
 	{
-		bool flag = true;
+		bool rollCreditsNow = true;
 		if (SyberioExplicitSingletonComponent<BSPlayerStats>.InstanceExists)
 		{
 			BSPlayerStats instance = SyberioExplicitSingletonComponent<BSPlayerStats>.Instance;
@@ -787,11 +787,11 @@ public class BsGame : SyberioGame
 			{
 				BsRatingsScreen.Instance.ChapterToShow = currentChapter;
 				SyberioExplicitSingletonComponent<BsGUIManager>.Instance.ShowGUI(BsRatingsScreen.Instance, true, true);
-				flag = false;
+				rollCreditsNow = false;
 				BsRatingsScreen.Instance.SetCloseCallback(new BsRatingsScreen.CloseCallback(this.RollCredits));
 			}
 		}
-		if (flag)
+		if (rollCreditsNow)
 		{
 			this.RollCredits();
 		}
@@ -803,23 +803,23 @@ public class BsGame : SyberioGame
 	/// </summary>
 	public void RollCredits()
 	{
-		bool flag = false;
+		bool creditsShown = false;
 		if (!this.hideUI && SyberioExplicitSingletonComponent<BsGUIManager>.InstanceExists)
 		{
 			if (BsUIEndGameScreen.InstanceExists)
 			{
 				BsUIEndGameScreen.Instance.SetEndCreditsDelegate(new BsUICreditsListEndGame.EndCreditsDelegate(this.OnEndCreditsComplete));
 				SyberioExplicitSingletonComponent<BsGUIManager>.Instance.ShowGUI(BsUIEndGameScreen.Instance, true, true);
-				flag = true;
+				creditsShown = true;
 			}
 			else if (BsUICreditsListEndGame.InstanceExists)
 			{
 				BsUICreditsListEndGame.Instance.SetEndCreditsDelegate(new BsUICreditsListEndGame.EndCreditsDelegate(this.OnEndCreditsComplete));
 				SyberioExplicitSingletonComponent<BsGUIManager>.Instance.ShowGUI(BsUICreditsListEndGame.Instance, true, true);
-				flag = true;
+				creditsShown = true;
 			}
 		}
-		if (!flag)
+		if (!creditsShown)
 		{
 			this.OnEndCreditsComplete();
 		}

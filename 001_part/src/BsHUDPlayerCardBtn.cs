@@ -87,12 +87,12 @@ public class BsHUDPlayerCardBtn : MonoBehaviour
 	{
 		if(BsInventory.InstanceExists && PlayerController.InstanceExists)
 		{
-			bool flag = PlayerController.Instance.CanCastTechnique() && controlIsEnabled;
+			bool canCast = PlayerController.Instance.CanCastTechnique() && controlIsEnabled;
 			// Acts only on changes, so the bounce tween and animations are not restarted every
 			// frame.
-			if(flag != isCardButtonActive) 
+			if(canCast != isCardButtonActive) 
 			{
-				EnableTechniques(flag);	
+				EnableTechniques(canCast);	
 			}			
 		}
 	}

@@ -403,7 +403,7 @@ public class CharacterShadowCreator : MonoBehaviour
 				// Setup the receivers (this is the button you should press when you change the receivers!)
 				// build renderer/material duo per material - costly to look up materials per frame
 				ReceiverMaterialInfo receiver = null;
-				int num = 0;
+				int receiverCount = 0;
 				receiverInfos = new ReceiverMaterialInfo[0];
 				for (int i=0; i < shadowReceivers.Length; ++i)
 				{
@@ -429,8 +429,8 @@ public class CharacterShadowCreator : MonoBehaviour
 								if (receiverInfos == null || k == receiverInfos.Length)
 								{
 									receiver = new ReceiverMaterialInfo(r.localToWorldMatrix, r.sharedMaterials[j], null);
-									Array.Resize<ReceiverMaterialInfo>(ref receiverInfos, ++num);
-									receiverInfos[num-1] = receiver;
+									Array.Resize<ReceiverMaterialInfo>(ref receiverInfos, ++receiverCount);
+									receiverInfos[receiverCount-1] = receiver;
 								}
 							}
 						}
@@ -438,8 +438,8 @@ public class CharacterShadowCreator : MonoBehaviour
 						else for (int j=0; j < r.materials.Length; ++j)
 						{
 							receiver = new ReceiverMaterialInfo(r.localToWorldMatrix, r.materials[j], r);
-							Array.Resize<ReceiverMaterialInfo>(ref receiverInfos, ++num);
-							receiverInfos[num-1] = receiver;
+							Array.Resize<ReceiverMaterialInfo>(ref receiverInfos, ++receiverCount);
+							receiverInfos[receiverCount-1] = receiver;
 						}
 					}
 				}

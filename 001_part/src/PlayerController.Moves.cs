@@ -435,9 +435,9 @@ public partial class PlayerController : ActorController, IFollowCameraHost
 				}
 			}
 		}
-		for (int num2 = 0; num2 < shotEntries.Count - 1; num2++)
+		for (int i = 0; i < shotEntries.Count - 1; i++)
 		{
-			shotEntries[num2].AddCombo(haymakerEntry);
+			shotEntries[i].AddCombo(haymakerEntry);
 		}
 		// Each CombatMove takes an id and a seconds-per-frame value of 0.04. AddAction frame
 		// numbers count in those frames, so frame 6 falls 0.24 s into the move.
