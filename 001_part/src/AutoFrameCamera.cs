@@ -43,22 +43,22 @@ using UnityEngine;
             Vector3 focalPoint = this.camera.GetFocalPoint(this.host.gameObject, this.focalPointHeightPercent);
             GameObject gameObject = (GameObject) null;
             BsCombatController controller = this.sceneController.CurrentController as BsCombatController;
-            if (this.host.hasTarget && (UnityEngine.Object) this.host.curTarget != (UnityEngine.Object) null)
+            if (this.host.hasTarget && this.host.curTarget != null)
             {
                 gameObject = this.host.curTarget.gameObject;
                 this.previousTarget = this.host.curTarget;
             }
-            else if ((UnityEngine.Object) controller != (UnityEngine.Object) null && controller.numberOfEnemiesAlive > 0)
+            else if (controller != null && controller.numberOfEnemiesAlive > 0)
             {
                 // The previous target is kept while it is still alive and active, so the framing
                 // does not jump to whichever enemy is closest.
-                if ((UnityEngine.Object) this.previousTarget != (UnityEngine.Object) null && this.previousTarget.IsValidTarget)
+                if (this.previousTarget != null && this.previousTarget.IsValidTarget)
                 {
                     ActorController component = this.previousTarget.GetComponent<ActorController>();
-                    if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.isAlive && component.gameObject.active)
+                    if (component != null && component.isAlive && component.gameObject.active)
                         gameObject = this.previousTarget.gameObject;
                 }
-                if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
+                if (gameObject == null)
                 {
                     this.previousTarget = (TargetableObject) null;
                     // When no previous target is usable, the nearest living, active enemy by
@@ -69,7 +69,7 @@ using UnityEngine;
                         if (controller.enemies[index].ActorController.isAlive && controller.enemies[index].ActorController.gameObject.active)
                         {
                             Vector3 toEnemy = controller.enemies[index].ActorController.transform.position - instance.transform.position;
-                            if ((double) toEnemy.sqrMagnitude < (double) closestSqrDistance)
+                            if (toEnemy.sqrMagnitude < closestSqrDistance)
                             {
                                 gameObject = controller.enemies[index].actor;
                                 this.previousTarget = controller.enemies[index].ActorController.TargetableInstance;
@@ -88,7 +88,7 @@ using UnityEngine;
             Vector3 framePos = Vector3.zero;
             float minDot = 1f;
             float frontBias = 0.0f;
-            if ((UnityEngine.Object) gameObject != (UnityEngine.Object) null && (UnityEngine.Object) controller != (UnityEngine.Object) null)
+            if (gameObject != null && controller != null)
             {
                 if (controller.numberOfEnemiesAlive >= 1)
                 {
@@ -108,7 +108,7 @@ using UnityEngine;
                         }
                         else
                             actor = controller.enemies[index].ActorController;
-                        if ((UnityEngine.Object) actor != (UnityEngine.Object) null && actor.isAlive && actor.gameObject.active)
+                        if (actor != null && actor.isAlive && actor.gameObject.active)
                         {
                             Vector3 toActor = actor.transform.position - this.camera.transform.position;
                             toActor.y = 0.0f;
@@ -118,10 +118,10 @@ using UnityEngine;
                             // Between them it is (end - d) / (end - start), so with
                             // start 3 and end 6 a distance of 4.5 gives 1.5 / 3 = 0.5, falling to
                             // 0 at 6.
-                            if ((double) distance <= (double) this.enemyDistanceEndFalloff)
+                            if (distance <= this.enemyDistanceEndFalloff)
                             {
-                                if ((double) distance >= (double) this.enemyDistanceStartFalloff)
-                                    falloff = (float) (((double) this.enemyDistanceEndFalloff - (double) distance) / ((double) this.enemyDistanceEndFalloff - (double) this.enemyDistanceStartFalloff));
+                                if (distance >= this.enemyDistanceStartFalloff)
+                                    falloff = (this.enemyDistanceEndFalloff - distance) / (this.enemyDistanceEndFalloff - this.enemyDistanceStartFalloff);
                                 else
                                     falloff = 1f;
                             }
@@ -131,12 +131,12 @@ using UnityEngine;
                                 weight += this.enemyAttackWeight;
                             // Forcing falloff to 1 keeps the player's current attack target framed
                             // however far away it is.
-                            if (instance.isAttacking && (UnityEngine.Object) instance.curTarget == (UnityEngine.Object) actor.TargetableInstance)
+                            if (instance.isAttacking && instance.curTarget == actor.TargetableInstance)
                             {
                                 weight += this.playerActionWeight;
                                 falloff = 1f;
                             }
-                            if ((UnityEngine.Object) this.previousTarget == (UnityEngine.Object) actor.TargetableInstance)
+                            if (this.previousTarget == actor.TargetableInstance)
                                 weight += this.playerTargetWeight;
                             // Multiplying by falloff removes distant actors from the framing
                             // average completely, so an actor beyond the end distance adds no
@@ -146,9 +146,9 @@ using UnityEngine;
                             side.Normalize();
                             Vector3 toLook = actor.transform.position - this.camera.GetTargetLookPosition();
                             float bias = 1f;
-                            if ((UnityEngine.Object) actor == (UnityEngine.Object) instance)
+                            if (actor == instance)
                                 bias += 30f;
-                            if ((UnityEngine.Object) actor.TargetableInstance == (UnityEngine.Object) this.previousTarget)
+                            if (actor.TargetableInstance == this.previousTarget)
                                 bias += 20f;
                             // Bias is scaled from half strength at falloff 0 to full strength at
                             // falloff 1. For example, the player with bias 31 at falloff 1 adds
@@ -166,11 +166,11 @@ using UnityEngine;
                                 // toActor is changed in place, so the second pass offsets from the
                                 // already shifted and normalized vector of the first pass, not
                                 // from the original direction.
-                                toActor = toActor + (float) sideSign * side * actor.collisionRadius;
+                                toActor = toActor + sideSign * side * actor.collisionRadius;
                                 toActor.Normalize();
                                 float dot = Vector3.Dot(camForward, toActor);
                                 float weightedDot = dot * falloff;
-                                if ((double) weightedDot > 0.0 && (double) weightedDot < (double) minDot)
+                                if (weightedDot > 0f && weightedDot < minDot)
                                     minDot = weightedDot;
                             }
                         }
@@ -197,24 +197,24 @@ using UnityEngine;
                     framePos += diveAhead * (this.playerDodgeWeight + this.playerActionWeight);
                     totalWeight += this.playerDodgeWeight + this.playerActionWeight;
                 }
-                if ((double) totalWeight > 0.0)
+                if (totalWeight > 0f)
                     framePos /= totalWeight;
                 lookPos = framePos;
-                if ((UnityEngine.Object) gameObject != (UnityEngine.Object) null)
+                if (gameObject != null)
                 {
                     Vector3 offset = this.hasTargetFollowOffset;
-                    double lookDistance = (double) (lookPos - focalPoint).magnitude;
+                    float lookDistance = (lookPos - focalPoint).magnitude;
                     // The follow distance is never shorter than the configured offset, and it
                     // grows to the distance between the host focal point and the framing point.
                     // The sign of the configured z is kept.
-                    offset.z = Mathf.Max((float) lookDistance, Mathf.Abs(offset.z)) * Mathf.Sign(offset.z);
+                    offset.z = Mathf.Max(lookDistance, Mathf.Abs(offset.z)) * Mathf.Sign(offset.z);
                     Vector3 desiredCamPos = viewRotation * offset + lookPos;
                     followOffset = this.host.transform.InverseTransformPoint(desiredCamPos);
                 }
                 else
                     followOffset = this.defaultFollowOffset;
                 lookPos.y = Mathf.Clamp(lookPos.y, this.minLookHeight, this.maxLookHeight);
-                if ((double) totalWeight > 1.0)
+                if (totalWeight > 1f)
                 {
                     // 114.59156 is 2 * 180 / pi, turning the half-angle in radians from
                     // Acos(minDot) into a full angle in degrees. The +5 is
@@ -263,7 +263,7 @@ using UnityEngine;
             float newViewAngle = this.desiredViewAngle;
             // The view angle is only re-chosen once rotateTimeout seconds have passed since the
             // last rotation, which stops the camera from swinging back and forth.
-            if ((double) Time.time > (double) this.lastRotate + (double) this.rotateTimeout)
+            if (Time.time > this.lastRotate + this.rotateTimeout)
             {
                 if (instance.hasTarget)
                 {
@@ -271,40 +271,40 @@ using UnityEngine;
                     // A sqrMagnitude greater than 8 needs the look point to be more than about
                     // 2.83 units from the host, so the heading is not taken from a tiny, unstable
                     // offset.
-                    if ((double) toLook2D.sqrMagnitude > 8.0)
+                    if (toLook2D.sqrMagnitude > 8f)
                         newViewAngle = Mathf.Atan2(toLook2D.x, toLook2D.y) * 57.29578f;
                 }
-                else if ((UnityEngine.Object) controller != (UnityEngine.Object) null && controller.numberOfEnemiesAlive == 1)
+                else if (controller != null && controller.numberOfEnemiesAlive == 1)
                     newViewAngle = Mathf.Atan2(instance.transform.forward.x, instance.transform.forward.z) * 57.29578f;
                 // The camera swings around only when most of the weighted actors are behind it or
                 // the camera is being pushed up. It does not swing while the player is attacking,
                 // blocking, or within noRotateBlockingActionTimeout of the last attack.
-                if ((double) frontBias < 0.0 || (double) this.camera.yAdjust > 0.100000001490116)
+                if (frontBias < 0f || this.camera.yAdjust > 0.1f)
                 {
-                    if ((double) Time.time > (double) instance.lastAttackTime + (double) this.noRotateBlockingActionTimeout && !instance.isAttacking && !instance.IsBlocking)
+                    if (Time.time > instance.lastAttackTime + this.noRotateBlockingActionTimeout && !instance.isAttacking && !instance.IsBlocking)
                     {
                         RaycastHit hitInfo;
                         float positiveHit = float.MaxValue;
                         float negativeHit = float.MaxValue;
                         Quaternion sweep = Quaternion.AngleAxis(60f, Vector3.up);
                         Vector3 end = this.camera.GetTargetMovePosition() + sweep * this.toCam;
-                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end - this.camera.GetTargetMovePosition(), out hitInfo, toCamDistance, (int) SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
+                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end - this.camera.GetTargetMovePosition(), out hitInfo, toCamDistance, SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
                             positiveHit = hitInfo.distance;
                         sweep = Quaternion.AngleAxis(-60f, Vector3.up);
                         end = this.camera.GetTargetMovePosition() + sweep * this.toCam;
-                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end - this.camera.GetTargetMovePosition(), out hitInfo, toCamDistance, (int) SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
+                        if (SyberioExplicitSingletonComponent<CombatCollision>.InstanceExists && Physics.Raycast(this.camera.GetTargetMovePosition(), end - this.camera.GetTargetMovePosition(), out hitInfo, toCamDistance, SyberioExplicitSingletonComponent<CombatCollision>.Instance.cameraCollisionLayer))
                             negativeHit = hitInfo.distance;
                         // The camera turns 60 degrees toward the side whose ray hit nearer, which
                         // means away from the more open side. If neither ray hits, both distances
                         // are MaxValue and the camera turns +60.
-                        newViewAngle = (double) negativeHit > (double) positiveHit ? this.currentViewAngle - 60f : this.currentViewAngle + 60f;
+                        newViewAngle = negativeHit > positiveHit ? this.currentViewAngle - 60f : this.currentViewAngle + 60f;
                     }
                 }
             }
             // A new angle is accepted when it differs from the current angle by more than 30
             // degrees. It is also accepted by the 45-degree test, but that test can only pass when
             // the first one already does.
-            if ((double) Mathf.Abs(Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle)) < 30.0 && (double) Mathf.Abs(Mathf.DeltaAngle(newViewAngle, this.currentViewAngle)) > 45.0 || (double) Mathf.Abs(Mathf.DeltaAngle(newViewAngle, this.currentViewAngle)) > 30.0)
+            if (Mathf.Abs(Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle)) < 30f && Mathf.Abs(Mathf.DeltaAngle(newViewAngle, this.currentViewAngle)) > 45f || Mathf.Abs(Mathf.DeltaAngle(newViewAngle, this.currentViewAngle)) > 30f)
             {
                 this.desiredViewAngle = newViewAngle;
                 this.lastRotate = Time.time;
@@ -320,10 +320,10 @@ using UnityEngine;
                 Quaternion perpendicular = Quaternion.AngleAxis(90f, Vector3.up);
                 // The desired angle is placed 10 degrees off the heading to the target, on the
                 // side where the camera already is, so that the camera turns the shorter way.
-                this.desiredViewAngle = (double) Vector3.Dot(perpendicular * toTarget, toCamera) <= 0.0 ? targetAngle - 10f : targetAngle + 10f;
+                this.desiredViewAngle = Vector3.Dot(perpendicular * toTarget, toCamera) <= 0f ? targetAngle - 10f : targetAngle + 10f;
                 this.lastRotate = Time.time;
             }
-            else if ((double) frontBias > 0.0 && (double) Mathf.Abs(Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle)) < 25.0 || instance.IsBlocking)
+            else if (frontBias > 0f && Mathf.Abs(Mathf.DeltaAngle(this.desiredViewAngle, this.currentViewAngle)) < 25f || instance.IsBlocking)
             {
                 // The camera is held at its current angle while it is near the goal with actors in
                 // front of it, or while the player is blocking.
@@ -338,7 +338,7 @@ using UnityEngine;
             this.toCam.Normalize();
             // If the target follow offset is in front of the host, the direction is flipped so
             // that the view angle measures the same side that offset.z places the camera on.
-            if ((double) this.hasTargetFollowOffset.z < 0.0)
+            if (this.hasTargetFollowOffset.z < 0f)
                 this.toCam = Vector3.zero - this.toCam;
             this.desiredViewAngle = Mathf.Atan2(this.toCam.x, this.toCam.z) * 57.29578f;
             // Setting current to desired and the speed to zero starts the state with no leftover
