@@ -176,7 +176,8 @@ using UnityEngine;
                         }
                         else
                             weight = 0.0f;
-                        framePos += this.camera.GetFocalPoint(actor.gameObject, this.focalPointHeightPercent) * weight;
+                        if (actor != null)
+                            framePos += this.camera.GetFocalPoint(actor.gameObject, this.focalPointHeightPercent) * weight;
                         totalWeight += weight;
                     }
                 }
