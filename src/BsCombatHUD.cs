@@ -66,12 +66,10 @@ public class BsCombatHUD : BsEZGUI
 		BsGUIManager.Log("BsCombatHUD: OnShow()");
 		base.OnShow();
 		
-		// These lines dereference the BsHUD instance before the InstanceExists check below, so a
-		// BsHUD must already exist when this HUD is shown.
-		damageRightIcon	= SyberioExplicitSingletonComponent<BsHUD>.Instance.rightIcon;
-		damageLeftIcon	= SyberioExplicitSingletonComponent<BsHUD>.Instance.leftIcon;
-		
 		if (SyberioExplicitSingletonComponent<BsHUD>.InstanceExists) {
+			damageRightIcon	= SyberioExplicitSingletonComponent<BsHUD>.Instance.rightIcon;
+			damageLeftIcon	= SyberioExplicitSingletonComponent<BsHUD>.Instance.leftIcon;
+			
 			BsHUD.HUDState hudState = BsHUD.HUDState.Combat;
 			// Shooting gallery scenes get the CombatSG HUD state instead of plain Combat.
 			if (SyberioExplicitSingletonComponent<BsSceneController>.InstanceExists && SyberioExplicitSingletonComponent<BsSceneController>.Instance.CurrentController is BsShootingGalleryController)
@@ -106,9 +104,8 @@ public class BsCombatHUD : BsEZGUI
 			damageRightIcon.SetState(BsHUDOffscreenIcon.State.NONE);
 		BsGUIManager.Log("BsCombatHUD: OnHide()");
 		base.OnHide();
-		// This assumes BsHUD still exists at hide time, because the instance is read without an
-		// InstanceExists check.
-		SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	-= OnPauseBtnClick;
+		if (SyberioExplicitSingletonComponent<BsHUD>.InstanceExists)
+			SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	-= OnPauseBtnClick;
 	}
 	
 	public void OnPauseBtnClick() {

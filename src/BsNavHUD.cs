@@ -36,14 +36,13 @@ public class BsNavHUD : BsEZGUI
 				SyberioExplicitSingletonComponent<BsHUD>.Instance.pauseBtn.currBtnState	= BsHUDPauseBtn.ButtonState.PAUSE;			
 				SyberioExplicitSingletonComponent<BsHUD>.Instance.pauseBtn.ShowPause();
 			}
+			// Subscribed on every show and removed in OnHide (or OnDestroy), so show and hide must
+			// stay paired or the handler fires more than once per click.
+			SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	+= OnPauseBtnClick;
 		}
 		
 		isHUDHidden = false;
 		uiChangeTime = 0f;
-		
-		// Subscribed on every show and removed in OnHide (or OnDestroy), so show and hide must stay
-		// paired or the handler fires more than once per click.
-		SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	+= OnPauseBtnClick;
 	}
 	
 	protected override void OnHide()
@@ -52,7 +51,7 @@ public class BsNavHUD : BsEZGUI
 				
 		// The HUD is only forced to None and the pause button hidden instantly when its state is
 		// already None; any other state is left as it is.
-		if (SyberioExplicitSingletonComponent<BsHUD>.Instance.currentState == BsHUD.HUDState.None)
+		if (SyberioExplicitSingletonComponent<BsHUD>.InstanceExists && SyberioExplicitSingletonComponent<BsHUD>.Instance.currentState == BsHUD.HUDState.None)
 		{
 			SyberioExplicitSingletonComponent<BsHUD>.Instance.SetState(BsHUD.HUDState.None);
 			if (SyberioExplicitSingletonComponent<BsHUD>.Instance.pauseBtn != null)
@@ -63,7 +62,8 @@ public class BsNavHUD : BsEZGUI
 		
 		base.OnHide();
 		
-		SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	-= OnPauseBtnClick;
+		if (SyberioExplicitSingletonComponent<BsHUD>.InstanceExists)
+			SyberioExplicitSingletonComponent<BsHUD>.Instance.PauseBtnClick	-= OnPauseBtnClick;
 	}
 	
 	public override void Start()
