@@ -127,11 +127,11 @@ public class BsHUDTwoHandControls : MonoBehaviour
 
     public virtual void SetCurrentState( ButtonState state )
     {
+        // The requested state is kept, so Refresh can bring it back once two-hand controls are
+        // turned on.
+        cachedState = state;
         if (!BSPlayerStats.InstanceExists || !BSPlayerStats.Instance.TwoHandControls)
         {
-            // With two-hand controls off the requested state is kept, so Refresh can bring it back
-            // once they are turned on.
-            cachedState = state;
             state = ButtonState.HideAll;
         }
         // Leaving early skips the active-state changes, but also skips the rect update, which is
@@ -222,7 +222,9 @@ public class BsHUDTwoHandControls : MonoBehaviour
     }
     public void OnStateChanged(BsHUD.HUDState newState)
     {
-        if (!BSPlayerStats.InstanceExists || !BSPlayerStats.Instance.TwoHandControls)
+        // With two-hand controls off the state below is still requested: SetCurrentState keeps it
+        // and hides the buttons.
+        if (!BSPlayerStats.InstanceExists)
         {
             SetCurrentState(ButtonState.HideAll);
             return;
