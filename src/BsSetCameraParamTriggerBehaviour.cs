@@ -69,10 +69,10 @@ public class BsSetCameraParamTriggerBehaviour : BsTriggerBehavior {
 			  {
 					MainCamera = mainCameraObject.GetComponent<Camera>();
 	               this.CameraController = mainCameraObject.GetComponent<CameraController>();
+				  // hasInitialized is set only once the search finds the camera. With MainCamera
+				  // already assigned, the controller is fetched on every call.
+				  hasInitialized = true;
 			  }
-			  // hasInitialized is set only on the search path. With MainCamera already assigned,
-			  // the controller is fetched on every call.
-			  hasInitialized = true;
 	  		}
 			else
 			{
