@@ -131,6 +131,8 @@ public class CharacterShadowCreator : MonoBehaviour
     private int CulledLayer;
 	
 	private RenderTargetAtlas.LockedRect rtAtlas = null;
+	// The render texture made here when the atlas has no cell for it.
+	private RenderTexture ownRT = null;
 
 	private CharacterShadowsBlur shadowCameraBlur = null;
 	private bool rtAllocated = false;
@@ -245,6 +247,7 @@ public class CharacterShadowCreator : MonoBehaviour
 			rt = new RenderTexture((int)texSize, (int)texSize, 0, rtFormat);
 			rt.hideFlags = HideFlags.DontSave;
 			rt.Create();
+			ownRT = rt;
 		}
 		
 		// Handle D3D9 stuff...
@@ -493,6 +496,15 @@ public class CharacterShadowCreator : MonoBehaviour
 	void OnDestroy()
 	{
 		TurnOff();
+		// The atlas cell is handed back, and a texture made here goes with its creator.
+		if (rtAtlas != null && RenderTargetAtlas.InstanceExists)
+		{
+			RenderTargetAtlas.Instance.Unlock(rtAtlas);
+		}
+		if (ownRT != null)
+		{
+			Destroy(ownRT);
+		}
 	}
 
     public void AddShadowReceiver(Transform receiver, bool overlay)

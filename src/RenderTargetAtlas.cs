@@ -107,6 +107,15 @@ public class RenderTargetAtlas : SyberioExplicitSingletonComponent<RenderTargetA
 	}
 
 	/// <summary>
+	/// Hands a locked cell back, so a later Lock can take it, and removes its render camera.
+	/// </summary>
+	public void Unlock(LockedRect locked)
+	{
+		locked.page.cells[locked.cell] = null;
+		Destroy(locked.renderCamera.gameObject);
+	}
+
+	/// <summary>
 	/// Adds a component of the given type to the lock's render camera (an image effect for that
 	/// cell) and keeps it as the lock's renderBehaviour.
 	/// </summary>

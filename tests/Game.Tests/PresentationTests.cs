@@ -253,6 +253,7 @@ namespace Game.Tests
 				Assert.True(shadows.enabled);
 				Assert.NotNull(shadows.shadowCamera.targetTexture);
 				Assert.Same(shadows.shadowCamera.targetTexture, Shader.GlobalTexture("_ShadowTex"));
+				RenderTexture shadowTexture = shadows.shadowCamera.targetTexture;
 				Assert.False(blob.GetChild(0).gameObject.activeSelf);
 				Assert.Equal((int)PlatformQualitySettings.ShaderLOD.High, Shader.globalMaximumLOD);
 				Assert.DoesNotContain(PlayingSounds(), s => s.AudioSource.clip.name.StartsWith("rain"));
@@ -288,6 +289,11 @@ namespace Game.Tests
 				Assert.False(shadows.shadowCamera.gameObject.activeSelf);
 				Assert.True(blob.GetChild(0).gameObject.activeSelf);
 				Assert.Equal((int)PlatformQualitySettings.ShaderLOD.Low, Shader.globalMaximumLOD);
+
+				// Leaving the chapter frees the shadows' render texture.
+				BsGame.Instance.LoadLevel("MainMenu", true);
+				run.Wait(3f);
+				Assert.True(shadowTexture == null, "shadow texture not released");
 			}
 		}
 
