@@ -166,7 +166,8 @@ public class BsHUDCombo : MonoBehaviour {
 		// Update the combo level description and the count font size only if the level has changed
 		if (comboLevel != this.currLevel)
 		{
-            txtDesc.Hide(false);
+            // A combo that has dropped to zero keeps the description hidden with its counter.
+            txtDesc.Hide(!isCountVisible);
 
 			currLevel = comboLevel;
 			txtCount.SetCharacterSize(ComboMeterLevels[currLevel].fontSize);

@@ -1110,6 +1110,10 @@ namespace Game.Tests
 					run.Wait(Frame * 2f);
 					Assert.Equal(level.label, desc.Text);
 				}
+				// The combo drops: the level's name goes with the counter.
+				player.ComboMeter = 0;
+				run.Wait(Frame * 2f);
+				Assert.True(desc.IsHidden());
 			}
 		}
 
