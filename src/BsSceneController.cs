@@ -372,10 +372,6 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 			}
 		}
 
-		// This must run after all controllers have been restored, so the checkpoint captures their
-		// state.
-		if ( needsCheckpointSave && !serializableSceneSettings.checkpointSaved ) BsGame.Instance.Save( false );
-
 		// The list is created here, so RegisterTemporaryObject called before initialisation would
 		// throw.
 		temporaryObjects = new List<ITemporaryObject>( );
@@ -384,6 +380,9 @@ public class BsSceneController : SyberioExplicitSingletonComponent<BsSceneContro
 		UpdateUICamera();
 		FireQueuedTrigger();
 		isInitialized = true;
+		// This must run after all controllers have been restored, so the checkpoint captures their
+		// state, and once isInitialized is set, so the save is taken as a checkpoint.
+		if ( needsCheckpointSave && !serializableSceneSettings.checkpointSaved ) BsGame.Instance.Save( false );
 	}
 	
 	//---------------------------------------------------------

@@ -472,6 +472,8 @@ namespace Game.Tests
 				Assert.Equal(outside, PlayerStartPositionManager.Instance.StartPosition);
 				Assert.True(Engine.RunUntil(() => !BsLoadingScreen.Instance.IsVisible, 10f, dt), "loading screen stays");
 				run.Wait(1f);
+				// Entering the interior took a checkpoint of it.
+				Assert.True(File.Exists(Path.Combine(BsSceneController.CheckpointSaveFolder, Chapter.InteriorSceneName + ".scn.json")), "no checkpoint of the saloon");
 				// One tap on the pause button opens the pause menu once: the yard's HUD, gone with
 				// its scene, left no handler on the pause button.
 				int before = run.Output.Length;
